@@ -1,0 +1,77 @@
+using System;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+
+namespace DorteNia.Utilities
+{
+    //helps keep all of your text looking and behaving the same
+    //I mean, say you decide you want to change ModeNine to Papyrus....
+    //that'd be 38 lines of changes you don't have to make now. Just change the SpriteFont
+    //and all of you raging text is changed on all screens where you create text. This has to 
+    //exist for windows phone port
+    public class TextHelper
+    {
+        /// <summary>
+        /// Each instance owns its own SpriteBatch made at Initialize, which must run before any
+        /// draw.
+        /// </summary>
+        Game1 game;
+        SpriteBatch batch;
+        SpriteFont font;
+
+        public Color TextColor { get; set; }
+        /// <summary>
+        /// The cursor and counter are static, so they are shared by every TextHelper.
+        /// </summary>
+        public static Vector2 CursorLocation { get; set;}
+        public static int TextCounter { get; set; }
+
+        public TextHelper() { }
+
+        /// <summary>
+        /// Load the txtField
+        /// </summary>
+        /// <param name="g">Game Object</param>
+        /// <param name="fontName">Name of a spriteFont</param>
+        public void Initialize(Game1 g, SpriteFont fontName)
+        {
+            game = g;
+            batch = new SpriteBatch(game.GraphicsDevice);
+            font = fontName;
+            TextColor = Color.White;
+        }
+        public void DrawText(string Text, int X, int Y)
+        {
+            batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, game.globalTransformation);
+            batch.DrawString(font, Text, new Vector2(X, Y), TextColor);
+            batch.End();
+        }
+        //rightJust aligns text on right side.  position gives how far to right
+        //1/4 view is 100 pixels wide
+        public void DrawText(string Text, int X, int Y, float Width, float Height, bool rightJust)
+        {
+            batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, game.globalTransformation);
+            // Width and Height are scale factors, not pixels; right justification shifts X by the
+            // gap left in a 100-pixel column.
+            batch.DrawString(font, Text, new Vector2(X + ((rightJust == true)? JustifyWidth(Text) : 0), Y), TextColor, 0f, new Vector2(0f,0f), new Vector2 (Width,Height), SpriteEffects.None, 0f);
+            batch.End();
+        }
+        public void Print(string Text)
+        {
+            DrawText(Text, (int)TextHelper.CursorLocation.X, (int)TextHelper.CursorLocation.Y);
+        }
+        public void Dispose()
+        {
+        }
+        //right align
+        public int JustifyWidth(string text)
+        {
+            // Always measured with ModeNineFont at scale 1, whatever this helper's font or scale;
+            // e.g. text 60 px wide gives an offset of 40, and text wider than 100 gives a negative
+            // one.
+            return (100 - ((int)game.ModeNineFont.MeasureString(text).X));
+        }
+    }
+}
