@@ -42,6 +42,7 @@ namespace DorteNia
 
         public NewStorageManager Storage;
         public int[][] FeatCounts = new int[2][];
+        public int[] GoldRushGold;
         double totalElapsedPlaytimeMs = 0f;
         public double TotalGameTimeMs { get { return totalElapsedPlaytimeMs; } set { totalElapsedPlaytimeMs = value; } }
 

@@ -41,10 +41,10 @@ namespace DorteNia
             states[(int)GameState.Menu] = menu;
 
             IGameState End = new Shutdown();  //This must go before Gameplay
-            states[(int)GameState.Quit] = End; //It must use a reference state.
+            states[(int)GameState.Shutdown] = End; //It must use a reference state.
 
             IGameState play = new Gameplay(game); //Gameplay State
-            states[(int)GameState.Play] = play;
+            states[(int)GameState.Gameplay] = play;
 
 
 

@@ -69,9 +69,9 @@ namespace DorteNia.GameObjects
 
             public static readonly VertexElement[] VertexElements =
 	        {
-	            new VertexElement(0,  0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
-	            new VertexElement(0, 12, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0),
-		        new VertexElement(0, 28, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 1),
+	            new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+	            new VertexElement(12, VertexElementFormat.Vector4, VertexElementUsage.TextureCoordinate, 0),
+		        new VertexElement(28, VertexElementFormat.Vector4, VertexElementUsage.TextureCoordinate, 1),
 	        };
             /// <summary>
             /// 44 bytes is 11 floats: a Vector3 position and two Vector4 texture coordinates,
@@ -632,7 +632,7 @@ namespace DorteNia.GameObjects
             int fwStep = 1;
             // A new random color is chosen every draw call, so the bursts flicker between colors;
             // all of them fade to transparent over 1200 ms.
-            Color color1 = new Color((byte)rand.Next(255), (byte)rand.Next(255), (byte)rand.Next(255), 255);
+            Color color1 = new Color((byte)rand.Next(255), (byte)rand.Next(255), (byte)rand.Next(255), (byte)255);
             Color color2 = Color.Lerp(color1, Color.TransparentBlack, (float)aniElapsedTime[nnnnnn] / 1200);
             Color color3 = color2;
             for (int col = 0; col < GameController.NumCols; col++)

@@ -250,11 +250,11 @@ namespace DorteNia.GameObjects
             int playern;
             if (isPlayer2)
             {
-                playern = (int) XBCInput.Player.Player2;
+                playern = (int) XBCInput.Player2;
             }
             else
             {
-                playern = (int) XBCInput.Player.Player1;
+                playern = (int) XBCInput.Player1;
             }
             int number = XBCInput.PlayerNumber(playern);
 
@@ -477,11 +477,11 @@ namespace DorteNia.GameObjects
             int playern;
             if (isPlayer2)
             {
-                playern = (int) XBCInput.Player.Player2;
+                playern = (int) XBCInput.Player2;
             }
             else
             {
-                playern = (int) XBCInput.Player.Player1;
+                playern = (int) XBCInput.Player1;
             }
             int number = XBCInput.PlayerNumber(playern);
 
@@ -819,11 +819,11 @@ namespace DorteNia.GameObjects
             int playern;
             if (isPlayer2)
             {
-                playern = (int) XBCInput.Player.Player2;
+                playern = (int) XBCInput.Player2;
             }
             else
             {
-                playern = (int) XBCInput.Player.Player1;
+                playern = (int) XBCInput.Player1;
             }
             int number = XBCInput.PlayerNumber(playern);
 

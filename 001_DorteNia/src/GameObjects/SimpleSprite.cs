@@ -13,7 +13,7 @@ namespace DorteNia.GameObjects
     /// </summary>
     public class SimpleSprite : IGameObject
     {
-        private Microsoft.Xna.Framework.Graphics.Color clColor;
+        private Microsoft.Xna.Framework.Color clColor;
         private Microsoft.Xna.Framework.Rectangle sourceRect, collisionRect;
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace DorteNia.GameObjects
         /// <summary>
         /// Tint multiplied into the texture colours; White leaves them unchanged.
         /// </summary>
-        public Microsoft.Xna.Framework.Graphics.Color ColorToUse {
+        public Microsoft.Xna.Framework.Color ColorToUse {
             get { return clColor; }
             set { clColor = value; }
         }
@@ -278,7 +278,7 @@ namespace DorteNia.GameObjects
         {
             bVisible = true;
             bUseTransparency = true;
-            clColor = Microsoft.Xna.Framework.Graphics.Color.White; // unmodified
+            clColor = Microsoft.Xna.Framework.Color.White; // unmodified
             scale = 1.0f;
             rotVelZ = 0.0f; // there is no rotation by default
             rotAngleZ = 0.0f; // no rotational angle by default
@@ -419,6 +419,16 @@ namespace DorteNia.GameObjects
                     }
                 }
             }
+        }
+        /// <summary>
+        /// Draws the sprite as Draw does, in grey.
+        /// </summary>
+        public void DrawGray()
+        {
+            Color keep = clColor;
+            clColor = new Color((byte)128, (byte)128, (byte)128, clColor.A);
+            Draw();
+            clColor = keep;
         }
         /// <summary>
         /// Draws the sprite using the additive blend, transparency setting.

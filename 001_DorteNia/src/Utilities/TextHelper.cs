@@ -48,6 +48,13 @@ namespace DorteNia.Utilities
             batch.DrawString(font, Text, new Vector2(X, Y), TextColor);
             batch.End();
         }
+        //draws the text upside down
+        public void DrawTextUSD(string Text, int X, int Y)
+        {
+            batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, game.globalTransformation);
+            batch.DrawString(font, Text, new Vector2(X, Y), TextColor, 0f, Vector2.Zero, 1f, SpriteEffects.FlipVertically, 0f);
+            batch.End();
+        }
         //rightJust aligns text on right side.  position gives how far to right
         //1/4 view is 100 pixels wide
         public void DrawText(string Text, int X, int Y, float Width, float Height, bool rightJust)

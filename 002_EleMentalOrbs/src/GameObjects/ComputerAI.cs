@@ -3,11 +3,11 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using EleMental_Orbs.GameObjects.States;
-using EleMental_Orbs.GameObjects;
-using EleMental_Orbs.Utilities;
+using DorteNia.GameObjects.States;
+using DorteNia.GameObjects;
+using DorteNia.Utilities;
 
-namespace EleMental_Orbs.GameObjects
+namespace DorteNia.GameObjects
 {
     class ComputerAI
     {

@@ -1,14 +1,14 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using EleMental_Orbs.GameObjects;
+using DorteNia.GameObjects;
 
-namespace EleMental_Orbs.GameObjects
+namespace DorteNia.GameObjects
 {
     class Square : IGameObject
     {
         Game1 game;
 
-        EleMental_Orbs.Utilities.SquareDraw squareDraw; // This holds our square-draw system
+        DorteNia.Utilities.SquareDraw squareDraw; // This holds our square-draw system
 
 
         // Our flags that tell us about this square
@@ -35,8 +35,8 @@ namespace EleMental_Orbs.GameObjects
         SimpleSprite square;
         int elementPicIndex = 0;
         public int PicIndex { get { return elementPicIndex; } set { elementPicIndex = value; } }
-        EleMental_Orbs.GameObjects.Element.Elements element = EleMental_Orbs.GameObjects.Element.Elements.None;
-        public EleMental_Orbs.GameObjects.Element.Elements Element { get { return element; } set { element = value; } }
+        DorteNia.GameObjects.Element.Elements element = DorteNia.GameObjects.Element.Elements.None;
+        public DorteNia.GameObjects.Element.Elements Element { get { return element; } set { element = value; } }
 
         bool disposing = false;
 
@@ -58,7 +58,7 @@ namespace EleMental_Orbs.GameObjects
         {
         }
 
-        public void SetNewTexture(EleMental_Orbs.GameObjects.Element.Elements element, int picIndex)
+        public void SetNewTexture(DorteNia.GameObjects.Element.Elements element, int picIndex)
         {
             square.SourceTexture = game.textureManager.textureContent["orbs"];
             square.Initialize();

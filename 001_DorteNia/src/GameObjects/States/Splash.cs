@@ -331,7 +331,7 @@ namespace DorteNia.GameObjects.States
         {
             // A new random colour each draw makes the burst flicker; rand.Next(255) never yields
             // 255.
-            Color col = new Color((byte)rand.Next(255), (byte)rand.Next(255), (byte)rand.Next(255), 255);
+            Color col = new Color((byte)rand.Next(255), (byte)rand.Next(255), (byte)rand.Next(255), (byte)255);
             Color colstart = Color.Lerp(col, Color.TransparentBlack, (float)aniElapsedTime / 120000);
             Color colnow = colstart;           
             

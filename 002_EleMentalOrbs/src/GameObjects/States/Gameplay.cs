@@ -8,10 +8,10 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Storage;
-using EleMental_Orbs.Utilities;
+using DorteNia.Utilities;
 
 
-namespace EleMental_Orbs.GameObjects.States
+namespace DorteNia.GameObjects.States
 {
     /// <summary>
     /// Game state for one match: one or two 18x10 fields, each player's falling, held and queued
@@ -83,8 +83,8 @@ namespace EleMental_Orbs.GameObjects.States
         private SquareDraw squareDraw;
         private ElementalAnimations eAnimations;
         private bool firsttime = true;
-        private System.Collections.Generic.List<EleMental_Orbs.Utilities.RisingText> RisingTexts;
-        private System.Collections.Generic.List<EleMental_Orbs.Utilities.ScrollingText> ScrollingTexts;
+        private System.Collections.Generic.List<DorteNia.Utilities.RisingText> RisingTexts;
+        private System.Collections.Generic.List<DorteNia.Utilities.ScrollingText> ScrollingTexts;
 
         //Data
         public GameData data;
