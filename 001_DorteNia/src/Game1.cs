@@ -97,6 +97,7 @@ namespace DorteNia
             graphics = new GraphicsDeviceManager(this);
             graphics.SynchronizeWithVerticalRetrace = true;
             Components.Add(new GamerServicesComponent(this));
+            Content = new WindowsNamesContentManager(Services);
             textureManager = new TextureManager(this);
             gameStates = new GameStates(this);
             Storage = new NewStorageManager(this);

@@ -52,7 +52,7 @@ namespace DorteNia.Utilities
             #region element images
             // Each folder is loaded only if it exists on disk; a missing folder leaves its keys
             // absent, so lookups by those keys will throw.
-            DirectoryInfo dir = new DirectoryInfo(content.RootDirectory + @"\Textures\Squares\");
+            DirectoryInfo dir = new DirectoryInfo(content.RootDirectory + @"/Textures/Squares/");
             if (dir.Exists)
             {
                 elementTextureContent.Add("Death", new Texture2D[1]);
@@ -62,14 +62,14 @@ namespace DorteNia.Utilities
                 textureContent.Add("bubbleglow", content.Load<Texture2D>(dir +@"bubbleglow"));
                 textureContent.Add("bubblesolidwhite", content.Load<Texture2D>(dir + @"bubblesolidwhite"));
             }
-            dir = new DirectoryInfo(content.RootDirectory + @"\Textures\Orbs\");
+            dir = new DirectoryInfo(content.RootDirectory + @"/Textures/Orbs/");
             if (dir.Exists)
             {
                 // Dictionary keys often differ from file names, e.g. "orbs" loads orbs4; callers
                 // use the key.
                 textureContent.Add("orbs", content.Load<Texture2D>(dir + @"orbs4"));
             }
-            dir = new DirectoryInfo(content.RootDirectory + @"\Textures\Animation\");
+            dir = new DirectoryInfo(content.RootDirectory + @"/Textures/Animation/");
             if (dir.Exists)
             {
                 // Frames are stored at 0..3 while the files are numbered 1..4, hence i - 1.
@@ -99,7 +99,7 @@ namespace DorteNia.Utilities
                 textureContent.Add("quakecloud9", content.Load<Texture2D>(dir + @"quakecloudB_9"));
 
             }
-            dir = new DirectoryInfo(content.RootDirectory + @"\Textures\Misc\");
+            dir = new DirectoryInfo(content.RootDirectory + @"/Textures/Misc/");
             if (dir.Exists)
             {
                 textureContent.Add("elementredout", content.Load<Texture2D>(dir + @"elementredout"));
@@ -126,7 +126,7 @@ namespace DorteNia.Utilities
             #region Fonts
             // Fonts live under the Textures folder like the images and follow the same rule: a
             // missing folder leaves them absent.
-            dir = new DirectoryInfo(content.RootDirectory + @"\Textures\Fonts\");
+            dir = new DirectoryInfo(content.RootDirectory + @"/Textures/Fonts/");
             if (dir.Exists)
             {
                 fontContent.Add("ModeNine14", content.Load<SpriteFont>(dir +@"ModeNine14"));
