@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using DorteNia.GameObjects.States;
@@ -72,6 +73,18 @@ namespace DorteNia.Tests
                 (buttons & Buttons.DPadDown) != 0 ? ButtonState.Pressed : ButtonState.Released,
                 (buttons & Buttons.DPadLeft) != 0 ? ButtonState.Pressed : ButtonState.Released,
                 (buttons & Buttons.DPadRight) != 0 ? ButtonState.Pressed : ButtonState.Released));
+        }
+
+        /// <summary>Reads a field of one of the game's objects, private or not.</summary>
+        public static T Get<T>(object owner, string field)
+        {
+            return (T)owner.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>Sets a field of one of the game's objects, private or not.</summary>
+        public static void Set(object owner, string field, object value)
+        {
+            owner.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(owner, value);
         }
 
         protected override void Dispose(bool disposing)
