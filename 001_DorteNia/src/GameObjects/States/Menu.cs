@@ -1385,8 +1385,6 @@ namespace DorteNia.GameObjects.States
                     ChangeMusicVolume();
                 else if (optionslot == 4)
                     ChangeEffectsVolume();
-
-                ChangeEffectsVolume();
             }
             if (XBCInput.IsLeftPressed(prevTriggered, true))
             {
