@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using DorteNia.GameObjects.States;
 using DorteNia.Utilities;
@@ -22,6 +23,13 @@ namespace DorteNia.Tests
 
         public TestGame()
         {
+            // MonoGame starts its sound system once a process and shuts it down when a game is disposed; an
+            // earlier game's sound objects, finalized later, would free buffers of the same numbers in this one.
+            // So those are finalized first and the system is marked as not started, for this game to start it.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            FieldInfo started = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
+            started.SetValue(null, Enum.ToObject(started.FieldType, 0));
             Environment.SetEnvironmentVariable("DORTENIA_STORAGE", Path.Combine(Path.GetTempPath(), "dortenia-tests-" + Guid.NewGuid()));
             XBCInput.RemovePlayer(-1);
             for (int i = 0; i < 4; i++) DorteNia.Utilities.GamePad.SetTestState((PlayerIndex)i, i < 2 ? Pad() : (GamePadState?)null);

@@ -14,21 +14,6 @@ namespace DorteNia.Tests
 {
     public class TitleMenuTests
     {
-        /// <summary>
-        /// A new game with sound, as the game has when run. MonoGame starts its sound system once a process and
-        /// shuts it down when a game is disposed, and an earlier game's sound objects, when finalized later, can
-        /// free buffers and sources of the same numbers in the next one. So those are finalized first and the
-        /// system is marked as not started, for this game's wave banks to start it again.
-        /// </summary>
-        static TestGame GameWithSound()
-        {
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            FieldInfo started = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
-            started.SetValue(null, Enum.ToObject(started.FieldType, 0));
-            return new TestGame();
-        }
-
         static Menu.TitleOptions Highlight(TestGame game)
         {
             return TestGame.Get<Menu.TitleOptions>(game.Menu, "optionsGamecurrentOption");
@@ -52,7 +37,7 @@ namespace DorteNia.Tests
         [Fact]
         public void TitleHighlightWrapsBothWaysWithTheMoveCueUnlessEffectsAreOffAndStartChooses()
         {
-            using (TestGame game = GameWithSound())
+            using (TestGame game = new TestGame())
             {
                 game.PastSplash();
                 Assert.Equal(1, MenuChangeCues(game, Buttons.DPadUp));
@@ -69,7 +54,7 @@ namespace DorteNia.Tests
         [Fact]
         public void OptionsCycleTheValuesPlayReadsAndOnlyEffectsPlaysItsTestCue()
         {
-            using (TestGame game = GameWithSound())
+            using (TestGame game = new TestGame())
             {
                 game.PastSplash();
                 Choose(game, Menu.TitleOptions.Options);
@@ -137,7 +122,7 @@ namespace DorteNia.Tests
         [Fact]
         public void ExitConfirmationReturnsOnAAndOnBShutsEveryStateDownAndQuits()
         {
-            using (TestGame game = GameWithSound())
+            using (TestGame game = new TestGame())
             {
                 game.PastSplash();
                 Choose(game, Menu.TitleOptions.Exit);
