@@ -2036,7 +2036,8 @@ namespace DorteNia.GameObjects.States
         private int SetPlayerNameToGamerTag(PlayerIndex controllingPlayer)
         {
             SignedInGamer gamer = GetGamerAtController(controllingPlayer);
-            if (gamer == null)
+            // As for a signed-in gamer, Single seats nobody in seat 1.
+            if (gamer == null && (currentOption != TitleOptions.Single || XBCInput.Player1Name == ""))
             {
                 if ((XBCInput.PlayerNumber((int)controllingPlayer) == 0 ? XBCInput.Player1Name : XBCInput.Player2Name) != "Guest ")
                 {

@@ -3125,8 +3125,8 @@ namespace DorteNia.GameObjects.States
                         List<Point> tempList = new List<Point>();
                         List<Point> tempBoundryList = new List<Point>();
                         Point loc = new Point(rowToCheck, columnToCheck);
-                        // Cells already claimed are skipped. sizeOfAreaRemoval keeps its last
-                        // value, so a skipped cell compares the previous result again.
+                        // Cells already claimed are skipped and count as no group.
+                        sizeOfAreaRemoval = 0;
                         if (!tempElementList.Contains(loc))
                         {
                             Element.Elements el = this.Fields[player][rowToCheck][columnToCheck].Element;
