@@ -54,9 +54,6 @@ namespace DorteNia.Utilities
             Vector2 stick = new Vector2((keyboard.IsKeyDown(pad[17]) ? 1f : 0f) - (keyboard.IsKeyDown(pad[16]) ? 1f : 0f),
                                         (keyboard.IsKeyDown(pad[14]) ? 1f : 0f) - (keyboard.IsKeyDown(pad[15]) ? 1f : 0f));
             GamePadTriggers triggers = new GamePadTriggers(keyboard.IsKeyDown(pad[18]) ? 1f : 0f, keyboard.IsKeyDown(pad[19]) ? 1f : 0f);
-            // XBCInput reads LT and RT as buttons too (RT held + a button buys); as on a pad, a held trigger is down.
-            if (keyboard.IsKeyDown(pad[18])) down |= Buttons.LeftTrigger;
-            if (keyboard.IsKeyDown(pad[19])) down |= Buttons.RightTrigger;
             return new GamePadState(new GamePadThumbSticks(stick, Vector2.Zero), triggers, new GamePadButtons(down), dPad);
         }
 
