@@ -47,6 +47,9 @@ namespace DorteNia.Utilities
             {
                 if (keyboard.IsKeyDown(pad[i])) down |= buttons[i];
             }
+            // MonoGame's GamePadState reports LT and RT as buttons only when they are among its buttons.
+            if (keyboard.IsKeyDown(pad[18])) down |= Buttons.LeftTrigger;
+            if (keyboard.IsKeyDown(pad[19])) down |= Buttons.RightTrigger;
             GamePadDPad dPad = new GamePadDPad(Pressed(keyboard, pad[10]), Pressed(keyboard, pad[11]), Pressed(keyboard, pad[12]), Pressed(keyboard, pad[13]));
             Vector2 stick = new Vector2((keyboard.IsKeyDown(pad[17]) ? 1f : 0f) - (keyboard.IsKeyDown(pad[16]) ? 1f : 0f),
                                         (keyboard.IsKeyDown(pad[14]) ? 1f : 0f) - (keyboard.IsKeyDown(pad[15]) ? 1f : 0f));

@@ -417,6 +417,8 @@ namespace DorteNia.GameObjects.States
                     if (!this.game.singlePlayer)
                     {
                         game.FeatCounts[1] = new int[40];
+                        // A tutorial message left by a single-player match would hide the scores.
+                        tutorialEvent = -1;
                     }
                     else
                     {
@@ -875,7 +877,7 @@ namespace DorteNia.GameObjects.States
                                 PauseGame(4, false);
                             }
                             // The first greed warning in tutorial mode opens tutorial event 5.
-                            if (text.Text.Contains("Greed") && game.tutorialMode && !tutorialEventOccured[5])
+                            if (text.Text.Contains("Greed") && game.singlePlayer && game.tutorialMode && !tutorialEventOccured[5])
                             {
                                 tutorialEvent = 5;
                                 tutorialEventOccured[5] = true;
@@ -2558,7 +2560,7 @@ namespace DorteNia.GameObjects.States
                         }
                     }
                     StartNewRisingText("Level: " + this.data.Level.ToString(), -50, 0, Color.White, 500);
-                    if (this.data.Level == 2 && game.tutorialMode && !tutorialEventOccured[4])
+                    if (this.data.Level == 2 && game.singlePlayer && game.tutorialMode && !tutorialEventOccured[4])
                     {
                         tutorialEvent = 4;
                         tutorialEventOccured[4] = true;
