@@ -1283,13 +1283,13 @@ namespace DorteNia.GameObjects.States
             int rb = featPlayerIndex;
 
             // RB steps forward through controllers 0–3 to the next one that has a signed-in gamer
-            // with a storage device. Returning to the starting index also ends the search, so the
-            // loop ends after at most four steps, as long as at least one gamer is signed in.
+            // with a storage device. Returning to the starting index also ends the search, and the
+            // search stops after four steps; when nothing is found the shown player is kept.
             if (TemporaryRB >= 0)
             {
                 bool found = false;
 
-                while (!found)
+                for (int step = 0; step < 4 && !found; step++)
                 {
                     rb = (rb + 1) % 4;
                     foreach (SignedInGamer storagedevicechange in SignedInGamer.SignedInGamers)
@@ -1303,7 +1303,8 @@ namespace DorteNia.GameObjects.States
                     }
                 }
 
-                featPlayerIndex = rb;
+                if (found)
+                    featPlayerIndex = rb;
             }
 
             int TemporaryLB = XBCInput.IsAnyoneTriggering("LB");
@@ -1312,7 +1313,7 @@ namespace DorteNia.GameObjects.States
             {
                 bool found = false;
 
-                while (!found)
+                for (int step = 0; step < 4 && !found; step++)
                 {
                     // Adding 3 mod 4 steps back by one without going negative. For example, from
                     // controller 0, (0 + 3) % 4 = 3.
@@ -1328,7 +1329,8 @@ namespace DorteNia.GameObjects.States
                     }
                 }
 
-                featPlayerIndex = lb;
+                if (found)
+                    featPlayerIndex = lb;
             }
             #endregion
             return this;
