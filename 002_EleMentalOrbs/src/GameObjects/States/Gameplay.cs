@@ -745,8 +745,8 @@ namespace DorteNia.GameObjects.States
 
         private void CueMusic(int slot, int sound)
         {
-            // Options[3] != 0 means music is off.
-            if (game.Options[3] != 0) return;  // Music off, don't cue
+            // Options[3] == 0 means music is off.
+            if (game.Options[3] == 0) return;  // Music off, don't cue
 
             // A slot is only filled when it is empty or finished, so a cue already playing is
             // never cut off.
