@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -13,23 +12,8 @@ using Xunit;
 
 namespace DorteNia.Tests
 {
-    /// <summary>
-    /// MonoGame 3.8.3 shuts OpenAL down when a Game is disposed and never starts it again in the same
-    /// process (the sound system stays marked as started), so every cue of a later game throws
-    /// NoAudioHardwareException. This starts it again before a game is made.
-    /// </summary>
-    static class Audio
-    {
-        public static void Restart()
-        {
-            typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController").GetMethod("EnsureInitialized").Invoke(null, null);
-        }
-    }
-
     public class FeatsTests
     {
-        public FeatsTests() { Audio.Restart(); }
-
         static string SaveFile(PlayerIndex player)
         {
             return Path.Combine(new StorageDevice(player).OpenContainer("DorteNia").Path, "SavedPlayers.sav");

@@ -5,8 +5,6 @@ namespace DorteNia.Tests
 {
     public class MusicTests
     {
-        public MusicTests() { Audio.Restart(); }
-
         /// <summary>
         /// Starts play from Ready through the countdown, then holds RT and presses A (buy Acid) a
         /// number of times, checking the music after each frame.

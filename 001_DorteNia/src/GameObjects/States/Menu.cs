@@ -1283,13 +1283,13 @@ namespace DorteNia.GameObjects.States
             int rb = featPlayerIndex;
 
             // RB steps forward through controllers 0–3 to the next one that has a signed-in gamer
-            // with a storage device. Returning to the starting index also ends the search, and the
-            // search stops after four steps; when nothing is found the shown player is kept.
+            // with a storage device. Returning to the starting index also ends the search, so the
+            // loop ends after at most four steps; with nobody signed in there is no search.
             if (TemporaryRB >= 0)
             {
                 bool found = false;
 
-                for (int step = 0; step < 4 && !found; step++)
+                while (!found && SignedInGamer.SignedInGamers.Count > 0)
                 {
                     rb = (rb + 1) % 4;
                     foreach (SignedInGamer storagedevicechange in SignedInGamer.SignedInGamers)
@@ -1303,8 +1303,7 @@ namespace DorteNia.GameObjects.States
                     }
                 }
 
-                if (found)
-                    featPlayerIndex = rb;
+                featPlayerIndex = rb;
             }
 
             int TemporaryLB = XBCInput.IsAnyoneTriggering("LB");
@@ -1313,7 +1312,7 @@ namespace DorteNia.GameObjects.States
             {
                 bool found = false;
 
-                for (int step = 0; step < 4 && !found; step++)
+                while (!found && SignedInGamer.SignedInGamers.Count > 0)
                 {
                     // Adding 3 mod 4 steps back by one without going negative. For example, from
                     // controller 0, (0 + 3) % 4 = 3.
@@ -1329,8 +1328,7 @@ namespace DorteNia.GameObjects.States
                     }
                 }
 
-                if (found)
-                    featPlayerIndex = lb;
+                featPlayerIndex = lb;
             }
             #endregion
             return this;
