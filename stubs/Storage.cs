@@ -38,8 +38,6 @@ namespace Microsoft.Xna.Framework.Storage
 
         public string Path { get; private set; }
 
-        public bool IsDisposed { get; private set; }
-
-        public void Dispose() { IsDisposed = true; }
+        public void Dispose() { }
     }
 }
