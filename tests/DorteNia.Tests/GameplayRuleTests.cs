@@ -18,10 +18,12 @@ namespace DorteNia.Tests
     {
         public class SingleMatch : IDisposable
         {
-            public readonly TestGame Game = new TestGame();
+            public readonly TestGame Game;
 
             public SingleMatch()
             {
+                Audio.Reopen();
+                Game = new TestGame();
                 Game.Step(3, 4000);
                 Game.Step(2);
                 Game.Press(Buttons.DPadDown);

@@ -1677,12 +1677,13 @@ namespace DorteNia.GameObjects.States
                 else
                 {
                     // On a first run in single-player, the game opens in tutorial mode with
-                    // handicap -1 and singlePlayerMode 2.
+                    // handicap -1 and singlePlayerMode 0 (Versus Computer), whose computer sends
+                    // the Death that tutorial message 2 waits for.
                     if (game.FirstTime && !game.tutorialMode)
                     {
                         game.tutorialMode = true;
                         game.Handicap = -1;
-                        game.singlePlayerMode = 2;
+                        game.singlePlayerMode = 0;
                     }
                 }
             }
