@@ -22,7 +22,6 @@ namespace DorteNia.Tests
 
             public SingleMatch()
             {
-                Audio.Reopen();
                 Game = new TestGame();
                 Game.Step(3, 4000);
                 Game.Step(2);

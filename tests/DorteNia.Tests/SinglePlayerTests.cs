@@ -1,7 +1,5 @@
 using System;
-using System.Reflection;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using DorteNia.GameObjects;
 using DorteNia.GameObjects.States;
@@ -10,23 +8,6 @@ using Xunit;
 
 namespace DorteNia.Tests
 {
-    /// <summary>
-    /// MonoGame closes OpenAL when a game is disposed but leaves its sound system marked as started, so a
-    /// later game in the same test run cannot make a new sound, and a cue such as a buy's throws
-    /// NoAudioHardwareException. Called before a game is made, this marks it unstarted again once the
-    /// device is gone, and the new game opens it anew.
-    /// </summary>
-    internal static class Audio
-    {
-        public static void Reopen()
-        {
-            Type controller = typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController");
-            if (controller.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) != null) return;
-            FieldInfo state = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
-            state.SetValue(null, Enum.Parse(state.FieldType, "NotInitialized"));
-        }
-    }
-
     public class SinglePlayerTests
     {
         /// <summary>Steps 100 ms frames of play with the buttons held, pressing A past any tutorial message.</summary>
@@ -53,7 +34,6 @@ namespace DorteNia.Tests
         [Fact]
         public void AGuestPlaysASingleMatchToAClearAndAGameOverThenRematchesAndLeaves()
         {
-            Audio.Reopen();
             using (TestGame game = new TestGame())
             {
                 game.Step(3, 4000);

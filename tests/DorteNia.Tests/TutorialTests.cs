@@ -37,7 +37,6 @@ namespace DorteNia.Tests
         [Fact]
         public void TheFirstSingleMatchTeachesEachMessageInTurnAndTheNextMatchPlaysWithout()
         {
-            Audio.Reopen();
             using (TestGame game = new TestGame())
             {
                 game.Step(3, 4000);
