@@ -414,11 +414,11 @@ namespace DorteNia.GameObjects.States
                     // buys per element (20 + element), 27 clear count, 28 cleared cells, 29 wins,
                     // 30 losses.
                     game.FeatCounts[0] = new int[40];
+                    // A tutorial message left by an earlier match would hide the scores.
+                    tutorialEvent = -1;
                     if (!this.game.singlePlayer)
                     {
                         game.FeatCounts[1] = new int[40];
-                        // A tutorial message left by a single-player match would hide the scores.
-                        tutorialEvent = -1;
                     }
                     else
                     {
