@@ -27,8 +27,7 @@ namespace DorteNia.Tests
                 Guide.SimulatePaid(true);
                 try
                 {
-                    game.Step(10, 1000);
-                    Assert.Same(game.Menu, game.gameStates.CurrentState);
+                    game.PastSplash();
 
                     // Feats with nobody signed in, so no device is bound: LB must not search for ever.
                     game.Press(Buttons.DPadDown);
@@ -120,7 +119,7 @@ namespace DorteNia.Tests
                     using (FileStream file = File.Create(SaveFile(PlayerIndex.One)))
                         new XmlSerializer(typeof(NewStorageManager.SavePlayerData)).Serialize(file, data);
 
-                    game.Step(10, 1000);
+                    game.PastSplash();
                     game.Press(Buttons.DPadDown);
                     game.Press(Buttons.DPadDown);
                     game.Press(Buttons.DPadDown);

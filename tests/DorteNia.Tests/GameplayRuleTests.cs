@@ -23,8 +23,7 @@ namespace DorteNia.Tests
             public SingleMatch()
             {
                 Game = new TestGame();
-                Game.Step(3, 4000);
-                Game.Step(2);
+                Game.PastSplash();
                 Game.Press(Buttons.DPadDown);
                 Game.Press(Buttons.A);
                 Game.Press(Buttons.Start);

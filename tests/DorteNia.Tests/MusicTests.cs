@@ -41,8 +41,7 @@ namespace DorteNia.Tests
                 Assert.Equal(38f, game.AEngine.GetGlobalVariable("Music Volume"));
 
                 // The menu track on the title.
-                game.Step(10, 1000);
-                Assert.Same(game.Menu, game.gameStates.CurrentState);
+                game.PastSplash();
                 Assert.Equal("LAY0R3D_NEW", game.PlayingMusic[0].Name);
                 Assert.True(game.PlayingMusic[0].IsPlaying);
 
@@ -78,7 +77,7 @@ namespace DorteNia.Tests
         {
             using (TestGame game = new TestGame())
             {
-                game.Step(10, 1000);
+                game.PastSplash();
                 System.Action noMusic = () => Assert.DoesNotContain(game.PlayingMusic, cue => cue != null && cue.IsPlaying);
 
                 // Options, then Music (the fourth setting) from Medium down to Off.

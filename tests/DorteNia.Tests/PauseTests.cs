@@ -40,8 +40,7 @@ namespace DorteNia.Tests
         {
             using (TestGame game = new TestGame())
             {
-                game.Step(10, 1000);
-                game.Step(2);
+                game.PastSplash();
                 Gameplay play = StartVersus(game);
 
                 // Start opens the pause menu over the frozen board.
@@ -117,8 +116,7 @@ namespace DorteNia.Tests
             {
                 using (TestGame game = new TestGame())
                 {
-                    game.Step(10, 1000);
-                    game.Step(2);
+                    game.PastSplash();
                     Console.SetOut(written);
 
                     // Nobody is signed in: the guide says the purchase was unsuccessful.

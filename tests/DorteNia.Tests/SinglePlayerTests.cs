@@ -36,8 +36,7 @@ namespace DorteNia.Tests
         {
             using (TestGame game = new TestGame())
             {
-                game.Step(3, 4000);
-                game.Step(2);
+                game.PastSplash();
                 game.Press(Buttons.DPadDown);
                 game.Press(Buttons.A);
                 game.Step(3);

@@ -56,7 +56,8 @@ namespace DorteNia.Tests
         /// <summary>Steps until the splash has given way to the title menu.</summary>
         public void PastSplash()
         {
-            Step(560);
+            Step(10, 1000);
+            Step(2);
             Assert.Same(Menu, gameStates.CurrentState);
         }
 

@@ -14,8 +14,7 @@ namespace DorteNia.Tests
         {
             using (TestGame game = new TestGame())
             {
-                game.Step(10, 1000);
-                game.Step(2);
+                game.PastSplash();
 
                 // Pad One chooses Versus and is seated; pad Two takes the other seat and moves the
                 // handicap one marker right, in player 2's favour.
