@@ -132,6 +132,18 @@ namespace DorteNia.Tests
                     Assert.True(Guide.IsTrialMode);
                     Assert.Equal(Menu.Screens.Title, game.Menu.CurrentScreen);
                     Assert.Equal(Menu.TitleOptions.Purchase, TestGame.Get<Menu.TitleOptions>(game.Menu, "optionsGamecurrentOption"));
+
+                    // The exit confirmation offers the purchase with Y as well.
+                    SignedInGamer.SignOutAll();
+                    game.Press(Buttons.DPadUp);
+                    game.Press(Buttons.A);
+                    Assert.Equal(Menu.Screens.ExitConfirmation, game.Menu.CurrentScreen);
+                    written.GetStringBuilder().Clear();
+                    game.Press(Buttons.Y);
+                    game.Step(2);
+                    Assert.Contains("[Purchase Unsuccessful.]", written.ToString());
+                    Assert.True(Guide.IsTrialMode);
+                    Assert.Equal(Menu.Screens.ExitConfirmation, game.Menu.CurrentScreen);
                 }
             }
             finally

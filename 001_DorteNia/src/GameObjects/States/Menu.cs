@@ -320,6 +320,7 @@ namespace DorteNia.GameObjects.States
 
                     ATriggered = Math.Max(ATriggered, StartTriggered);
                     BTriggered = Math.Max(BTriggered, BackTriggered);
+                    CheckGamePurchase(YTriggered);
 
                     return DoExitConfirmation(BTriggered, ATriggered);
 
