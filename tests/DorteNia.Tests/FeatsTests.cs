@@ -46,7 +46,9 @@ namespace DorteNia.Tests
                     Assert.True(game.Storage.IsPlayerDeviceReady("Tester"));
                     Assert.True(TestGame.Get<bool>(game.Menu, "player1StatsLoaded"));
 
-                    // Tutorial off, start, and let the pieces drop until the field is full.
+                    // Tutorial off, start, and let the pieces drop until the field is full. A save
+                    // file that cannot be read is written anew.
+                    File.WriteAllText(SaveFile(PlayerIndex.One), "not a save");
                     game.Press(Buttons.X);
                     game.Press(Buttons.Start);
                     game.Press(Buttons.A);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using DorteNia.GameObjects;
@@ -92,6 +93,43 @@ namespace DorteNia.Tests
                 game.Press(Buttons.B);
                 Assert.Equal(Menu.Screens.Title, game.Menu.CurrentScreen);
                 Assert.Empty(XBCInput.PlayersList());
+            }
+        }
+
+        [Fact]
+        public void VersusComputerTurnsAtTheTopStayOnTheFieldAndDeathsKeepComingAtHighLevels()
+        {
+            using (TestGame game = new TestGame())
+            {
+                game.PastSplash();
+                game.Press(Buttons.DPadDown);
+                game.Press(Buttons.A);
+                game.Press(Buttons.X);
+                game.Press(Buttons.Start);
+                game.Press(Buttons.A);
+                Play(game, 100);
+                Assert.Equal(Stage.Running, game.Play.stage);
+                Assert.Equal(0, game.singlePlayerMode);
+
+                // A flat I on the top row has no room to turn left in place: it moves down and turns.
+                Piece piece = TestGame.Get<Piece[]>(game.Play, "p")[0];
+                Element.Elements[] fire = { Element.Elements.Fire, Element.Elements.Fire, Element.Elements.Fire, Element.Elements.Fire };
+                piece.Reset(Piece.Shapes.I, fire);
+                game.Hold(Buttons.LeftShoulder);
+                game.Step(1, 50);
+                game.Hold(0);
+                game.Step(1, 50);
+                Assert.Equal(new[] { 0, 0, 0 }, piece.cLocs.Skip(1));
+                Assert.All(piece.rLocs.Skip(1), r => Assert.True(piece.rLocs[0] + r >= 0));
+
+                // Past its start delay, at level 30 the computer's odds reach one in one, and with the next
+                // slot free a Death comes (the computer plays in the first 16 ms of each 100 ms of play).
+                game.Play.PieceQueue[0][0].Reset(Piece.Shapes.O, fire);
+                game.Play.PieceQueue[0][1].Reset(Piece.Shapes.O, fire);
+                game.Play.PieceQueue[0][1].IsInQueueAndActive = false;
+                game.Play.data.Level = 30;
+                game.Step(1, 100);
+                Assert.Contains(game.Play.PieceQueue[0].Take(2), q => q.ElementEnums[0] == Element.Elements.Death);
             }
         }
     }

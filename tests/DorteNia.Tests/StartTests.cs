@@ -10,7 +10,10 @@ namespace DorteNia.Tests
         {
             using (TestGame game = new TestGame())
             {
-                game.Step(60 * 8);
+                // In the first red flash (1.2 s to 1.34 s) the burst moves on from frame to frame.
+                game.Step(76);
+                Assert.True(TestGame.Get<double>(game.gameStates.CurrentState, "aniElapsedTime") > 0);
+                game.Step(60 * 8 - 76);
                 Assert.IsType<Splash>(game.gameStates.CurrentState);
                 game.Step(80);
                 Assert.Same(game.Menu, game.gameStates.CurrentState);

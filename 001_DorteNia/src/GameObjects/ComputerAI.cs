@@ -72,9 +72,9 @@ namespace DorteNia.GameObjects
                         {
                             // The bound shrinks as Level rises. With the selector equal to 1 at
                             // level 5 it is 120 - 15 = 105. Otherwise it is 160 - 5*8 = 120 at
-                            // level 5 and 160 - 12*6 = 88 at level 12. A level high enough to
-                            // drive the bound negative would make Next throw.
-                            if (r.Next((-3 * game.Handicap + game.Options[0]) == 1 ? (120 - GameController.data.Level * 3) : (160 - GameController.data.Level * (GameController.data.Level < 10 ? 8 : 6))) == 0)
+                            // level 5 and 160 - 12*6 = 88 at level 12. It never falls below 1,
+                            // a Death every update.
+                            if (r.Next(Math.Max(1, (-3 * game.Handicap + game.Options[0]) == 1 ? (120 - GameController.data.Level * 3) : (160 - GameController.data.Level * (GameController.data.Level < 10 ? 8 : 6)))) == 0)
                             {
                                 GameController.AddDeathToQueue(0, Element.Elements.Death);
                                 // The slot is locked and the buy effects played only in this

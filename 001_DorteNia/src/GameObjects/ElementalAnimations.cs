@@ -255,7 +255,7 @@ namespace DorteNia.GameObjects
                                             {
                                                 PlayQuickCue(5);
                                                 GameController.Fields[nnnnnn][targetRow][p.Y].PicIndex = rand.Next(4);
-                                                GameController.Fields[nnnnnn][targetRow][p.Y].SetNewTexture(Element.Elements.Acid, GameController.Fields[nnnnnn][p.X][p.Y].PicIndex);
+                                                GameController.Fields[nnnnnn][targetRow][p.Y].SetNewTexture(Element.Elements.Acid, GameController.Fields[nnnnnn][targetRow][p.Y].PicIndex);
                                                 GameController.Fields[nnnnnn][targetRow][p.Y].Element = Element.Elements.Acid;
                                                 GameController.Fields[nnnnnn][targetRow][p.Y].Initialize();
                                             }

@@ -269,6 +269,8 @@ namespace DorteNia.GameObjects
                 else
                     msElapsedLastEasySpinUpdate += msElapsed;
             }
+            // A grace window still open has counted this frame on the shared timer.
+            bool graceCounted = easySpin;
 
             if ((!Paused) && (!easySpin))
             {
@@ -323,7 +325,7 @@ namespace DorteNia.GameObjects
                         
                     }
                 }
-                else
+                else if (Paused || graceCounted) // else gravity above has timed this frame
                     msElapsedLastFallUpdate += msElapsed;
             }
 
@@ -345,10 +347,9 @@ namespace DorteNia.GameObjects
                     else
                     {
                         // The row correction is actually a column shift that pushes the piece back
-                        // inside the side walls. The column correction shifts rows and takes the
-                        // right-spin formula whichever way the spin goes.
+                        // inside the side walls. The column correction shifts rows.
                         int rotSpaceCorrR = ExtendedRowRotateSpaceCorrection(number, rightSpin);
-                        int rotSpaceCorrC = ExtendedColRotateSpaceCorrection(number);
+                        int rotSpaceCorrC = ExtendedColRotateSpaceCorrection(number, rightSpin);
 
                         if (rotSpaceCorrR != 0)
                         {
@@ -358,11 +359,11 @@ namespace DorteNia.GameObjects
                             {
                                 MovePiece(false, rotSpaceCorrR > 0 ? true : false);
                             }
-                            // orientation only changes on a plain rotation, not after a kick, so
-                            // replay data can fall out of step with the real rotation.
                             RotatePiece(rightSpin);
                             msElapsedLastEasySpinUpdate = 0;
                             ChangedColumn = true;
+                            orientation += rightSpin ? 1 : -1;
+                            orientation = (orientation + 4) % 4;
                         }
                         else if (rotSpaceCorrC > 0)
                         {
@@ -376,6 +377,8 @@ namespace DorteNia.GameObjects
                             RotatePiece(rightSpin);
                             msElapsedLastEasySpinUpdate = 0;
                             ChangedColumn = true;
+                            orientation += rightSpin ? 1 : -1;
+                            orientation = (orientation + 4) % 4;
                         }
                     }
                 }
@@ -411,7 +414,7 @@ namespace DorteNia.GameObjects
                         ChangedColumn = true;
                     }
                 }
-                else
+                else if (!graceCounted)
                     msElapsedLastEasySpinUpdate += msElapsed;
             }
 
@@ -428,7 +431,7 @@ namespace DorteNia.GameObjects
                         ChangedColumn = true;
                     }
                 }
-                else
+                else if (!graceCounted)
                     msElapsedLastEasySpinUpdate += msElapsed;
             }
         }
@@ -778,7 +781,7 @@ namespace DorteNia.GameObjects
         /// Returns how many rows down the piece must move so that the rotated squares are not above
         /// row 0. It returns 0 if the shifted cells are blocked.
         /// </summary>
-        private int ExtendedColRotateSpaceCorrection(int nnnnnn)
+        private int ExtendedColRotateSpaceCorrection(int nnnnnn, bool right)
         {
             int rowTemp;
             int screenr = 0;
@@ -787,8 +790,8 @@ namespace DorteNia.GameObjects
             for (int x = 1; x < 4; x++)
             {
                 rowTemp = rLocs[x];
-                screenr = rLocs[0] + cLocs[x];
-                screenc = cLocs[0] - rowTemp;
+                screenr = rLocs[0] + (right ? cLocs[x] : -cLocs[x]);
+                screenc = cLocs[0] + (right ? -rowTemp : rowTemp);
                 if (screenr < 0)
                 {
                     desiredColShift = Math.Max(-1 * (screenr), desiredColShift);
@@ -798,8 +801,8 @@ namespace DorteNia.GameObjects
             for (int x = 1; x < 4; x++)
             {
                 rowTemp = rLocs[x];
-                screenr = rLocs[0] + cLocs[x];
-                screenc = cLocs[0] - rowTemp;
+                screenr = rLocs[0] + (right ? cLocs[x] : -cLocs[x]);
+                screenc = cLocs[0] + (right ? -rowTemp : rowTemp);
                 //                               rows cols
                 if (!GameController.IsSquareEmpty(nnnnnn,
                     screenr + desiredColShift, screenc))

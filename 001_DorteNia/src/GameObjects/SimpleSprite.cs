@@ -500,6 +500,7 @@ namespace DorteNia.GameObjects
         public void Dispose()
         {
             disposing = true;
+            if (sprite != null) sprite.Dispose();
         }
 
         /// <summary>

@@ -48,8 +48,9 @@ namespace DorteNia.GameObjects
         #region GameObject
         public void Initialize()
         {
-            // Fixed 32x32 size; Piece sets its own scaled Size before Initialize runs.
-            size = new Vector2(32, 32);
+            // 32x32 unless a caller such as Piece set its own scaled Size before Initialize runs.
+            if (size == Vector2.Zero)
+                size = new Vector2(32, 32);
             square = new SimpleSprite(game);
             
         }
@@ -68,7 +69,7 @@ namespace DorteNia.GameObjects
             // column is the frame and the row is the element; Fire (1) at frame 2 gives source
             // (67, 34).
             square.SourceRectangle = new Rectangle(1 + (picIndex * 33), 1 + ((int)element * 33), 32, 32);
-            square.Size = new Vector2(32, 32);
+            square.Size = size;
             Update(0);
         }
         public void Update(double ElapsedMilliseconds)

@@ -144,6 +144,7 @@ namespace DorteNia.Utilities
         }
         public void Dispose()
         {
+            if (batch != null) batch.Dispose();
         }
     }
 }

@@ -415,6 +415,8 @@ namespace DorteNia.Utilities
                 }
                 catch
                 {
+                    // The file is closed, so the save below can overwrite it.
+                    if (file != null) file.Close();
                 }
             }
 
@@ -548,14 +550,10 @@ namespace DorteNia.Utilities
         public bool SaveReplay(int nnnnnn, string name, int slot, string slotinfo)
         {
 
-            // Indexing device[name] throws if the name was never bound. This check only covers a
-            // null or disconnected device.
-            if (device[name] == null || !device[name].IsConnected)
+            // A name never bound, or a null or disconnected device, fails the save.
+            if (!IsPlayerDeviceReady(name))
             {
                 Trace.WriteLine("Fail to save replay data, no device");
-                // Setting the pending flag on failure keeps new Guide dialogs from opening until a
-                // poll clears it.
-                PollDeviceRequested = true;
                 return false;
             }
             DoSaveGame(device[name], nnnnnn, name, slot, slotinfo);
@@ -577,7 +575,6 @@ namespace DorteNia.Utilities
             if (!IsPlayerDeviceReady(name)) 
             {
                 Trace.WriteLine("Fail to open replay data, no device");
-                PollDeviceRequested = true;
                 return false;
             }
             StorageContainer container;
@@ -612,7 +609,7 @@ namespace DorteNia.Utilities
                     return false;
                 }
 
-                FileStream file;
+                FileStream file = null;
 
                 try
                 {
@@ -620,14 +617,16 @@ namespace DorteNia.Utilities
 
                     XmlSerializer serializer = new XmlSerializer(typeof(SaveReplayFieldData[]));
 
-                    // A failed deserialize is swallowed and leaves the earlier contents of data[i]
-                    // in place.
+                    // A failed read closes the file and fails the whole load.
                     data[i] = (SaveReplayFieldData[])serializer.Deserialize(file);
 
                     file.Close();
                 }
                 catch
                 {
+                    if (file != null) file.Close();
+                    try { container.Dispose(); } catch { }
+                    return false;
                 }
 
 
@@ -655,6 +654,9 @@ namespace DorteNia.Utilities
                 }
                 catch
                 {
+                    file.Close();
+                    try { container.Dispose(); } catch { }
+                    return false;
                 }
             }
 
@@ -668,8 +670,9 @@ namespace DorteNia.Utilities
             }
 
 
-            // These trace lines index the first and last entries of half 0. They throw if that
-            // half is empty or was never filled.
+            // These trace lines index the first and last entries of half 0, which an empty half
+            // does not have.
+            if (data[0].Length == 0 || data2[0].Length == 0) return true;
             Trace.WriteLine("Gold:     " + data[0][0].Gold.ToString());
             Trace.WriteLine("Level:    " + data[0][0].Level.ToString());
             Trace.WriteLine("Score:    " + data[0][0].Score.ToString());

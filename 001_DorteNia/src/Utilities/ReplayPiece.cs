@@ -97,9 +97,9 @@ namespace DorteNia.Utilities
                 this.ra4Squares[i].Size = new Vector2(32f * g.globalScale, 32f * g.globalScale);
             }
             this.shape = s;
+            job = j;
             SetPieceStartPositions(s);
             game = g;
-            job = j;
             squareDraw = sd;
         }
         public void Initialize()

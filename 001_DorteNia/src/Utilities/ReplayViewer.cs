@@ -50,6 +50,7 @@ namespace DorteNia.Utilities
         private SaveReplayFieldData[][] ReplayField = null;
         private SaveReplayPieceMoveData[][] ReplayPieces = null;
 
+        private Random rand = new Random();
         private int errorMsgTime = 0;
         private string errorMsg = "";
 
@@ -236,9 +237,7 @@ namespace DorteNia.Utilities
                     FieldLast[pl]++;
                 }
 
-                // When FieldLast reaches the end of the array, the final snapshot is never
-                // applied.
-                if (FieldLast[pl] > 0 && FieldLast[pl] < ReplayField[pl].Length && FieldLast[pl] > FieldStart[pl])
+                if (FieldLast[pl] > 0 && FieldLast[pl] <= ReplayField[pl].Length && FieldLast[pl] > FieldStart[pl])
                 {
                     System.Diagnostics.Trace.WriteLine("FieldLast: " + FieldLast[pl]);
 
@@ -250,7 +249,7 @@ namespace DorteNia.Utilities
                             // % 8) give the element, and a value greater than 8 marks the cell
                             // empty, so a stored 9 is an empty cell with element 1.
                             Fields[pl][i][j].Element = (Element.Elements)((ReplayField[pl][FieldLast[pl] - 1].Field[i * NUM_COLS + j]) % 8);
-                            Fields[pl][i][j].SetNewTexture(Fields[pl][i][j].Element.ToString(), new Random().Next(game.textureManager.elementTextureContent[Fields[pl][i][j].Element.ToString()].Length));
+                            Fields[pl][i][j].SetNewTexture(Fields[pl][i][j].Element.ToString(), rand.Next(game.textureManager.elementTextureContent[Fields[pl][i][j].Element.ToString()].Length));
                             Fields[pl][i][j].IsEmpty = ReplayField[pl][FieldLast[pl] - 1].Field[i * NUM_COLS + j] > 8;
                             Fields[pl][i][j].UpperLeft = new Point(i * (int)(32 * game.globalScale), j * (int)(32 * game.globalScale));
                         }
@@ -283,7 +282,7 @@ namespace DorteNia.Utilities
                         move -= 6;
                         if (move < 6)
                         {
-                            Element.Elements queueele = (Element.Elements)(move - 6);
+                            Element.Elements queueele = (Element.Elements)move;
                             UpdateQueuePiece(pl, curJob, new Element.Elements[] { queueele, queueele, queueele, queueele }, curShape);
 
                             // The recorded Visible flag decides whether this queue slot is drawn.
@@ -521,19 +520,20 @@ namespace DorteNia.Utilities
             progressBar.CreateLine(new Vector2(10, 0), new Vector2(10, game.OffsetX_QueueWidth * (PieceLast[0] * 0.6f / ReplayPieces[0].Length)));
             progressBar.Position = new Vector2(left, top - graphics.Viewport.TitleSafeArea.Top);
             rect.Position = new Vector2(left, top - graphics.Viewport.TitleSafeArea.Top);
-            // A new SpriteBatch is created on every frame that draws the game data.
+            // A new SpriteBatch is created on every frame that draws the game data, and released.
             SpriteBatch sbatch = new SpriteBatch(graphics);
             sbatch.Begin();
             progressBar.RenderLinePrimitive(sbatch);
             rect.RenderSquarePrimitive(sbatch);
             sbatch.End();
+            sbatch.Dispose();
         }
 
         private void DisposeReal()
         {
             if (gameFont != null) gameFont.Dispose();
 
-            for (int ga = 0; ga < 1; ga++)
+            for (int ga = 0; ga < 2; ga++)
             {
                 for (int i = 0; i < NUM_ROWS; i++)
                 {

@@ -102,6 +102,7 @@ namespace DorteNia.Utilities
 
 		public void Dispose()
 		{
+			if (batch != null) batch.Dispose();
 		}
 	}
 }

@@ -85,6 +85,7 @@ namespace DorteNia.Utilities
 
         public void Dispose()
         {
+            if (batch != null) batch.Dispose();
         }
     }
 }

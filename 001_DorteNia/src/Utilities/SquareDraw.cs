@@ -182,10 +182,10 @@ namespace DorteNia.Utilities
         private void DisposeReal()
         {
             DrawList.Clear();
-            // These textures come from the shared textureManager, so disposing them here affects
-            // other users of the same entries.
-            glow.Dispose();
-            white.Dispose();
+            // These textures come from the shared textureManager and stay loaded for its other
+            // users; only the reference is dropped.
+            glow = null;
+            white = null;
             batch.Dispose();
         }
     }

@@ -59,6 +59,7 @@ namespace DorteNia.Utilities
                     // Clears the whole 18 by 10 field first so each run starts from the same board
                     // regardless of earlier play.
                     GameController.Fields[0][x][y].IsEmpty = true;
+                    GameController.Fields[0][x][y].Element = Element.Elements.None;
                 }
 
             // set test data

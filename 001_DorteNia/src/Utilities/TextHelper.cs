@@ -75,10 +75,9 @@ namespace DorteNia.Utilities
         //right align
         public int JustifyWidth(string text)
         {
-            // Always measured with ModeNineFont at scale 1, whatever this helper's font or scale;
-            // e.g. text 60 px wide gives an offset of 40, and text wider than 100 gives a negative
-            // one.
-            return (100 - ((int)game.ModeNineFont.MeasureString(text).X));
+            // Measured with this helper's font at scale 1, whatever the scale drawn; e.g. text
+            // 60 px wide gives an offset of 40, and text wider than 100 gives a negative one.
+            return (100 - ((int)font.MeasureString(text).X));
         }
     }
 }

@@ -146,9 +146,9 @@ namespace DorteNia.Utilities
             if (textureContent.Count > 0)
             {
                 content.Unload();
-                // Only textureContent is cleared; fontContent and elementTextureContent still hold
-                // their entries after the unload.
                 textureContent.Clear();
+                fontContent.Clear();
+                elementTextureContent.Clear();
             }
         }
     }

@@ -69,9 +69,9 @@ namespace DorteNia.GameObjects
                     {
                         // The per-update chance is 1 in (120 - 3*Level) when Options[0] is 1.
                         // Otherwise it is 1 in (160 - 8*Level) below level 10 and (160 - 6*Level)
-                        // from then on, minus 3*Handicap in each case. For example, level 5 with
-                        // no handicap gives 1 in 120.
-                        if (r.Next(-3 * ((game.Handicap)) + ((game.Options[0] == 1) ? 120 - (GameController.data.Level * 3) : 160 - GameController.data.Level * ((GameController.data.Level < 10) ? 8 : 6))) == 0)
+                        // from then on, minus 3*Handicap in each case, and never below 1 in 1 at
+                        // high levels. For example, level 5 with no handicap gives 1 in 120.
+                        if (r.Next(Math.Max(1, -3 * ((game.Handicap)) + ((game.Options[0] == 1) ? 120 - (GameController.data.Level * 3) : 160 - GameController.data.Level * ((GameController.data.Level < 10) ? 8 : 6)))) == 0)
                         {
                             GameController.AddDeathToQueue(0, Element.Elements.Death);
                             GameController.ElementLock(0, 1);

@@ -50,7 +50,9 @@ namespace DorteNia.GameObjects
 
         public void Initialize()
         {
-            size = new Vector2(32, 32);
+            // 32x32 unless a caller such as Piece set its own scaled Size before Initialize runs.
+            if (size == Vector2.Zero)
+                size = new Vector2(32, 32);
             square = new SimpleSprite(game);
         }
 
@@ -66,7 +68,7 @@ namespace DorteNia.GameObjects
             // the column is the pic index, the row is the element's enum value. Index 2 of element
             // value 3 starts at (67, 100).
             square.SourceRectangle = new Rectangle(1 + picIndex * 33, 1 + (int)element * 33, 32, 32);
-            square.Size = new Vector2(32f, 32f);
+            square.Size = size;
 
             // Update is empty, so this call has no effect today.
             Update(0);

@@ -84,6 +84,7 @@ namespace EleMental_Orbs.Utilities
 
         public void Dispose()
         {
+            if (batch != null) batch.Dispose();
         }
         #endregion
     }

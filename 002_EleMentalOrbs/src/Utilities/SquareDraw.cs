@@ -144,8 +144,9 @@ namespace EleMental_Orbs.Utilities
         private void DisposeReal()
         {
             DrawList.Clear();
-            glow.Dispose();
-            white.Dispose();
+            // glow and white belong to the shared texture table, so only the references go.
+            glow = null;
+            white = null;
             batch.Dispose();
         }
 

@@ -1449,24 +1449,25 @@ namespace DorteNia.GameObjects.States
             }
             try
             {
+                // In single player, player 2's sprites are never created.
                 for (int i = 0; i < 4; i++)
                 {
                     borderqueues1[i].Dispose();
-                    if (!game.FALSE) borderqueues2[i].Dispose();
+                    if (!game.FALSE) borderqueues2[i]?.Dispose();
                 }
 
                 for (int i = 0; i < 12; i++)
                 {
-                    elementBuy[i].Dispose();
-                    elementRedout[i].Dispose();
-                    borderelements[i].Dispose();
+                    elementBuy[i]?.Dispose();
+                    elementRedout[i]?.Dispose();
+                    borderelements[i]?.Dispose();
                 }
                 for (int i = 0; i < 2; i++)
                 {
-                    goldBag[i].Dispose();
-                    deathIcon[i].Dispose();
+                    goldBag[i]?.Dispose();
+                    deathIcon[i]?.Dispose();
                 }
-                borderfield2.Dispose();
+                borderfield2?.Dispose();
             }
             catch
             {
@@ -2443,7 +2444,7 @@ namespace DorteNia.GameObjects.States
             int goldFound = CheckForNewArea(nnnnnn, columns);
             if (goldFound > 0)//more squares to clear
             {
-                this.data.StartOfPieceFall[nnnnnn].AddSeconds(2);
+                this.data.StartOfPieceFall[nnnnnn] = this.data.StartOfPieceFall[nnnnnn].AddSeconds(2);
                 UpdateScores(nnnnnn, goldFound);
             }
             else
@@ -2476,8 +2477,8 @@ namespace DorteNia.GameObjects.States
                         List<Microsoft.Xna.Framework.Point> tempAreaList = new List<Microsoft.Xna.Framework.Point>();
                         List<Microsoft.Xna.Framework.Point> tempElementList = new List<Microsoft.Xna.Framework.Point>();
                         Microsoft.Xna.Framework.Point temp = new Microsoft.Xna.Framework.Point(i, c);
-                        // When a cell was already examined, ct keeps the previous group's size, so
-                        // that group is recorded again for this cell.
+                        // A cell already examined counts as no group.
+                        ct = 0;
                         if (!examinedListPoints.Contains(temp))
                         {
                             Element.Elements eCheck = this.Fields[nnnnnn][i][c].Element;
@@ -2771,20 +2772,17 @@ namespace DorteNia.GameObjects.States
             p[nnnnnn].ChangedColumn = true;
 
             #region Releasing Sound Effects
-            // At most one finished cue is released per new piece.
+            // Every finished cue is released per new piece.
             if (EffectsCues.Count > 0)
             {
-                Microsoft.Xna.Framework.Audio.Cue myCue = null;
-                foreach (Microsoft.Xna.Framework.Audio.Cue pA in EffectsCues)
+                foreach (Microsoft.Xna.Framework.Audio.Cue pA in EffectsCues.ToArray())
                 {
                     if (!pA.IsPlaying)
                     {
-                        myCue = pA;
+                        EffectsCues.Remove(pA);
+                        pA.Dispose();
                     }
                 }
-
-                if (myCue != null)
-                    EffectsCues.Remove(myCue);
             }
             #endregion
 
@@ -2837,7 +2835,7 @@ namespace DorteNia.GameObjects.States
             }
             holdingLock[nnnnnn] = false;
             data.StartOfPieceFall[nnnnnn] = DateTime.Now;
-            if (eAnimations.InProgress(nnnnnn)) this.data.StartOfPieceFall[nnnnnn].AddSeconds(2);
+            if (eAnimations.InProgress(nnnnnn)) this.data.StartOfPieceFall[nnnnnn] = this.data.StartOfPieceFall[nnnnnn].AddSeconds(2);
             chaining[nnnnnn] = 0;
         }
         public bool IsSquareEmpty(int nnnnnn, int r, int c)

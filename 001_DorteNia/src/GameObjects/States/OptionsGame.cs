@@ -104,11 +104,11 @@ namespace DorteNia.GameObjects.States
                     }
                     else if (currentOption == Menu.TitleOptions.Single)
                     {
-                        for (int i = 0; i < 3; i++)
+                        for (int i = 0; i < 4; i++)
                         {
                             BasicPrimitives prim = new BasicPrimitives(graphics, 1.0f);
                             prim.CreateCircle((float)clearTime / 40f, 64);
-                            prim.Position = new Vector2(graphics.Viewport.TitleSafeArea.Left + game.OffsetX_QueueP + (0.5f + bottomPiece.cLocs[0] + (i == 2 ? bottomPiece.cLocs[i + 1] : (i == 1 ? bottomPiece.cLocs[i] : 0))) * 32.0f,
+                            prim.Position = new Vector2(graphics.Viewport.TitleSafeArea.Left + game.OffsetX_QueueP + (0.5f + bottomPiece.cLocs[0] + (i > 0 ? bottomPiece.cLocs[i] : 0)) * 32.0f,
                                graphics.Viewport.TitleSafeArea.Top + (0.5f + bottomPiece.rLocs[0] + (i > 0 ? bottomPiece.rLocs[i] : 0)) * 32.0f);
                             prim.Colour = Color.Lerp(Color.Lerp(Color.Red, Color.BlanchedAlmond, (float)clearTime / 2500f + 0.1f), Color.TransparentBlack, (float)(clearTime / 2000f));
                             primatives.Add(prim);
@@ -340,7 +340,7 @@ namespace DorteNia.GameObjects.States
 
         public void Dispose()
         {
-
+            if (batch != null) batch.Dispose();
         }
         
         /// <summary>

@@ -277,11 +277,11 @@ namespace DorteNia.GameObjects.States
                 }
             }
 
-            // A burst starts only on the first red update after a reset; all other updates advance
-            // the existing burst.
+            // A burst starts only on the first red update after a reset; that update and all
+            // others advance the burst.
             if ((this.aniElapsedTime == 0.0 && this.red))
                StartFireworks();
-            else UpdateFireworks(gametime.ElapsedGameTime.TotalMilliseconds);
+            UpdateFireworks(gametime.ElapsedGameTime.TotalMilliseconds);
 
             this.pos = this.rand.Next(100);
 
@@ -370,9 +370,9 @@ namespace DorteNia.GameObjects.States
             game.spriteBatch.Draw(splash, new Vector2(455, 0), Color.White);
             game.spriteBatch.End();
 
-            // The shine effect pass is begun before the sprite batch flushes at End, so the shine
-            // image is drawn through the effect.
-            game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            // An immediate batch sets its own state at Begin, so the shine effect pass begun after
+            // it is in force when the shine image is drawn.
+            game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
             this.shine.Begin();
             this.shine.CurrentTechnique.Passes[0].Begin();
            

@@ -1932,18 +1932,19 @@ namespace DorteNia.GameObjects.States
             // Separate from the try block above, so one failed Dispose does not stop the others.
             try
             {
-                // Disposes all 12 buy slots; in single player, slots 6-11 are never created.
+                // Disposes all 12 buy slots; in single player, slots 6-11 and player 2's sprites
+                // are never created.
                 for (int i = 0; i < 12; i++)
                 {
-                    this.elementBuy[i].Dispose();
-                    this.elementRedout[i].Dispose();
+                    this.elementBuy[i]?.Dispose();
+                    this.elementRedout[i]?.Dispose();
                     
                 }
                 for (int i = 0; i < 2; i++)
                 {
-                    this.goldBag[i].Dispose();
-                    this.deathIndicator[i].Dispose();
-                    this.greedIndicator[i].Dispose();
+                    this.goldBag[i]?.Dispose();
+                    this.deathIndicator[i]?.Dispose();
+                    this.greedIndicator[i]?.Dispose();
                 }
             }
             catch
@@ -3449,18 +3450,14 @@ namespace DorteNia.GameObjects.States
 
             if (this.EffectsCues.Count > 0)
             {
-                Cue ditchCue = null;
-                // Only one finished cue is dropped per spawn.
-                foreach (Cue c in this.EffectsCues)
+                // Every finished cue is dropped and released at each spawn.
+                foreach (Cue c in this.EffectsCues.ToArray())
                 {
                     if (!c.IsPlaying)
                     {
-                        ditchCue = c;
+                        this.EffectsCues.Remove(c);
+                        c.Dispose();
                     }
-                }
-                if (ditchCue != null)
-                {
-                    this.EffectsCues.Remove(ditchCue);
                 }
             }
             if (this.p[player].ElementEnums[0] == Element.Elements.Death)
