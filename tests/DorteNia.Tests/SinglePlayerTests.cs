@@ -101,13 +101,15 @@ namespace DorteNia.Tests
         {
             using (TestGame game = new TestGame())
             {
+                // A player who has played before, so no tutorial message stops the play.
                 game.PastSplash();
+                game.FirstTime = false;
                 game.Press(Buttons.DPadDown);
                 game.Press(Buttons.A);
-                game.Press(Buttons.X);
                 game.Press(Buttons.Start);
                 game.Press(Buttons.A);
                 Play(game, 100);
+                Assert.False(game.tutorialMode);
                 Assert.Equal(Stage.Running, game.Play.stage);
                 Assert.Equal(0, game.singlePlayerMode);
 

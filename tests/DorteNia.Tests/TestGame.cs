@@ -99,6 +99,10 @@ namespace DorteNia.Tests
         protected override void Dispose(bool disposing)
         {
             for (int i = 0; i < 4; i++) DorteNia.Utilities.GamePad.SetTestState((PlayerIndex)i, null);
+            // The sounds are released while this game's sound system still runs; left to the finalizer,
+            // they would free buffers of the same numbers in the next game.
+            foreach (IDisposable audio in new IDisposable[] { MenuESBank, ESBank, MSBank, MenuEWBank, EWBank, MWBank, AEngine })
+                audio.Dispose();
             base.Dispose(disposing);
         }
     }
