@@ -36,7 +36,7 @@ namespace DorteNia.GameObjects
         /// Guards the index so a single-player game, which allocates only one board, answers false
         /// for player two instead of throwing.
         /// </summary>
-        public bool InProgress(int nnnnnn) { return dCurrentAnimations.Length > nnnnnn && dCurrentAnimations[nnnnnn].Count > 0; }
+        public bool InProgress(int player) { return dCurrentAnimations.Length > player && dCurrentAnimations[player].Count > 0; }
 
         public ElementalAnimations(Game1 g, DorteNia.GameObjects.States.Gameplay gp)
         {
@@ -105,7 +105,7 @@ namespace DorteNia.GameObjects
 
         bool bombThreadStarted = false, bombThreadDone;
         int[] bombIndex;
-        int nnnnnnBomb = -1;
+        int playerBomb = -1;
 
         #endregion
 
@@ -120,23 +120,23 @@ namespace DorteNia.GameObjects
 
             onePixelTex = game.Content.Load<Texture2D>(game.Content.RootDirectory + "\\Textures\\Animation\\explosionfrag");
             lQuakeMovement = new List<Square>[game.singlePlayer ? 1 : 2];
-            for (int nnnnnn = 0; nnnnnn < (game.singlePlayer ? 1 : 2) ; nnnnnn++)
+            for (int player = 0; player < (game.singlePlayer ? 1 : 2) ; player++)
             {
-                dCurrentAnimations[nnnnnn] = new Dictionary<int, Element.Elements>();
-                dAniSprites[nnnnnn] = new Dictionary<string, SimpleSprite>();
-                dWaterHit[nnnnnn] = new Dictionary<int, double>();
-                dAcidHit[nnnnnn] = new Dictionary<int, bool>();
-                lBombFragment2[nnnnnn] = new Point[2][];
-                for (int i = 0; i < 2; i++) { lBombFragment2[nnnnnn][i] = new Point[24]; }
+                dCurrentAnimations[player] = new Dictionary<int, Element.Elements>();
+                dAniSprites[player] = new Dictionary<string, SimpleSprite>();
+                dWaterHit[player] = new Dictionary<int, double>();
+                dAcidHit[player] = new Dictionary<int, bool>();
+                lBombFragment2[player] = new Point[2][];
+                for (int i = 0; i < 2; i++) { lBombFragment2[player][i] = new Point[24]; }
                 // Builds 24 spokes evenly spaced 15 degrees apart, alternating radius 100 on even
                 // indices and 90 on odd ones, giving a jagged star. Slot 0 of each board holds the
                 // current animated offsets and slot 1 holds these fixed directions.
                 for (int i = 0; i < 24; i++)
                 {
-                    if (i % 2 == 1) { lBombFragment2[nnnnnn][1][i] = new Point((int)(90 * Math.Cos(2 * Math.PI / 24 * i)), (int)(90 * Math.Sin(2 * Math.PI / 24 * i))); }
-                    else { lBombFragment2[nnnnnn][1][i] = new Point((int)(100 * Math.Cos(2 * Math.PI / 24 * i)), (int)(100 * Math.Sin(2 * Math.PI / 24 * i))); }
+                    if (i % 2 == 1) { lBombFragment2[player][1][i] = new Point((int)(90 * Math.Cos(2 * Math.PI / 24 * i)), (int)(90 * Math.Sin(2 * Math.PI / 24 * i))); }
+                    else { lBombFragment2[player][1][i] = new Point((int)(100 * Math.Cos(2 * Math.PI / 24 * i)), (int)(100 * Math.Sin(2 * Math.PI / 24 * i))); }
                 }
-                lQuakeMovement[nnnnnn] = new List<Square>();
+                lQuakeMovement[player] = new List<Square>();
             }
             aniElapsedTime = new double[2];
             lastUpdate = new double[2];
@@ -154,27 +154,27 @@ namespace DorteNia.GameObjects
         }
         public void Update(double ElapsedMilliseconds)
         {
-            int nnnnnn = 0;
+            int player = 0;
             // A negative elapsed time selects player two's board; the magnitude is the real
             // elapsed time, so one method serves both players.
-            if (ElapsedMilliseconds < 0) { nnnnnn = 1; ElapsedMilliseconds *= -1; }
-            aniElapsedTime[nnnnnn] += ElapsedMilliseconds;
-            lastUpdate[nnnnnn] += ElapsedMilliseconds;
+            if (ElapsedMilliseconds < 0) { player = 1; ElapsedMilliseconds *= -1; }
+            aniElapsedTime[player] += ElapsedMilliseconds;
+            lastUpdate[player] += ElapsedMilliseconds;
             // Every animation runs for a fixed two seconds of accumulated time; after that the
             // else branch restores the board and reports completion.
-            if (aniElapsedTime[nnnnnn] < 2000)
+            if (aniElapsedTime[player] < 2000)
             {
                 // Steps are throttled to about one every 20 ms of accumulated time. StartAnimating
                 // sets lastUpdate to infinity so the first call after a start always steps.
-                if (lastUpdate[nnnnnn] < 20) { return; }
+                if (lastUpdate[player] < 20) { return; }
 
-                foreach (KeyValuePair<int, Element.Elements> kvp in dCurrentAnimations[nnnnnn])
+                foreach (KeyValuePair<int, Element.Elements> kvp in dCurrentAnimations[player])
                 {
                     Element.Elements e = kvp.Value;
                     switch (e)
                     {
                         case Element.Elements.Fire:
-                            foreach (Point p in GameController.AreaLocs(nnnnnn, kvp.Key))
+                            foreach (Point p in GameController.AreaLocs(player, kvp.Key))
                             {
                                 for (int i = 0; i < 5; i++)
                                 {
@@ -183,13 +183,13 @@ namespace DorteNia.GameObjects
                                     // col 3 with 8 columns and layer 1 gives "fireburn191".
                                     // Without a separator, different cells can produce the same
                                     // key.
-                                    if (dAniSprites[nnnnnn].ContainsKey("fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + i.ToString()))
+                                    if (dAniSprites[player].ContainsKey("fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + i.ToString()))
                                     {
-                                        int biggestRow = GameController.FindFireTargetRow(nnnnnn, p.X, p.Y);
-                                        if (GameController.NearbyLocs(nnnnnn, kvp.Key).Contains(new Point(biggestRow, p.Y)))
+                                        int biggestRow = GameController.FindFireTargetRow(player, p.X, p.Y);
+                                        if (GameController.NearbyLocs(player, kvp.Key).Contains(new Point(biggestRow, p.Y)))
                                         {
-                                            dAniSprites[nnnnnn]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + i.ToString()].PosX = rand.Next(-119, -10);
-                                            dAniSprites[nnnnnn]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + i.ToString()].Scale = 1;
+                                            dAniSprites[player]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + i.ToString()].PosX = rand.Next(-119, -10);
+                                            dAniSprites[player]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + i.ToString()].Scale = 1;
                                         }
                                     }
                                 }
@@ -197,56 +197,56 @@ namespace DorteNia.GameObjects
                             break;
                         case Element.Elements.Water:
                             Trace.WriteLine("+++WaterUpdate");
-                            foreach (Point p in GameController.AreaLocs(nnnnnn, kvp.Key))
+                            foreach (Point p in GameController.AreaLocs(player, kvp.Key))
                             {
-                                if (dAniSprites[nnnnnn].ContainsKey("watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()))
+                                if (dAniSprites[player].ContainsKey("watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()))
                                 {
                                     // A nonzero hit time means the column has already landed; only
                                     // the splash shader timer advances after that.
-                                    if (dWaterHit[nnnnnn][(p.X * GameController.NumCols) + p.Y] > 0)
+                                    if (dWaterHit[player][(p.X * GameController.NumCols) + p.Y] > 0)
                                     {
-                                        splash.Parameters["fTimer"].SetValue(((float)aniElapsedTime[nnnnnn]));
+                                        splash.Parameters["fTimer"].SetValue(((float)aniElapsedTime[player]));
                                     }
                                     else
                                     {
                                         // The column falls 32 pixels per tick until it passes -32
                                         // times the row, then snaps there and records the hit
                                         // time. For row 3 the target is -96.
-                                        if (dAniSprites[nnnnnn]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY < -32 * p.X)
+                                        if (dAniSprites[player]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY < -32 * p.X)
                                         {
-                                            dAniSprites[nnnnnn]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY += 32;
+                                            dAniSprites[player]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY += 32;
                                         }
-                                        if (dAniSprites[nnnnnn]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY > -32 * p.X)
+                                        if (dAniSprites[player]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY > -32 * p.X)
                                         {
-                                            dAniSprites[nnnnnn]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY = -32 * p.X;
-                                            dWaterHit[nnnnnn][(p.X * GameController.NumCols) + p.Y] = aniElapsedTime[nnnnnn];
+                                            dAniSprites[player]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY = -32 * p.X;
+                                            dWaterHit[player][(p.X * GameController.NumCols) + p.Y] = aniElapsedTime[player];
                                         }
                                     }
                                 }
                             }
                             break;
                         case Element.Elements.Acid:
-                            foreach (Point p in GameController.AreaLocs(nnnnnn, kvp.Key))
+                            foreach (Point p in GameController.AreaLocs(player, kvp.Key))
                             {
-                                int targetRow = GameController.FindAcidTargetRow(nnnnnn, p.X, p.Y);
-                                if (dAniSprites[nnnnnn].ContainsKey("aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()))
+                                int targetRow = GameController.FindAcidTargetRow(player, p.X, p.Y);
+                                if (dAniSprites[player].ContainsKey("aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()))
                                 {
                                     // The drop falls under its own velocity until it reaches 10
                                     // pixels into the target row, then switches to the hit texture
                                     // exactly once, as tracked by dAcidHit.
-                                    if (dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY < (targetRow * 32) + 10) { dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].Update(ElapsedMilliseconds); }
+                                    if (dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY < (targetRow * 32) + 10) { dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].Update(ElapsedMilliseconds); }
                                     else
                                     {
-                                        if (!dAcidHit[nnnnnn][(p.X * GameController.NumCols) + p.Y])
+                                        if (!dAcidHit[player][(p.X * GameController.NumCols) + p.Y])
                                         {
-                                            dAcidHit[nnnnnn][(p.X * GameController.NumCols) + p.Y] = true;
-                                            dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].SourceTexture = game.textureManager.textureContent["acidhit0"];
-                                            dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].Initialize();
-                                            dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].VelocityY = 0;
-                                            dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY = targetRow * 32;
-                                            dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosX = p.Y * 32;
-                                            dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].Size = new Vector2(32, 32);
-                                            dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].Update(0);
+                                            dAcidHit[player][(p.X * GameController.NumCols) + p.Y] = true;
+                                            dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].SourceTexture = game.textureManager.textureContent["acidhit0"];
+                                            dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].Initialize();
+                                            dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].VelocityY = 0;
+                                            dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY = targetRow * 32;
+                                            dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosX = p.Y * 32;
+                                            dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].Size = new Vector2(32, 32);
+                                            dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].Update(0);
 
                                             // The target row can be NumRows when nothing lies
                                             // below; in that case no board square is converted to
@@ -254,10 +254,10 @@ namespace DorteNia.GameObjects
                                             if (targetRow < GameController.NumRows)
                                             {
                                                 PlayQuickCue(5);
-                                                GameController.Fields[nnnnnn][targetRow][p.Y].PicIndex = rand.Next(4);
-                                                GameController.Fields[nnnnnn][targetRow][p.Y].SetNewTexture(Element.Elements.Acid, GameController.Fields[nnnnnn][targetRow][p.Y].PicIndex);
-                                                GameController.Fields[nnnnnn][targetRow][p.Y].Element = Element.Elements.Acid;
-                                                GameController.Fields[nnnnnn][targetRow][p.Y].Initialize();
+                                                GameController.Fields[player][targetRow][p.Y].PicIndex = rand.Next(4);
+                                                GameController.Fields[player][targetRow][p.Y].SetNewTexture(Element.Elements.Acid, GameController.Fields[player][targetRow][p.Y].PicIndex);
+                                                GameController.Fields[player][targetRow][p.Y].Element = Element.Elements.Acid;
+                                                GameController.Fields[player][targetRow][p.Y].Initialize();
                                             }
                                         }
                                     }
@@ -268,49 +268,49 @@ namespace DorteNia.GameObjects
                             // The bomb has three phases keyed on elapsed time: a 0 to 500 ms
                             // whitening build-up, one frame that hides the blocks and starts the
                             // blast, then fragments flying outward until the 2000 ms end.
-                            if (aniElapsedTime[nnnnnn] < 500) 
+                            if (aniElapsedTime[player] < 500) 
                             { 
                                 // Whitening happens only on update ticks whose truncated elapsed
                                 // time is an exact multiple of 50 ms, so how many steps land
                                 // depends on frame timing.
-                                if((int)aniElapsedTime[nnnnnn] % 50 == 0)
+                                if((int)aniElapsedTime[player] % 50 == 0)
                                 {
-                                    foreach (Point p in GameController.AreaLocs(nnnnnn, kvp.Key))
+                                    foreach (Point p in GameController.AreaLocs(player, kvp.Key))
                                     {
-                                        GameController.Fields[nnnnnn][p.X][p.Y].WhiteSaturation += .09F;
+                                        GameController.Fields[player][p.X][p.Y].WhiteSaturation += .09F;
                                     }
-                                    foreach (Point p in GameController.NearbyLocs(nnnnnn, kvp.Key))
+                                    foreach (Point p in GameController.NearbyLocs(player, kvp.Key))
                                     {
-                                        GameController.Fields[nnnnnn][p.X][p.Y].WhiteSaturation += .09F;
+                                        GameController.Fields[player][p.X][p.Y].WhiteSaturation += .09F;
                                     }
                                 }
                             }
-                            else if (!bombTransparentCenter[nnnnnn])
+                            else if (!bombTransparentCenter[player])
                             {
-                                CreateBombFrags(nnnnnn);
-                                XBCInput.SetMotors(XBCInput.PlayerIndexNum(nnnnnn), 7.0f, 5.0f);
-                                bombTransparentCenter[nnnnnn] = true;
-                                foreach (Point p in GameController.AreaLocs(nnnnnn, kvp.Key))
+                                CreateBombFrags(player);
+                                XBCInput.SetMotors(XBCInput.PlayerIndexNum(player), 7.0f, 5.0f);
+                                bombTransparentCenter[player] = true;
+                                foreach (Point p in GameController.AreaLocs(player, kvp.Key))
                                 {
-                                     GameController.Fields[nnnnnn][p.X][p.Y].IsVisible = false;
+                                     GameController.Fields[player][p.X][p.Y].IsVisible = false;
                                 }
-                                foreach (Point p in GameController.NearbyLocs(nnnnnn, kvp.Key))
+                                foreach (Point p in GameController.NearbyLocs(player, kvp.Key))
                                 {
-                                    GameController.Fields[nnnnnn][p.X][p.Y].IsVisible = false;
+                                    GameController.Fields[player][p.X][p.Y].IsVisible = false;
                                 }
 
                                 PlayQuickCue(2);
                             }
                             else
                             {
-                                for (int i = 0; i < lBombFragment2[nnnnnn][0].Length; i++)
+                                for (int i = 0; i < lBombFragment2[player][0].Length; i++)
                                 {
                                     // Fragment offset grows linearly from the blast moment: the
                                     // base radius times the milliseconds since 500, divided by
                                     // 1000. For example, a 100-pixel spoke at 1000 ms sits 50
                                     // pixels out. Integer division truncates toward zero.
-                                    lBombFragment2[nnnnnn][0][i].X = (lBombFragment2[nnnnnn][1][i].X * (int)(aniElapsedTime[nnnnnn] - 500)) / 1000;
-                                    lBombFragment2[nnnnnn][0][i].Y = (lBombFragment2[nnnnnn][1][i].Y * (int)(aniElapsedTime[nnnnnn] - 500)) / 1000;
+                                    lBombFragment2[player][0][i].X = (lBombFragment2[player][1][i].X * (int)(aniElapsedTime[player] - 500)) / 1000;
+                                    lBombFragment2[player][0][i].Y = (lBombFragment2[player][1][i].Y * (int)(aniElapsedTime[player] - 500)) / 1000;
                                 }
                             }
                             break;
@@ -318,15 +318,15 @@ namespace DorteNia.GameObjects
                             // Each throttled tick flips the shake direction, so the board
                             // alternates between +3,-2 and -3,+2 pixel offsets and stays near its
                             // rest position.
-                            if (lastUpdate[nnnnnn] > 20) 
+                            if (lastUpdate[player] > 20) 
                             {
-                                xMovement[nnnnnn] = -1*xMovement[nnnnnn];
-                                yMovement[nnnnnn] = -1*yMovement[nnnnnn];
-                                foreach (Square[] bigSurprise in GameController.Fields[nnnnnn])
+                                xMovement[player] = -1*xMovement[player];
+                                yMovement[player] = -1*yMovement[player];
+                                foreach (Square[] bigSurprise in GameController.Fields[player])
                                 {
                                     foreach (Square row in bigSurprise)
                                     {
-                                        row.UpperLeft = new Point(row.UpperLeft.X + xMovement[nnnnnn], row.UpperLeft.Y + yMovement[nnnnnn]);
+                                        row.UpperLeft = new Point(row.UpperLeft.X + xMovement[player], row.UpperLeft.Y + yMovement[player]);
                                         
                                     }
                                 }
@@ -334,13 +334,13 @@ namespace DorteNia.GameObjects
                             // Every 100 ms the quake compresses one more row, moving downward from
                             // the highest occupied row found at start, with a random rumble and a
                             // sound.
-                            if (lastUpdate[nnnnnn] > 100)
+                            if (lastUpdate[player] > 100)
                             {
-                                currentQuakeFrame[nnnnnn]++;
-                                GameController.CompressColsBelowRow(nnnnnn, rCurrentQuake[nnnnnn]);
-                                rCurrentQuake[nnnnnn]++;
-                                lastUpdate[nnnnnn] = 0;
-                                GameController.XBoxMotors(nnnnnn == 1 ? XBCInput.Player2 : XBCInput.Player1, rand.Next(10), rand.Next(10));
+                                currentQuakeFrame[player]++;
+                                GameController.CompressColsBelowRow(player, rCurrentQuake[player]);
+                                rCurrentQuake[player]++;
+                                lastUpdate[player] = 0;
+                                GameController.XBoxMotors(player == 1 ? XBCInput.Player2 : XBCInput.Player1, rand.Next(10), rand.Next(10));
                                 PlayQuickCue(4);
                             }
                             break;
@@ -351,19 +351,19 @@ namespace DorteNia.GameObjects
             {
                 // Bomb blocks hidden at the blast are made visible again and lose their whitening;
                 // a quake restores every shaken field position.
-                foreach (KeyValuePair<int, Element.Elements> kvp in dCurrentAnimations[nnnnnn])
+                foreach (KeyValuePair<int, Element.Elements> kvp in dCurrentAnimations[player])
                 {
                     if (kvp.Value == Element.Elements.Bomb)
                     {
-                        foreach (Point p in GameController.AreaLocs(nnnnnn, kvp.Key))
+                        foreach (Point p in GameController.AreaLocs(player, kvp.Key))
                         {
-                            GameController.Fields[nnnnnn][p.X][p.Y].IsVisible = true;
-                            GameController.Fields[nnnnnn][p.X][p.Y].WhiteSaturation = 0;
+                            GameController.Fields[player][p.X][p.Y].IsVisible = true;
+                            GameController.Fields[player][p.X][p.Y].WhiteSaturation = 0;
                         }
-                        foreach (Point p in GameController.NearbyLocs(nnnnnn, kvp.Key))
+                        foreach (Point p in GameController.NearbyLocs(player, kvp.Key))
                         {
-                            GameController.Fields[nnnnnn][p.X][p.Y].IsVisible = true;
-                            GameController.Fields[nnnnnn][p.X][p.Y].WhiteSaturation = 0;
+                            GameController.Fields[player][p.X][p.Y].IsVisible = true;
+                            GameController.Fields[player][p.X][p.Y].WhiteSaturation = 0;
                         }
                     }
                     if (kvp.Value == Element.Elements.Quake)
@@ -373,15 +373,15 @@ namespace DorteNia.GameObjects
                 }
                 // Rumble is always zeroed at the end, whatever element ran, so motors started by
                 // bomb or quake do not keep going.
-                GameController.XBoxMotors(nnnnnn == 1 ? XBCInput.Player2 : XBCInput.Player1, 0, 0);
+                GameController.XBoxMotors(player == 1 ? XBCInput.Player2 : XBCInput.Player1, 0, 0);
                 // The animations are cleared before the controller is informed, so InProgress
                 // already reports false when InformAnimationDone runs.
-                dCurrentAnimations[nnnnnn].Clear();
+                dCurrentAnimations[player].Clear();
 
-                GameController.InformAnimationDone(nnnnnn);
+                GameController.InformAnimationDone(player);
             }
         }
-        private void CreateExplosionVertices(int nnnnnn, float time)
+        private void CreateExplosionVertices(int player, float time)
         {
             int numParticles = 20;
             for (int i = 0; i < numParticles; i++)
@@ -398,13 +398,13 @@ namespace DorteNia.GameObjects
                 StartVelocity = StartVelocity / 4 * 3 + .25F;
             }
         }
-        public void CreateBombFragsThread(int nnnnnn, int i) { }
-        private void CreateBombFrags(int nnnnnn)
+        public void CreateBombFragsThread(int player, int i) { }
+        private void CreateBombFrags(int player)
         {
-            for (int i = 0; i < lBombFragment2[nnnnnn][0].Length; i++)
+            for (int i = 0; i < lBombFragment2[player][0].Length; i++)
             {
-                lBombFragment2[nnnnnn][0][i].X = 0;
-                lBombFragment2[nnnnnn][0][i].Y = 0;
+                lBombFragment2[player][0][i].X = 0;
+                lBombFragment2[player][0][i].Y = 0;
             }
         }
         Texture2D onePixelTex;
@@ -412,9 +412,9 @@ namespace DorteNia.GameObjects
         public void Draw()
         {
             Viewport saveMe = game.GraphicsDevice.Viewport;
-            foreach (int nnnnnn in XBCInput.PlayersList())
+            foreach (int playerNum in XBCInput.PlayersList())
             {
-                int i = XBCInput.PlayerNumber(nnnnnn);
+                int i = XBCInput.PlayerNumber(playerNum);
                 foreach (KeyValuePair<int, Element.Elements> kvp in dCurrentAnimations[i])
                 {
                     Element.Elements e = kvp.Value;
@@ -605,42 +605,42 @@ namespace DorteNia.GameObjects
         /// Resets the shared timer and collapses fragments to the center. FireworksDone is one flag
         /// shared by both boards.
         /// </summary>
-        public void StartFireworks(int nnnnnn)
+        public void StartFireworks(int player)
         {
-            aniElapsedTime[nnnnnn] = 0;
-            CreateBombFrags(nnnnnn);
+            aniElapsedTime[player] = 0;
+            CreateBombFrags(player);
             FireworksDone = false;
         }
 
-        public void UpdateFireworks(double ElapsedMilliseconds, int nnnnnn)
+        public void UpdateFireworks(double ElapsedMilliseconds, int player)
         {
-            aniElapsedTime[nnnnnn] += ElapsedMilliseconds;
+            aniElapsedTime[player] += ElapsedMilliseconds;
 
-            for (int i = 0; i < lBombFragment2[nnnnnn][0].Length; i++)
+            for (int i = 0; i < lBombFragment2[player][0].Length; i++)
             {
                 // Same linear spread as the bomb, but measured from zero: at 2000 ms a 100-pixel
                 // spoke is 200 pixels out, and the display then reports done.
-                lBombFragment2[nnnnnn][0][i].X = (lBombFragment2[nnnnnn][1][i].X * (int)aniElapsedTime[nnnnnn]) / 1000;
-                lBombFragment2[nnnnnn][0][i].Y = (lBombFragment2[nnnnnn][1][i].Y * (int)aniElapsedTime[nnnnnn]) / 1000;
+                lBombFragment2[player][0][i].X = (lBombFragment2[player][1][i].X * (int)aniElapsedTime[player]) / 1000;
+                lBombFragment2[player][0][i].Y = (lBombFragment2[player][1][i].Y * (int)aniElapsedTime[player]) / 1000;
             }
-            if (aniElapsedTime[nnnnnn] > 2000) { FireworksDone = true; }
+            if (aniElapsedTime[player] > 2000) { FireworksDone = true; }
         }
         
-        public void DrawFireworks(int nnnnnn)
+        public void DrawFireworks(int player)
         {
             Viewport sav = game.GraphicsDevice.Viewport;
             int fwStep = 1;
             // A new random color is chosen every draw call, so the bursts flicker between colors;
             // all of them fade to transparent over 1200 ms.
             Color color1 = new Color((byte)rand.Next(255), (byte)rand.Next(255), (byte)rand.Next(255), (byte)255);
-            Color color2 = Color.Lerp(color1, Color.TransparentBlack, (float)aniElapsedTime[nnnnnn] / 1200);
+            Color color2 = Color.Lerp(color1, Color.TransparentBlack, (float)aniElapsedTime[player] / 1200);
             Color color3 = color2;
             for (int col = 0; col < GameController.NumCols; col++)
             {
                 for (int row = 0; row < GameController.NumRows; row++)
                 {
                     Viewport v4 = new Viewport();
-                    v4.X = game.OffsetX_TitleSafeAreaLeft + (nnnnnn > 0 ? game.OffsetX_Player2 : 0) - 40;
+                    v4.X = game.OffsetX_TitleSafeAreaLeft + (player > 0 ? game.OffsetX_Player2 : 0) - 40;
                     v4.Y = game.OffsetX_TitleSafeAreaTop;
                     v4.Width = 32 * GameController.NumCols + 80;
                     v4.Height = 32 * GameController.NumRows + 40;
@@ -657,13 +657,13 @@ namespace DorteNia.GameObjects
                             for (float r = .1f; r < .4f; r += .1f)
                             {
                                 color3 = Color.Lerp(color2, Color.TransparentBlack, 3 * r);
-                                for (int i = 0; i < lBombFragment2[nnnnnn][0].Length; i++)
+                                for (int i = 0; i < lBombFragment2[player][0].Length; i++)
                                 {
                                     spriteBatch.Draw(
                                         onePixelTex,
                                         new Rectangle(
-                                            offsetX + rand.Next(15) - 7 + (int)MathHelper.Lerp(lBombFragment2[nnnnnn][0][i].X, lBombFragment2[nnnnnn][0][i].X + lBombFragment2[nnnnnn][1][i].X, r),
-                                            offsetY + rand.Next(15) - 7 + (int)MathHelper.Lerp(lBombFragment2[nnnnnn][0][i].Y, lBombFragment2[nnnnnn][0][i].Y + lBombFragment2[nnnnnn][1][i].Y, r),
+                                            offsetX + rand.Next(15) - 7 + (int)MathHelper.Lerp(lBombFragment2[player][0][i].X, lBombFragment2[player][0][i].X + lBombFragment2[player][1][i].X, r),
+                                            offsetY + rand.Next(15) - 7 + (int)MathHelper.Lerp(lBombFragment2[player][0][i].Y, lBombFragment2[player][0][i].Y + lBombFragment2[player][1][i].Y, r),
                                         16, 16),
                                         color3);
                                 }
@@ -678,18 +678,18 @@ namespace DorteNia.GameObjects
         }
         public void Dispose()
         {
-            for (int nnnnnn = 0; nnnnnn < dAniSprites.Length; nnnnnn++)
+            for (int player = 0; player < dAniSprites.Length; player++)
             {
-                foreach (KeyValuePair<string, SimpleSprite> kvp in dAniSprites[nnnnnn])
+                foreach (KeyValuePair<string, SimpleSprite> kvp in dAniSprites[player])
                 {
                     kvp.Value.Dispose();
                 }
-                dAniSprites[nnnnnn].Clear();
+                dAniSprites[player].Clear();
             }
             dAniSprites = null;
         }
 
-        internal void LoadResources(int nnnnnn, Element.Elements elements, int index)
+        internal void LoadResources(int player, Element.Elements elements, int index)
         {
         }
 
@@ -697,38 +697,38 @@ namespace DorteNia.GameObjects
         /// Empties every per-board collection for the given board. Sprites are dropped without
         /// Dispose here, unlike in Dispose.
         /// </summary>
-        internal void CollectResources(int nnnnnn)
+        internal void CollectResources(int player)
         {
-            if (dCurrentAnimations[nnnnnn].Count > 0) { dCurrentAnimations[nnnnnn].Clear(); }
-            if (dAniSprites[nnnnnn].Count > 0) { dAniSprites[nnnnnn].Clear(); }
-            if (lQuakeMovement[nnnnnn].Count > 0) { lQuakeMovement[nnnnnn].Clear(); }
-            if (dWaterHit[nnnnnn].Count > 0) { dWaterHit[nnnnnn].Clear(); }
-            if (dAcidHit[nnnnnn].Count > 0) { dAcidHit[nnnnnn].Clear(); }
+            if (dCurrentAnimations[player].Count > 0) { dCurrentAnimations[player].Clear(); }
+            if (dAniSprites[player].Count > 0) { dAniSprites[player].Clear(); }
+            if (lQuakeMovement[player].Count > 0) { lQuakeMovement[player].Clear(); }
+            if (dWaterHit[player].Count > 0) { dWaterHit[player].Clear(); }
+            if (dAcidHit[player].Count > 0) { dAcidHit[player].Clear(); }
         }
 
-        internal void StartAnimating(int nnnnnn, Element.Elements element, int index)
+        internal void StartAnimating(int player, Element.Elements element, int index)
         {
             try
             {
                 // Only one animation per board is tracked: a repeated key empties the board's
                 // dictionary before the new entry is added, and timing restarts at zero.
-                if (dCurrentAnimations[nnnnnn].ContainsKey(index)) { dCurrentAnimations[nnnnnn].Clear(); }
-                dCurrentAnimations[nnnnnn].Add(index, element);
-                aniElapsedTime[nnnnnn] = 0;
+                if (dCurrentAnimations[player].ContainsKey(index)) { dCurrentAnimations[player].Clear(); }
+                dCurrentAnimations[player].Add(index, element);
+                aniElapsedTime[player] = 0;
             }
             catch (ArgumentException) { }
             // Infinity makes the next Update pass the 20 ms throttle and the Quake 100 ms step at
             // once.
-            lastUpdate[nnnnnn] = double.PositiveInfinity;
+            lastUpdate[player] = double.PositiveInfinity;
             switch (element)
             {
                 case Element.Elements.Fire:
-                    foreach (Point p in GameController.AreaLocs(nnnnnn, index))//dont need to create a sprite unless theres a target row directly below
+                    foreach (Point p in GameController.AreaLocs(player, index))//dont need to create a sprite unless theres a target row directly below
                     {
-                        if (GameController.Fields[nnnnnn][p.X][p.Y].Element == Element.Elements.Fire)
+                        if (GameController.Fields[player][p.X][p.Y].Element == Element.Elements.Fire)
                         {
-                            int targetRow = GameController.FindFireTargetRow(nnnnnn, p.X, p.Y);
-                            if (GameController.NearbyLocs(nnnnnn, index).Contains(new Point(targetRow, p.Y)))
+                            int targetRow = GameController.FindFireTargetRow(player, p.X, p.Y);
+                            if (GameController.NearbyLocs(player, index).Contains(new Point(targetRow, p.Y)))
                             {
                                 // Two or three distinct layers out of five are picked per burning
                                 // cell. The retry loop ends because at most three of the five
@@ -737,113 +737,113 @@ namespace DorteNia.GameObjects
                                 for (int i = 0; i < numFirePics; i++)
                                 {
                                     int nextFirePic = rand.Next(5);
-                                    while (dAniSprites[nnnnnn].ContainsKey("fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + nextFirePic.ToString()))
+                                    while (dAniSprites[player].ContainsKey("fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + nextFirePic.ToString()))
                                     {
                                         nextFirePic = rand.Next(5);
                                     }
-                                    dAniSprites[nnnnnn].Add("fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + nextFirePic.ToString(), new SimpleSprite(game));
-                                    dAniSprites[nnnnnn]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + nextFirePic.ToString()].SourceTexture = game.textureManager.textureContent["firelayer" + nextFirePic.ToString()];
-                                    dAniSprites[nnnnnn]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + nextFirePic.ToString()].Initialize();
-                                    dAniSprites[nnnnnn]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + nextFirePic.ToString()].PosY = 0;
+                                    dAniSprites[player].Add("fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + nextFirePic.ToString(), new SimpleSprite(game));
+                                    dAniSprites[player]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + nextFirePic.ToString()].SourceTexture = game.textureManager.textureContent["firelayer" + nextFirePic.ToString()];
+                                    dAniSprites[player]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + nextFirePic.ToString()].Initialize();
+                                    dAniSprites[player]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + nextFirePic.ToString()].PosY = 0;
                                 }
                             }
                             // The source cell is emptied immediately; only the sprites carry the
                             // effect from here on.
-                            GameController.Fields[nnnnnn][p.X][p.Y].PicIndex = 0;
-                            GameController.Fields[nnnnnn][p.X][p.Y].SetNewTexture(Element.Elements.None, GameController.Fields[nnnnnn][p.X][p.Y].PicIndex);
-                            GameController.Fields[nnnnnn][p.X][p.Y].Element = Element.Elements.None;
-                            GameController.Fields[nnnnnn][p.X][p.Y].Initialize();
+                            GameController.Fields[player][p.X][p.Y].PicIndex = 0;
+                            GameController.Fields[player][p.X][p.Y].SetNewTexture(Element.Elements.None, GameController.Fields[player][p.X][p.Y].PicIndex);
+                            GameController.Fields[player][p.X][p.Y].Element = Element.Elements.None;
+                            GameController.Fields[player][p.X][p.Y].Initialize();
                         }
                     }
                     PlayQuickCue(1);
-                    GameController.ClearGlowList(nnnnnn);
+                    GameController.ClearGlowList(player);
                     break;
                 case Element.Elements.Acid:
-                    foreach (Point p in GameController.AreaLocs(nnnnnn, index))
+                    foreach (Point p in GameController.AreaLocs(player, index))
                     {
-                        if (GameController.Fields[nnnnnn][p.X][p.Y].Element == Element.Elements.Acid)
+                        if (GameController.Fields[player][p.X][p.Y].Element == Element.Elements.Acid)
                         {
-                            int targetRow = GameController.FindAcidTargetRow(nnnnnn, p.X, p.Y);
-                            if (GameController.NearbyLocs(nnnnnn, index).Contains(new Point(targetRow, p.Y)))
+                            int targetRow = GameController.FindAcidTargetRow(player, p.X, p.Y);
+                            if (GameController.NearbyLocs(player, index).Contains(new Point(targetRow, p.Y)))
                             {
-                                dAniSprites[nnnnnn].Add("aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString(), new SimpleSprite(game));
-                                dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].SourceTexture = game.textureManager.textureContent["aciddrop"];
-                                dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].Initialize();
-                                dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY = (p.X * 32) + 30;
-                                dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].VelocityY = .4f;
-                                dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosX = (p.Y * 32) + 8;
-                                dAniSprites[nnnnnn]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].Size = new Vector2(16, 24);
+                                dAniSprites[player].Add("aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString(), new SimpleSprite(game));
+                                dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].SourceTexture = game.textureManager.textureContent["aciddrop"];
+                                dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].Initialize();
+                                dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY = (p.X * 32) + 30;
+                                dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].VelocityY = .4f;
+                                dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosX = (p.Y * 32) + 8;
+                                dAniSprites[player]["aciddrop" + ((p.X * GameController.NumCols) + p.Y).ToString()].Size = new Vector2(16, 24);
 
-                                dAcidHit[nnnnnn][(p.X * GameController.NumCols) + p.Y] = false;
+                                dAcidHit[player][(p.X * GameController.NumCols) + p.Y] = false;
                             }
-                            GameController.Fields[nnnnnn][p.X][p.Y].PicIndex = 0;
-                            GameController.Fields[nnnnnn][p.X][p.Y].SetNewTexture(Element.Elements.None, GameController.Fields[nnnnnn][p.X][p.Y].PicIndex);
-                            GameController.Fields[nnnnnn][p.X][p.Y].Element = Element.Elements.None;
-                            GameController.Fields[nnnnnn][p.X][p.Y].Initialize();
+                            GameController.Fields[player][p.X][p.Y].PicIndex = 0;
+                            GameController.Fields[player][p.X][p.Y].SetNewTexture(Element.Elements.None, GameController.Fields[player][p.X][p.Y].PicIndex);
+                            GameController.Fields[player][p.X][p.Y].Element = Element.Elements.None;
+                            GameController.Fields[player][p.X][p.Y].Initialize();
                         }
                     }
                     PlayQuickCue(0);
-                    GameController.ClearGlowList(nnnnnn);
+                    GameController.ClearGlowList(player);
                     break;
                 case Element.Elements.Water:
-                    foreach (Point p in GameController.AreaLocs(nnnnnn, index))
+                    foreach (Point p in GameController.AreaLocs(player, index))
                     {
-                        if (GameController.Fields[nnnnnn][p.X][p.Y].Element == Element.Elements.Water)
+                        if (GameController.Fields[player][p.X][p.Y].Element == Element.Elements.Water)
                         {
                             // Only the lowest water cell of each vertical run gets a column
                             // sprite, so a stack produces one falling column.
-                            if (!GameController.AreaLocs(nnnnnn, index).Contains(new Point(p.X + 1, p.Y)))
+                            if (!GameController.AreaLocs(player, index).Contains(new Point(p.X + 1, p.Y)))
                             {
-                                dAniSprites[nnnnnn].Add("watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString(), new SimpleSprite(game));
-                                dAniSprites[nnnnnn]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].SourceTexture = game.textureManager.textureContent["watercolumn"];
-                                dAniSprites[nnnnnn]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].Initialize();
-                                dAniSprites[nnnnnn]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosX = 0;
+                                dAniSprites[player].Add("watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString(), new SimpleSprite(game));
+                                dAniSprites[player]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].SourceTexture = game.textureManager.textureContent["watercolumn"];
+                                dAniSprites[player]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].Initialize();
+                                dAniSprites[player]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosX = 0;
                                 // The sprite starts a full texture height above its viewport,
                                 // using the lower 580 pixels of the source, and slides down in
                                 // Update.
-                                dAniSprites[nnnnnn]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY = -579;
-                                dAniSprites[nnnnnn]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].SourceRectangle = new Rectangle(0, 579, 32, 580);
+                                dAniSprites[player]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].PosY = -579;
+                                dAniSprites[player]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].SourceRectangle = new Rectangle(0, 579, 32, 580);
 
-                                dWaterHit[nnnnnn][(p.X * GameController.NumCols) + p.Y] = 0;
+                                dWaterHit[player][(p.X * GameController.NumCols) + p.Y] = 0;
                             }
-                            GameController.Fields[nnnnnn][p.X][p.Y].PicIndex = 0;
-                            GameController.Fields[nnnnnn][p.X][p.Y].SetNewTexture(Element.Elements.None, GameController.Fields[nnnnnn][p.X][p.Y].PicIndex);
-                            GameController.Fields[nnnnnn][p.X][p.Y].Element = Element.Elements.None;
-                            GameController.Fields[nnnnnn][p.X][p.Y].Initialize();
+                            GameController.Fields[player][p.X][p.Y].PicIndex = 0;
+                            GameController.Fields[player][p.X][p.Y].SetNewTexture(Element.Elements.None, GameController.Fields[player][p.X][p.Y].PicIndex);
+                            GameController.Fields[player][p.X][p.Y].Element = Element.Elements.None;
+                            GameController.Fields[player][p.X][p.Y].Initialize();
                         }
 
                     }
                     PlayQuickCue(3);
-                    GameController.ClearGlowList(nnnnnn);
+                    GameController.ClearGlowList(player);
                     break;
                 // A bomb creates no sprites. It only resets its per-board blast flag, so the
                 // one-time blast branch in Update can run again.
                 case Element.Elements.Bomb:
-                    bombTransparentCenter[nnnnnn] = false;
+                    bombTransparentCenter[player] = false;
                     bombThreadStarted = false;
                     bombThreadDone = false;
-                    GameController.ClearGlowList(nnnnnn);
+                    GameController.ClearGlowList(player);
                     break;
                 case Element.Elements.Quake:
 
                     for (int picIndex = 1; picIndex < 10; picIndex++)
                     {
-                        dAniSprites[nnnnnn].Add("quakecloud" + picIndex.ToString(), new SimpleSprite(game));
-                        dAniSprites[nnnnnn]["quakecloud" + picIndex.ToString()].SourceTexture = game.textureManager.textureContent["quakecloud" + picIndex.ToString()];
-                        dAniSprites[nnnnnn]["quakecloud" + picIndex.ToString()].Initialize();
-                        dAniSprites[nnnnnn]["quakecloud" + picIndex.ToString()].PosX = 0;
-                        dAniSprites[nnnnnn]["quakecloud" + picIndex.ToString()].PosY = 0;
-                        dAniSprites[nnnnnn]["quakecloud" + picIndex.ToString()].Width = 400;
-                        dAniSprites[nnnnnn]["quakecloud" + picIndex.ToString()].Height = 72;
+                        dAniSprites[player].Add("quakecloud" + picIndex.ToString(), new SimpleSprite(game));
+                        dAniSprites[player]["quakecloud" + picIndex.ToString()].SourceTexture = game.textureManager.textureContent["quakecloud" + picIndex.ToString()];
+                        dAniSprites[player]["quakecloud" + picIndex.ToString()].Initialize();
+                        dAniSprites[player]["quakecloud" + picIndex.ToString()].PosX = 0;
+                        dAniSprites[player]["quakecloud" + picIndex.ToString()].PosY = 0;
+                        dAniSprites[player]["quakecloud" + picIndex.ToString()].Width = 400;
+                        dAniSprites[player]["quakecloud" + picIndex.ToString()].Height = 72;
                     }
                     // The cloud frame starts at -5, so Draw skips it for the first five 100 ms
                     // quake steps; frames 1 to 9 then show in order.
-                    currentQuakeFrame[nnnnnn] = -5;
+                    currentQuakeFrame[player] = -5;
                     // The quake starts compressing at the highest occupied row and moves one row
                     // per step.
-                    rCurrentQuake[nnnnnn] = GameController.FindRowOfHighestSquare(nnnnnn);
-                    GameController.XBoxMotors(nnnnnn == 1 ? XBCInput.Player2 : XBCInput.Player1, .7F, .2F);
-                    GameController.ClearGlowList(nnnnnn);
+                    rCurrentQuake[player] = GameController.FindRowOfHighestSquare(player);
+                    GameController.XBoxMotors(player == 1 ? XBCInput.Player2 : XBCInput.Player1, .7F, .2F);
+                    GameController.ClearGlowList(player);
                     break;
             }
         }
@@ -861,15 +861,15 @@ namespace DorteNia.GameObjects
             catch { }
         }
 
-        private Vector2 SplashParticalLocation(double gameTime, float speed, int row, int col, int nnnnnn)
+        private Vector2 SplashParticalLocation(double gameTime, float speed, int row, int col, int player)
         {
             Viewport vp = game.GraphicsDevice.Viewport;
             // Time since the splash began, scaled by speed/100. With speed 20, 500 ms after the
             // hit gives 100.
-            double time = ((gameTime - dWaterHit[nnnnnn][(row * GameController.NumCols) + col]) / 100) * speed;
+            double time = ((gameTime - dWaterHit[player][(row * GameController.NumCols) + col]) / 100) * speed;
             // Screen X is fixed at 128 plus 32 per column, shifted by the player-two offset for
             // the second board.
-            float X = (nnnnnn == 0 ? 128 : game.OffsetX_Player2 + 128) + (32 * col);
+            float X = (player == 0 ? 128 : game.OffsetX_Player2 + 128) + (32 * col);
             float Y = 18 * 36 - (float)time;
 
             // The start height is 648 (18 times 36). Once Y would rise above 600, which is after

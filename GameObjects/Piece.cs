@@ -614,16 +614,16 @@ namespace DorteNia.GameObjects
         /// Every target cell is checked. The pivot is checked first, and the first blocked cell
         /// ends the check.
         /// </summary>
-        internal bool IsMoveSpaceAvailable(int nnnnnn, bool down, bool right)
+        internal bool IsMoveSpaceAvailable(int player, bool down, bool right)
         {
             #region normal if
             if (down)
             {
-                if (GameController.IsSquareEmpty(nnnnnn, rLocs[0] + 1, cLocs[0]))
+                if (GameController.IsSquareEmpty(player, rLocs[0] + 1, cLocs[0]))
                 {
                     for (int x = 1; x < 4; x++)
                     {
-                        if (GameController.IsSquareEmpty(nnnnnn, rLocs[0] + 1 + rLocs[x], cLocs[0] + cLocs[x]) == false)
+                        if (GameController.IsSquareEmpty(player, rLocs[0] + 1 + rLocs[x], cLocs[0] + cLocs[x]) == false)
                         {
                             return false;
                         }
@@ -637,11 +637,11 @@ namespace DorteNia.GameObjects
             if (right)
             {
                 #region normal if
-                if (GameController.IsSquareEmpty(nnnnnn, rLocs[0], cLocs[0] + 1))
+                if (GameController.IsSquareEmpty(player, rLocs[0], cLocs[0] + 1))
                 {
                     for (int x = 1; x < 4; x++)
                     {
-                        if (GameController.IsSquareEmpty(nnnnnn, rLocs[0] + rLocs[x], cLocs[0] + 1 + cLocs[x]) == false)
+                        if (GameController.IsSquareEmpty(player, rLocs[0] + rLocs[x], cLocs[0] + 1 + cLocs[x]) == false)
                         {
                             return false;
                         }
@@ -653,11 +653,11 @@ namespace DorteNia.GameObjects
                 #endregion
             }
             #region normal if
-            else if (GameController.IsSquareEmpty(nnnnnn, rLocs[0], cLocs[0] - 1))
+            else if (GameController.IsSquareEmpty(player, rLocs[0], cLocs[0] - 1))
             {
                 for (int x = 1; x < 4; x++)
                 {
-                    if (GameController.IsSquareEmpty(nnnnnn, rLocs[0] + rLocs[x], cLocs[0] - 1 + cLocs[x]) == false)
+                    if (GameController.IsSquareEmpty(player, rLocs[0] + rLocs[x], cLocs[0] - 1 + cLocs[x]) == false)
                     {
                         return false;
                     }
@@ -696,7 +696,7 @@ namespace DorteNia.GameObjects
         /// <summary>
         /// Runs the RotatePiece mapping without applying it. The pivot's own cell is not checked.
         /// </summary>
-        internal bool IsNormalRotateSpaceAvailable(int nnnnnn, bool right)
+        internal bool IsNormalRotateSpaceAvailable(int player, bool right)
         {
             for (int i = 1; i < 4; i++)
             {
@@ -705,7 +705,7 @@ namespace DorteNia.GameObjects
                     int t = rLocations[i];
                     int r = rLocations[0] + cLocations[i];
                     int c = cLocations[0] - t;
-                    if (!GameController.IsSquareEmpty(nnnnnn, r, c))
+                    if (!GameController.IsSquareEmpty(player, r, c))
                     {
                         return false;
                     }
@@ -715,7 +715,7 @@ namespace DorteNia.GameObjects
                     int t = rLocations[i];
                     int r = rLocations[0] - cLocations[i];
                     int c = cLocations[0] + t;
-                    if (!GameController.IsSquareEmpty(nnnnnn, r, c))
+                    if (!GameController.IsSquareEmpty(player, r, c))
                     {
                         return false;
                     }
@@ -729,7 +729,7 @@ namespace DorteNia.GameObjects
         /// positive value pushes right, off the left wall. It returns 0 when the shifted cells are
         /// blocked, and also when no shift is needed.
         /// </summary>
-        private int ExtendedRowRotateSpaceCorrection(int nnnnnn, bool right)
+        private int ExtendedRowRotateSpaceCorrection(int player, bool right)
         {
             int[] rowTemps = new int[3];
             int[] screenrTemps = new int[3];
@@ -764,13 +764,13 @@ namespace DorteNia.GameObjects
             for (int x = 1; x < 4; x++)
             {
                 //                               rows cols
-                if (!GameController.IsSquareEmpty(nnnnnn, screenrTemps[x - 1],
+                if (!GameController.IsSquareEmpty(player, screenrTemps[x - 1],
                     screencTemps[x - 1] + desiredColShift))
                 {
                     return 0;
                 }
             }
-            if (!GameController.IsSquareEmpty(nnnnnn, rLocs[0], cLocs[0] + desiredColShift))
+            if (!GameController.IsSquareEmpty(player, rLocs[0], cLocs[0] + desiredColShift))
             {
                 return 0;
             }
@@ -781,7 +781,7 @@ namespace DorteNia.GameObjects
         /// Returns how many rows down the piece must move so that the rotated squares are not above
         /// row 0. It returns 0 if the shifted cells are blocked.
         /// </summary>
-        private int ExtendedColRotateSpaceCorrection(int nnnnnn, bool right)
+        private int ExtendedColRotateSpaceCorrection(int player, bool right)
         {
             int rowTemp;
             int screenr = 0;
@@ -804,13 +804,13 @@ namespace DorteNia.GameObjects
                 screenr = rLocs[0] + (right ? cLocs[x] : -cLocs[x]);
                 screenc = cLocs[0] + (right ? -rowTemp : rowTemp);
                 //                               rows cols
-                if (!GameController.IsSquareEmpty(nnnnnn,
+                if (!GameController.IsSquareEmpty(player,
                     screenr + desiredColShift, screenc))
                 {
                     return 0;
                 }
             }
-            if (!GameController.IsSquareEmpty(nnnnnn, rLocs[0] + desiredColShift, cLocs[0]))
+            if (!GameController.IsSquareEmpty(player, rLocs[0] + desiredColShift, cLocs[0]))
             {
                 return 0;
             }
@@ -941,7 +941,7 @@ namespace DorteNia.GameObjects
             return elementToBuy;
         }
 
-        private void AddSavePieceMove(int move, int nnnnnn)
+        private void AddSavePieceMove(int move, int player)
         {
             SaveReplayPieceMoveData mov = new SaveReplayPieceMoveData();
             mov.Move = (byte)move;

@@ -384,10 +384,10 @@ namespace DorteNia.Utilities
         }
 
         /// <summary>
-        /// Merges this session's results into the saved record and rewrites the whole file. nnnnnn
+        /// Merges this session's results into the saved record and rewrites the whole file. player
         /// indexes the gameplay score and gold arrays, and modeXhandicap must be 0 to 19.
         /// </summary>
-        public bool SavePlayerStats(int nnnnnn, string name, int mode, int modeXhandicap)
+        public bool SavePlayerStats(int player, string name, int mode, int modeXhandicap)
         {
             SavePlayerData oldData = new SavePlayerData();
             StorageContainer container = null;
@@ -451,11 +451,11 @@ namespace DorteNia.Utilities
                 newData.HighestVM = oldData.HighestVM;
                 switch (mode)
                 {
-                    case 1: newData.HighestAIVM[modeXhandicap] = Math.Max(((Gameplay)game.gameStates[GameState.Gameplay]).data.Score[nnnnnn], oldData.HighestAIVM[modeXhandicap]); break;
+                    case 1: newData.HighestAIVM[modeXhandicap] = Math.Max(((Gameplay)game.gameStates[GameState.Gameplay]).data.Score[player], oldData.HighestAIVM[modeXhandicap]); break;
                     // DD mode keeps the Menu state's NumBought rather than a gameplay score.
                     case 2: newData.HighestDD[modeXhandicap] = Math.Max(((Menu)game.gameStates[GameState.Menu]).NumBought, oldData.HighestDD[modeXhandicap]); break;
-                    case 3: newData.HighestGR[modeXhandicap] = Math.Max(((Gameplay)game.gameStates[GameState.Gameplay]).data.Gold[nnnnnn], oldData.HighestGR[modeXhandicap]); break;
-                    default: newData.HighestVM[modeXhandicap] = Math.Max(((Gameplay)game.gameStates[GameState.Gameplay]).data.Score[nnnnnn], oldData.HighestVM[modeXhandicap]); break;
+                    case 3: newData.HighestGR[modeXhandicap] = Math.Max(((Gameplay)game.gameStates[GameState.Gameplay]).data.Gold[player], oldData.HighestGR[modeXhandicap]); break;
+                    default: newData.HighestVM[modeXhandicap] = Math.Max(((Gameplay)game.gameStates[GameState.Gameplay]).data.Score[player], oldData.HighestVM[modeXhandicap]); break;
                 }
 
                 // Feats 0 to 19 go through GetFeatCompleted before they are added, and are left
@@ -470,12 +470,12 @@ namespace DorteNia.Utilities
                     {
                         // The sum is capped at 999999999. For example, 999999990 plus 20 is stored
                         // as 999999999.
-                        newData.Feats[i] = Math.Min(oldData.Feats[i] + FM.GetFeatCompleted(i, game.FeatCounts[XBCInput.PlayerNameTonnnnnn(name)][i]), 999999999);
+                        newData.Feats[i] = Math.Min(oldData.Feats[i] + FM.GetFeatCompleted(i, game.FeatCounts[XBCInput.PlayerNameToPlayer(name)][i]), 999999999);
                     }
                 }
                 for (int i = 20; i < 40; i++)
                 {
-                    newData.Feats[i] = Math.Min(oldData.Feats[i] + game.FeatCounts[XBCInput.PlayerNameTonnnnnn(name)][i], 999999999);
+                    newData.Feats[i] = Math.Min(oldData.Feats[i] + game.FeatCounts[XBCInput.PlayerNameToPlayer(name)][i], 999999999);
                 }
             }
             else
@@ -489,16 +489,16 @@ namespace DorteNia.Utilities
                 }
                 switch (mode)
                 {
-                    case 1: newData.HighestAIVM[modeXhandicap] = ((Gameplay)game.gameStates[GameState.Gameplay]).data.Score[nnnnnn]; break;
+                    case 1: newData.HighestAIVM[modeXhandicap] = ((Gameplay)game.gameStates[GameState.Gameplay]).data.Score[player]; break;
                     case 2: newData.HighestDD[modeXhandicap] = ((Menu)game.gameStates[GameState.Menu]).NumBought; break;
-                    case 3: newData.HighestGR[modeXhandicap] = ((Gameplay)game.gameStates[GameState.Gameplay]).data.Gold[nnnnnn]; break;
-                    default: newData.HighestVM[modeXhandicap] = ((Gameplay)game.gameStates[GameState.Gameplay]).data.Score[nnnnnn]; break;
+                    case 3: newData.HighestGR[modeXhandicap] = ((Gameplay)game.gameStates[GameState.Gameplay]).data.Gold[player]; break;
+                    default: newData.HighestVM[modeXhandicap] = ((Gameplay)game.gameStates[GameState.Gameplay]).data.Score[player]; break;
                 }
 
                 for (int i = 0; i < 20; i++)
                 {
                     // For a new record the per-player index comes from matching the name against
-                    // Player1Name. The merge branch above uses PlayerNameTonnnnnn instead.
+                    // Player1Name. The merge branch above uses PlayerNameToPlayer instead.
                     newData.Feats[i] = FM.GetFeatCompleted(i, game.FeatCounts[XBCInput.Player1Name == name ? XBCInput.PlayerNumber((int)XBCInput.Player1) : XBCInput.PlayerNumber((int)XBCInput.Player2)][i]);
                 }
                 for (int i = 20; i < 40; i++)
@@ -547,7 +547,7 @@ namespace DorteNia.Utilities
         }
 
 
-        public bool SaveReplay(int nnnnnn, string name, int slot, string slotinfo)
+        public bool SaveReplay(int player, string name, int slot, string slotinfo)
         {
 
             // A name never bound, or a null or disconnected device, fails the save.
@@ -556,13 +556,13 @@ namespace DorteNia.Utilities
                 Trace.WriteLine("Fail to save replay data, no device");
                 return false;
             }
-            DoSaveGame(device[name], nnnnnn, name, slot, slotinfo);
+            DoSaveGame(device[name], player, name, slot, slotinfo);
             PollDeviceRequested = false;                     
 
             return true;
         }
 
-        void DoSaveGame(StorageDevice device, int nnnnnn, string name, int slot, string slotinfo)
+        void DoSaveGame(StorageDevice device, int player, string name, int slot, string slotinfo)
         {
         }
 

@@ -27,15 +27,15 @@ namespace DorteNia.Utilities
         /// <summary>
         /// bloats player stats
         /// </summary>
-        /// <param name="nnnnnn">player number</param>
+        /// <param name="player">player number</param>
         /// <returns>success</returns>
-        internal bool BloatStats990(int nnnnnn)
+        internal bool BloatStats990(int player)
         {
             // Sets the first 40 feat counters of the given player to 990; the player index is not
             // range checked, so it must be a valid index into FeatCounts.
             for (int ff = 0; ff < 40; ff++)
             {
-                game.FeatCounts[nnnnnn][ff] = 990;
+                game.FeatCounts[player][ff] = 990;
             }
             
             // Always reports success; nothing in the loop can fail short of an index exception.

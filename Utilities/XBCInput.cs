@@ -93,14 +93,14 @@ namespace DorteNia.Utilities
             set { playerNames[1] = value; }
         }
 
-        public static string PlayerName(int nnnnnn)
+        public static string PlayerName(int player)
         {
-            return playerNames[nnnnnn];
+            return playerNames[player];
         }
 
-        public static PlayerIndex? PlayerIndexNum(int nnnnnn)
+        public static PlayerIndex? PlayerIndexNum(int player)
         {
-            switch (nnnnnn)
+            switch (player)
             {
                 case 1: return player2;
                 case 0: return player1;
@@ -108,7 +108,7 @@ namespace DorteNia.Utilities
             }
         }
 
-        public static int PlayerNameTonnnnnn(string name)
+        public static int PlayerNameToPlayer(string name)
         {
             // Any name that is not Player2Name resolves through player1, so an unknown name gives
             // 0.

@@ -122,20 +122,20 @@ namespace DorteNia.GameObjects.States
         public Dictionary<int, List<Microsoft.Xna.Framework.Point>[]>[] ElementsClearListGroup = new Dictionary<int, List<Microsoft.Xna.Framework.Point>[]>[2];
         private List<RisingText> RisingTexts;
         private List<ScrollingText> ScrollingTexts;
-        public bool ElementLock(int nnnnnn, byte value)
+        public bool ElementLock(int player, byte value)
         {
             // Only 0 and 1 change the lock; any other value just reads it.
-            if (value == 0) { elementLock[nnnnnn] = false; }
-            if (value == 1) { elementLock[nnnnnn] = true; }
-            return elementLock[nnnnnn];
+            if (value == 0) { elementLock[player] = false; }
+            if (value == 1) { elementLock[player] = true; }
+            return elementLock[player];
         }
-        public List<Microsoft.Xna.Framework.Point> AreaLocs(int nnnnnn, int i)
+        public List<Microsoft.Xna.Framework.Point> AreaLocs(int player, int i)
         {
-            return ElementsClearListGroup[nnnnnn][i][0];
+            return ElementsClearListGroup[player][i][0];
         }
-        public List<Microsoft.Xna.Framework.Point> NearbyLocs(int nnnnnn, int i)
+        public List<Microsoft.Xna.Framework.Point> NearbyLocs(int player, int i)
         {
-            return ElementsClearListGroup[nnnnnn][i][1];
+            return ElementsClearListGroup[player][i][1];
         }
 
         #endregion
@@ -607,13 +607,13 @@ namespace DorteNia.GameObjects.States
         /// Shows the Death price multiplier next to the buyer's queue. It is drawn one queue slot
         /// lower when the multiplier is above 2.
         /// </summary>
-        private void PerformDeathGreedEffects(int nnnnnn, int deathMult)
+        private void PerformDeathGreedEffects(int player, int deathMult)
         {
             ScrollingText sT = new ScrollingText();
             sT.Initialize(game, game.ModeNineFont);
             // The text starts and ends at the same point, so it stays in place for 1000 ms and
             // does not scroll.
-            int startx = game.OffsetX_TitleSafeAreaLeft + (nnnnnn > 0 ? game.OffsetX_Player2QueueP + game.OffsetX_QueueWidth - 38 : game.OffsetX_QueueP - 38);
+            int startx = game.OffsetX_TitleSafeAreaLeft + (player > 0 ? game.OffsetX_Player2QueueP + game.OffsetX_QueueWidth - 38 : game.OffsetX_QueueP - 38);
             int starty = game.OffsetX_TitleSafeAreaTop + (deathMult > 2 ? game.OffsetY_QueueP * 3 : game.OffsetY_QueueP * 2);
             sT.StartScrollingText("X" + deathMult.ToString() + " ", startx, starty, startx, starty, Color.Silver, 1000);
             ScrollingTexts.Add(sT);
@@ -723,7 +723,7 @@ namespace DorteNia.GameObjects.States
         /// Cues are kept in EffectsCues so that finished ones can be released in
         /// StartNewPieceFalling.
         /// </summary>
-        public void PerformBuyEffects(int nnnnnn)
+        public void PerformBuyEffects(int player)
         {
             Microsoft.Xna.Framework.Audio.Cue pA;
             pA = game.ESBank.GetCue("sound70");
@@ -734,26 +734,26 @@ namespace DorteNia.GameObjects.States
         /// Rebuilds every price as base times 2^(bought / step), with step 5, or 7 for the
         /// handicap-favoured side. For example, 10 buys gives x4, so Bomb costs 80.
         /// </summary>
-        private void PerformGreedEffects(int nnnnnn)
+        private void PerformGreedEffects(int player)
         {
             //numpiecesboughtsinceregularadrop > modify based on price for an element
-            int notlegitimate = (game.Handicap < 0 && nnnnnn == 0 || game.Handicap > 0 && nnnnnn == 1) ? 2 : 0;
+            int notlegitimate = (game.Handicap < 0 && player == 0 || game.Handicap > 0 && player == 1) ? 2 : 0;
             #region Handle Greed effects for Multiplayer
-            int i = (int)Math.Pow(2, (int)(numPiecesBoughtSinceRegularDrop[nnnnnn] / (5 + notlegitimate)));
+            int i = (int)Math.Pow(2, (int)(numPiecesBoughtSinceRegularDrop[player] / (5 + notlegitimate)));
             int[] x = new int[7];
             for (int o = 0; o < 7; o++)
             {
                 x[o] = InitialElementalPieceCost[o] * i;
             }
             if (Guide.IsTrialMode) x[4] = 9999999;
-            ElementalPieceCost[nnnnnn] = x;
+            ElementalPieceCost[player] = x;
             // Texts, sound and rumble are skipped when 8 or more rising texts are already active;
             // the price change above still applies.
             if (RisingTexts.Count < 8)
             {
                 // (n - 0.5) * 640 places the label left of centre for player 0 and right of centre
                 // for player 1.
-                StartNewRisingText("  Greed \nCost X" + i.ToString(), (int)((nnnnnn - 0.5f) * 640) - 70, -50, Color.Red, 1000);
+                StartNewRisingText("  Greed \nCost X" + i.ToString(), (int)((player - 0.5f) * 640) - 70, -50, Color.Red, 1000);
                 RisingText risingText = new RisingText();
                 risingText.Initialize(game, game.ModeNineFont);
                 Microsoft.Xna.Framework.Audio.Cue t = game.ESBank.GetCue("greed");
@@ -761,7 +761,7 @@ namespace DorteNia.GameObjects.States
                 EffectsCues.Add(t);
                 // Rumble strength grows by 0.1 per doubling, capped at 1.0. For example, x4 gives
                 // motors 0.6/0.4 for 600 ms.
-                XBCInput.StartMotorsQueue(XBCInput.PlayerIndexNum(nnnnnn), Math.Min(1.0f, i / 10.0f) + 0.2f, Math.Min(1.0f, i / 10.0f), i * 100 + 200);
+                XBCInput.StartMotorsQueue(XBCInput.PlayerIndexNum(player), Math.Min(1.0f, i / 10.0f) + 0.2f, Math.Min(1.0f, i / 10.0f), i * 100 + 200);
             }
             #endregion
         }
@@ -803,65 +803,65 @@ namespace DorteNia.GameObjects.States
         /// then fills the first inactive slot. If the queue is full, everything shifts back one
         /// slot.
         /// </summary>
-        private bool AddElementToQueue(int nnnnnn, Element.Elements ee)//if a non-death piece is added to a queue it is considered normal so we call it to produce glow info
+        private bool AddElementToQueue(int player, Element.Elements ee)//if a non-death piece is added to a queue it is considered normal so we call it to produce glow info
         {
             if (ee == Element.Elements.None || ee == Element.Elements.Death) return false;
             int pieceToSwapWith = 3, emptyPiece = 3;
-            if (!elementLock[nnnnnn]) pieceToSwapWith = 0;
-            else if (!PieceQueue[nnnnnn][1].IsInQueueAndActive) pieceToSwapWith = 1;
-            else if (!PieceQueue[nnnnnn][2].IsInQueueAndActive) pieceToSwapWith = 2;
+            if (!elementLock[player]) pieceToSwapWith = 0;
+            else if (!PieceQueue[player][1].IsInQueueAndActive) pieceToSwapWith = 1;
+            else if (!PieceQueue[player][2].IsInQueueAndActive) pieceToSwapWith = 2;
             // Scanning from 2 down to 0 leaves emptyPiece at the lowest matching slot.
             for (int i = 2; i >= 0; i--)
             {
-                if (PieceQueue[nnnnnn][i].ElementEnums[0] == Element.Elements.Death && PieceQueue[nnnnnn][i].IsInQueueAndActive) emptyPiece = i;
+                if (PieceQueue[player][i].ElementEnums[0] == Element.Elements.Death && PieceQueue[player][i].IsInQueueAndActive) emptyPiece = i;
             }
             if (emptyPiece == 0)
             {
 
-                if (PieceQueue[nnnnnn][1].IsInQueueAndActive)
+                if (PieceQueue[player][1].IsInQueueAndActive)
                 {
-                    PieceQueue[nnnnnn][2].Reset(PieceQueue[nnnnnn][1].Shape, PieceQueue[nnnnnn][1].ElementEnums);
-                    PieceQueue[nnnnnn][2].IsInQueueAndActive = PieceQueue[nnnnnn][1].IsInQueueAndActive;
+                    PieceQueue[player][2].Reset(PieceQueue[player][1].Shape, PieceQueue[player][1].ElementEnums);
+                    PieceQueue[player][2].IsInQueueAndActive = PieceQueue[player][1].IsInQueueAndActive;
                 }
-                PieceQueue[nnnnnn][1].Reset(PieceQueue[nnnnnn][0].Shape, PieceQueue[nnnnnn][0].ElementEnums);
-                PieceQueue[nnnnnn][1].IsInQueueAndActive = true;
+                PieceQueue[player][1].Reset(PieceQueue[player][0].Shape, PieceQueue[player][0].ElementEnums);
+                PieceQueue[player][1].IsInQueueAndActive = true;
                 Piece.Shapes createShape = (Piece.Shapes)rand.Next(7);
-                PieceQueue[nnnnnn][0].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][0].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
 
             }
             else if (emptyPiece == 1)
             {
-                PieceQueue[nnnnnn][2].Reset(PieceQueue[nnnnnn][1].Shape, PieceQueue[nnnnnn][1].ElementEnums);
-                PieceQueue[nnnnnn][2].IsInQueueAndActive = true;
+                PieceQueue[player][2].Reset(PieceQueue[player][1].Shape, PieceQueue[player][1].ElementEnums);
+                PieceQueue[player][2].IsInQueueAndActive = true;
                 Piece.Shapes createShape = (Piece.Shapes)rand.Next(7);
-                PieceQueue[nnnnnn][1].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][1].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
 
             }
             else if (emptyPiece == 2)
             {
                 // Slot 2 keeps its shape and only its elements change, so the Death there is
                 // overwritten.
-                PieceQueue[nnnnnn][2].Reset(PieceQueue[nnnnnn][2].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][2].Reset(PieceQueue[player][2].Shape, new Element.Elements[] { ee, ee, ee, ee });
             }
             else if (pieceToSwapWith == 0)
             {
-                PieceQueue[nnnnnn][0].Reset(PieceQueue[nnnnnn][0].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][0].Reset(PieceQueue[player][0].Shape, new Element.Elements[] { ee, ee, ee, ee });
             }
             else if (pieceToSwapWith == 1)
             {
                 // Slot 0's elements move to slot 1 with a new random shape before slot 0 is
                 // overwritten; the order matters because slot 0 is read first.
-                PieceQueue[nnnnnn][1].Reset((Piece.Shapes)rand.Next(7), PieceQueue[nnnnnn][0].ElementEnums);
-                PieceQueue[nnnnnn][1].IsInQueueAndActive = true;
-                PieceQueue[nnnnnn][0].Reset(PieceQueue[nnnnnn][0].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][1].Reset((Piece.Shapes)rand.Next(7), PieceQueue[player][0].ElementEnums);
+                PieceQueue[player][1].IsInQueueAndActive = true;
+                PieceQueue[player][0].Reset(PieceQueue[player][0].Shape, new Element.Elements[] { ee, ee, ee, ee });
             }
             else if (pieceToSwapWith == 2)
             {
-                PieceQueue[nnnnnn][2].Reset((Piece.Shapes)rand.Next(7), PieceQueue[nnnnnn][1].ElementEnums);
-                PieceQueue[nnnnnn][2].IsInQueueAndActive = true;
-                PieceQueue[nnnnnn][1].Reset(PieceQueue[nnnnnn][1].Shape, PieceQueue[nnnnnn][0].ElementEnums);
-                PieceQueue[nnnnnn][1].IsInQueueAndActive = true;
-                PieceQueue[nnnnnn][0].Reset(PieceQueue[nnnnnn][0].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][2].Reset((Piece.Shapes)rand.Next(7), PieceQueue[player][1].ElementEnums);
+                PieceQueue[player][2].IsInQueueAndActive = true;
+                PieceQueue[player][1].Reset(PieceQueue[player][1].Shape, PieceQueue[player][0].ElementEnums);
+                PieceQueue[player][1].IsInQueueAndActive = true;
+                PieceQueue[player][0].Reset(PieceQueue[player][0].Shape, new Element.Elements[] { ee, ee, ee, ee });
             }
             else if (pieceToSwapWith == 3)
             {
@@ -869,26 +869,26 @@ namespace DorteNia.GameObjects.States
                 // old slot 2 is lost.
                 for (int j = 2; j > 0; j--)
                 {
-                    PieceQueue[nnnnnn][j].Reset(PieceQueue[nnnnnn][j - 1].Shape, PieceQueue[nnnnnn][j - 1].ElementEnums);
+                    PieceQueue[player][j].Reset(PieceQueue[player][j - 1].Shape, PieceQueue[player][j - 1].ElementEnums);
                 }
                 Piece.Shapes createShape = (Piece.Shapes)rand.Next(7);
-                PieceQueue[nnnnnn][0].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][0].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
                 // In the full-queue case this purchase does not count toward Greed; the caller's
                 // increment is cancelled.
-                numPiecesBoughtSinceRegularDrop[nnnnnn]--;
+                numPiecesBoughtSinceRegularDrop[player]--;
             }
             return true;
         }
         /// <summary>
-        /// Puts a Death into player nnnnnn's queue and returns whether it was placed. Against the
+        /// Puts a Death into the player's queue and returns whether it was placed. Against the
         /// computer, the computer's side handles it through AttemptAddDeath.
         /// </summary>
-        public bool AddDeathToQueue(int nnnnnn, Element.Elements ee)
+        public bool AddDeathToQueue(int player, Element.Elements ee)
         {
             if (ee != Element.Elements.Death) return false;
             if (game.singlePlayer)
             {
-                if (nnnnnn == 1)
+                if (player == 1)
                 {
                     return computerAI.AttemptAddDeath();
                 }
@@ -903,38 +903,38 @@ namespace DorteNia.GameObjects.States
 
             // A Death replaces slot 0 only when that slot is unlocked and not already a Death;
             // otherwise it fills the first inactive slot.
-            if (!elementLock[nnnnnn] && PieceQueue[nnnnnn][0].ElementEnums[0] != Element.Elements.Death) pieceToSwapWith = 0;
-            else if (!PieceQueue[nnnnnn][1].IsInQueueAndActive) pieceToSwapWith = 1;
-            else if (!PieceQueue[nnnnnn][2].IsInQueueAndActive) pieceToSwapWith = 2;
+            if (!elementLock[player] && PieceQueue[player][0].ElementEnums[0] != Element.Elements.Death) pieceToSwapWith = 0;
+            else if (!PieceQueue[player][1].IsInQueueAndActive) pieceToSwapWith = 1;
+            else if (!PieceQueue[player][2].IsInQueueAndActive) pieceToSwapWith = 2;
             for (int i = 2; i >= 0; i--)
             {
-                if (PieceQueue[nnnnnn][i].ElementEnums[0] == Element.Elements.Death && PieceQueue[nnnnnn][i].IsInQueueAndActive) emptyPiece = i;
+                if (PieceQueue[player][i].ElementEnums[0] == Element.Elements.Death && PieceQueue[player][i].IsInQueueAndActive) emptyPiece = i;
             }
             if (pieceToSwapWith == 0)
             {
-                PieceQueue[nnnnnn][0].Reset(PieceQueue[nnnnnn][0].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][0].Reset(PieceQueue[player][0].Shape, new Element.Elements[] { ee, ee, ee, ee });
             }
             else if (pieceToSwapWith == 1)
             {
                 Piece.Shapes createShape = (Piece.Shapes)rand.Next(7);
-                PieceQueue[nnnnnn][1].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
-                PieceQueue[nnnnnn][1].IsInQueueAndActive = true;
+                PieceQueue[player][1].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][1].IsInQueueAndActive = true;
             }
             else if (pieceToSwapWith == 2)
             {
                 Piece.Shapes createShape = (Piece.Shapes)rand.Next(7);
-                PieceQueue[nnnnnn][2].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
-                PieceQueue[nnnnnn][2].IsInQueueAndActive = true;
+                PieceQueue[player][2].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][2].IsInQueueAndActive = true;
             }
             else if (emptyPiece == 3)
             {
-                PieceQueue[nnnnnn][2].Reset(PieceQueue[nnnnnn][2].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][2].Reset(PieceQueue[player][2].Shape, new Element.Elements[] { ee, ee, ee, ee });
             }
             else if (emptyPiece == 2)
             {
-                PieceQueue[nnnnnn][1].Reset(PieceQueue[nnnnnn][1].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][1].Reset(PieceQueue[player][1].Shape, new Element.Elements[] { ee, ee, ee, ee });
             }
-            else if (emptyPiece == 1 && elementLock[nnnnnn])
+            else if (emptyPiece == 1 && elementLock[player])
             {
                 return false;
             }
@@ -943,7 +943,7 @@ namespace DorteNia.GameObjects.States
             return true;
         }
 
-        private void AddSavePieceMoveEBuy(int nnnnnn, Element.Elements ee, Piece.Shapes shape, int job)
+        private void AddSavePieceMoveEBuy(int player, Element.Elements ee, Piece.Shapes shape, int job)
         {
             SaveReplayPieceMoveData m = new SaveReplayPieceMoveData();
             // Move codes: element value plus 6 for a bought piece, 14 for a four-element piece.
@@ -961,7 +961,7 @@ namespace DorteNia.GameObjects.States
             m.Elements[3] = (byte)(int)ee;
         }
 
-        private void AddSavePieceMoveEEEE(int nnnnnn, Element.Elements[] elements, Piece.Shapes shape, int job)
+        private void AddSavePieceMoveEEEE(int player, Element.Elements[] elements, Piece.Shapes shape, int job)
         {
             SaveReplayPieceMoveData m = new SaveReplayPieceMoveData();
             m.Move = 14;// 6 == e, 7 == ee, 8 == eee, 9=eeee, 10 = Death -- 11 == createP, 12 == dieP, 13 == hold
@@ -1829,17 +1829,17 @@ namespace DorteNia.GameObjects.States
         }
         #endregion
         #region Methods - Mechanics - Update
-        internal void ClearGlowList(int nnnnnn)
+        internal void ClearGlowList(int player)
         {
             // In single player, GlowList[1] is null, so calls for player 1 are ignored.
-            if (nnnnnn >= (game.singlePlayer ? 1 : 2)) return;
-                GlowList[nnnnnn].Clear();
+            if (player >= (game.singlePlayer ? 1 : 2)) return;
+                GlowList[player].Clear();
         }
         /// <summary>
         /// Predicts the clear that would happen if the current piece were dropped straight down. A
         /// copy of the field and the piece is used, so the real field is untouched.
         /// </summary>
-        internal List<Microsoft.Xna.Framework.Point> GetGlowList(int nnnnnn)
+        internal List<Microsoft.Xna.Framework.Point> GetGlowList(int player)
         {
             //converting the current field to an area that holds data for a piece to move in safely
             for (int i = 0; i < NumRows; i++)
@@ -1847,20 +1847,20 @@ namespace DorteNia.GameObjects.States
                 for (int j = 0; j < NumCols; j++)
                 {
                     #region Manage Test Field data setup
-                    testField[i][j].IsEmpty = Fields[nnnnnn][i][j].IsEmpty;
-                    if (!testField[i][j].IsEmpty) testField[i][j].Element = Fields[nnnnnn][i][j].Element;
+                    testField[i][j].IsEmpty = Fields[player][i][j].IsEmpty;
+                    if (!testField[i][j].IsEmpty) testField[i][j].Element = Fields[player][i][j].Element;
                     #endregion
                 }
             }
             #region Setip nextFallPiece for clearing a path
-            Piece temp = new Piece(game, p[nnnnnn].Shape, p[nnnnnn].ElementEnums, this, Piece.Jobs.Fall, null);
+            Piece temp = new Piece(game, p[player].Shape, p[player].ElementEnums, this, Piece.Jobs.Fall, null);
             for (int i = 0; i < 4; i++)
             {
-                temp.rLocs[i] = p[nnnnnn].rLocs[i];
-                temp.cLocs[i] = p[nnnnnn].cLocs[i];
+                temp.rLocs[i] = p[player].rLocs[i];
+                temp.cLocs[i] = p[player].cLocs[i];
             }
             new Microsoft.Xna.Framework.Point(temp.rLoc0, temp.cLoc0);
-            while (temp.IsMoveSpaceAvailable(nnnnnn, true, true))
+            while (temp.IsMoveSpaceAvailable(player, true, true))
             {
                 temp.MovePiece(true, true);
             }
@@ -1885,20 +1885,20 @@ namespace DorteNia.GameObjects.States
         /// ends: the player whose piece overlaps loses, and the opponent's win count (feat 29)
         /// rises.
         /// </summary>
-        internal void PieceHitBottom(int nnnnnn)//for this player
+        internal void PieceHitBottom(int player)//for this player
         {
             bool newSquareAdded = false;
             for (int j = 0; j < 4; j++)
             {
-                if (!Fields[nnnnnn][p[nnnnnn].rLocs[0] + (j > 0 ? p[nnnnnn].rLocs[j] : 0)][p[nnnnnn].cLocs[0] + (j > 0 ? p[nnnnnn].cLocs[j] : 0)].IsEmpty)
+                if (!Fields[player][p[player].rLocs[0] + (j > 0 ? p[player].rLocs[j] : 0)][p[player].cLocs[0] + (j > 0 ? p[player].cLocs[j] : 0)].IsEmpty)
                 {
                     if (!game.singlePlayer)
                     {
-                        game.FeatCounts[1 - nnnnnn][29]++;
-                        game.FeatCounts[nnnnnn][30]++;
-                        if (data.Score[nnnnnn] >= data.Score[1 - nnnnnn] * 2 && data.Level >= 8) game.FeatCounts[1 - nnnnnn][2]++;
+                        game.FeatCounts[1 - player][29]++;
+                        game.FeatCounts[player][30]++;
+                        if (data.Score[player] >= data.Score[1 - player] * 2 && data.Level >= 8) game.FeatCounts[1 - player][2]++;
                         // Feats are credited to the opponent of the player who topped out.
-                        if (data.Gametime >= 600) game.FeatCounts[1 - nnnnnn][6]++;
+                        if (data.Gametime >= 600) game.FeatCounts[1 - player][6]++;
                         if (game.FeatCounts[1][29] > 0) eAnimations.StartFireworks(1);
                     }
                     else if (game.singlePlayerMode == 1)
@@ -1911,15 +1911,15 @@ namespace DorteNia.GameObjects.States
 
                     return;
                 }
-                int r = p[nnnnnn].rLocs[0] + (j > 0 ? p[nnnnnn].rLocs[j] : 0);
-                int c = p[nnnnnn].cLocs[0] + (j > 0 ? p[nnnnnn].cLocs[j] : 0);
-                Fields[nnnnnn][r][c].IsEmpty = false;
-                Fields[nnnnnn][r][c].Element = p[nnnnnn].ElementEnumNum(j);
-                Fields[nnnnnn][r][c].SetNewTexture(p[nnnnnn].ElementEnumNum(j).ToString(), rand.Next(2));
-                if (!Fields[nnnnnn][r][c].IsVisible)
+                int r = p[player].rLocs[0] + (j > 0 ? p[player].rLocs[j] : 0);
+                int c = p[player].cLocs[0] + (j > 0 ? p[player].cLocs[j] : 0);
+                Fields[player][r][c].IsEmpty = false;
+                Fields[player][r][c].Element = p[player].ElementEnumNum(j);
+                Fields[player][r][c].SetNewTexture(p[player].ElementEnumNum(j).ToString(), rand.Next(2));
+                if (!Fields[player][r][c].IsVisible)
                 {
                     newSquareAdded = true;
-                    Fields[nnnnnn][r][c].IsVisible = true;
+                    Fields[player][r][c].IsVisible = true;
                 }
             }
             #region Reset Square Visibility for Quake Element
@@ -1928,15 +1928,15 @@ namespace DorteNia.GameObjects.States
             if (newSquareAdded) ResetFieldPositionsAfterQuake();
             #endregion
             #region Clear Squares And Score Gold
-            int totalGoldGained = CheckAndPerformAreaRemoval(nnnnnn);
-            UpdateScores(nnnnnn, totalGoldGained);
+            int totalGoldGained = CheckAndPerformAreaRemoval(player);
+            UpdateScores(player, totalGoldGained);
             // A new piece starts only when nothing cleared. Otherwise the next piece waits for the
             // clear animation to finish (InformAnimationDone).
-            if (totalGoldGained == 0) StartNewPieceFalling(nnnnnn);
-            else { game.FeatCounts[nnnnnn][28] += totalGoldGained; game.FeatCounts[nnnnnn][27]++; }
+            if (totalGoldGained == 0) StartNewPieceFalling(player);
+            else { game.FeatCounts[player][28] += totalGoldGained; game.FeatCounts[player][27]++; }
             #endregion
             #region Track pieces
-            game.FeatCounts[nnnnnn][20]++;
+            game.FeatCounts[player][20]++;
             #endregion
         }
         /// <summary>
@@ -1945,18 +1945,18 @@ namespace DorteNia.GameObjects.States
         /// - 7 + hc)^2, minus (size - 18)^2 beyond 18, plus 5 per gold option step. For example, a
         /// clear of 9 with hc 0 and option 1 gives 1 + 1 + 4 + 5 = 11.
         /// </summary>
-        private void UpdateScores(int nnnnnn, int sizeOfClear)
+        private void UpdateScores(int player, int sizeOfClear)
         {
             int oldLevel = data.Level, score = 1;
             if (game.Options[0] == 1) score++;
-            if (game.Handicap < 0 && nnnnnn == 0 || game.Handicap > 0 && nnnnnn == 1) score++;
-            if (p[nnnnnn].ElementEnumNum(0) == Element.Elements.Death) score += numConsecutiveDeathDrop[nnnnnn];
+            if (game.Handicap < 0 && player == 0 || game.Handicap > 0 && player == 1) score++;
+            if (p[player].ElementEnumNum(0) == Element.Elements.Death) score += numConsecutiveDeathDrop[player];
             #region Clear squares and score level gameplay
             if (sizeOfClear > 0)
             {
                 // handicapCompensation is 0 for handicaps of magnitude 0 or 1, +1 for the favoured
                 // side beyond that, and -1 for the other side.
-                int handicapCompensation = Math.Abs(game.Handicap) <= 1 ? 0 : (game.Handicap < -1 && nnnnnn == 0 || game.Handicap > 1 && nnnnnn == 1) ? 1 : -1;
+                int handicapCompensation = Math.Abs(game.Handicap) <= 1 ? 0 : (game.Handicap < -1 && player == 0 || game.Handicap > 1 && player == 1) ? 1 : -1;
                 data.Clears++;
                 if (game.singlePlayer)
                 {
@@ -1978,11 +1978,11 @@ namespace DorteNia.GameObjects.States
                     // Fall speed is 2 * m1^(level - hc). For example, level 3 with m1 1.18 gives
                     // about 2.78. The opponent uses +hc, or the same speed when there is no
                     // handicap.
-                    p[nnnnnn].Velocity = (float)(2 * Math.Pow(m1, data.Level - handicapCompensation));
+                    p[player].Velocity = (float)(2 * Math.Pow(m1, data.Level - handicapCompensation));
                     if (!game.singlePlayer)
                     {
-                        if (game.Handicap == 0) p[1 - nnnnnn].Velocity = p[nnnnnn].Velocity;
-                        else p[1 - nnnnnn].Velocity = (float)(2 * Math.Pow(m1, data.Level + handicapCompensation));
+                        if (game.Handicap == 0) p[1 - player].Velocity = p[player].Velocity;
+                        else p[1 - player].Velocity = (float)(2 * Math.Pow(m1, data.Level + handicapCompensation));
                     }
                     StartNewRisingText("Level: " + data.Level.ToString(), 0, 0, Color.White, 500);
                     if (data.Level == 2 && game.tutorialMode && !tutorialEventOccured[4])
@@ -1993,28 +1993,28 @@ namespace DorteNia.GameObjects.States
                 }
                 ScrollingText sT = new ScrollingText();
                 sT.Initialize(game, game.ModeNineFont);
-                int startx = p[nnnnnn].cLoc0 * 32 + game.OffsetX_TitleSafeAreaLeft + (game.FALSE ? game.OffsetX_SinglePlayer : 0) + (nnnnnn > 0 ? game.OffsetX_Player2 : 0);
-                int starty = p[nnnnnn].rLoc0 * 32 + game.OffsetX_TitleSafeAreaTop;
+                int startx = p[player].cLoc0 * 32 + game.OffsetX_TitleSafeAreaLeft + (game.FALSE ? game.OffsetX_SinglePlayer : 0) + (player > 0 ? game.OffsetX_Player2 : 0);
+                int starty = p[player].rLoc0 * 32 + game.OffsetX_TitleSafeAreaTop;
                 sT.StartScrollingText("+" + score.ToString(), startx, starty, graphics.Viewport.TitleSafeArea.Center.X + (game.FALSE ? game.OffsetX_SinglePlayer - 15 : -15), graphics.Viewport.TitleSafeArea.Y + game.OffsetY_ElementRow2 + 65, Color.Gold, 2000);
                 ScrollingTexts.Add(sT);
                 // The "New Feat" message fires once the lifetime clear count reaches a multiple of
                 // 1000, and only once per feat.
-                if ((((Menu)states[GameState.Menu]).PlayerNumAreasCleared[nnnnnn] + game.FeatCounts[nnnnnn][27] + 1) % 1000 == 0 && game.FeatCounts[nnnnnn][7] == 0)
+                if ((((Menu)states[GameState.Menu]).PlayerNumAreasCleared[player] + game.FeatCounts[player][27] + 1) % 1000 == 0 && game.FeatCounts[player][7] == 0)
                 {
-                    StartNewRisingText("New Feat", (int)((nnnnnn - 0.5f) * 640) - 90, 50, Color.Green, 700);
-                    game.FeatCounts[nnnnnn][7] = 1000;
+                    StartNewRisingText("New Feat", (int)((player - 0.5f) * 640) - 90, 50, Color.Green, 700);
+                    game.FeatCounts[player][7] = 1000;
                 }
             }
             #endregion
             #region Update Gold Count, point count
-            data.Gold[nnnnnn] += score;
-            data.Score[nnnnnn] += score;
-            if (data.Score[nnnnnn] >= 5000 && !game.singlePlayer && game.FeatCounts[nnnnnn][1] == 0)
+            data.Gold[player] += score;
+            data.Score[player] += score;
+            if (data.Score[player] >= 5000 && !game.singlePlayer && game.FeatCounts[player][1] == 0)
             {
-                game.FeatCounts[nnnnnn][1] = 1;
-                StartNewRisingText("New Feat", (int)((nnnnnn - 0.5f) * 640) - 90, 50, Color.Green, 700);
+                game.FeatCounts[player][1] = 1;
+                StartNewRisingText("New Feat", (int)((player - 0.5f) * 640) - 90, 50, Color.Green, 700);
             }
-            if (game.singlePlayer && game.tutorialMode && data.Gold[nnnnnn] >= 5 && !tutorialEventOccured[1])
+            if (game.singlePlayer && game.tutorialMode && data.Gold[player] >= 5 && !tutorialEventOccured[1])
             {
                 tutorialEvent = 1;
                 tutorialEventOccured[1] = true;
@@ -2063,97 +2063,97 @@ namespace DorteNia.GameObjects.States
         /// element effect as a new ElementsClearListGroup entry, and starts the animation. Returns
         /// the group sizes plus the filled cells hit only by effects.
         /// </summary>
-        private int CheckAndPerformAreaRemoval(int nnnnnn)//is called when a player piece hits bottom to check if something can be cleared out
+        private int CheckAndPerformAreaRemoval(int player)//is called when a player piece hits bottom to check if something can be cleared out
         {
             List<Microsoft.Xna.Framework.Point> AreaElementRemovalList = new List<Microsoft.Xna.Framework.Point>();
             int ct = 0;
             int totalCt = 0;
             for (int i = 0; i < 4; i++)
             {
-                if (p[nnnnnn].ElementEnumNum(i) != Element.Elements.None)
+                if (p[player].ElementEnumNum(i) != Element.Elements.None)
                 {
                     List<Microsoft.Xna.Framework.Point> tempAreaList = new List<Microsoft.Xna.Framework.Point>();
                     List<Microsoft.Xna.Framework.Point> tempElementList = new List<Microsoft.Xna.Framework.Point>();
-                    Element.Elements eCheck = p[nnnnnn].ElementEnumNum(i);
-                    ct = AreaCheck3(Fields[nnnnnn], nnnnnn, p[nnnnnn].rLocs[0] + (i > 0 ? p[nnnnnn].rLocs[i] : 0), p[nnnnnn].cLocs[0] + (i > 0 ? p[nnnnnn].cLocs[i] : 0),
+                    Element.Elements eCheck = p[player].ElementEnumNum(i);
+                    ct = AreaCheck3(Fields[player], player, p[player].rLocs[0] + (i > 0 ? p[player].rLocs[i] : 0), p[player].cLocs[0] + (i > 0 ? p[player].cLocs[i] : 0),
                                                         eCheck, false, ref tempAreaList, ref tempElementList);
                     if (ct >= 9)
                     {
                         totalCt += ct;
                         // Entries are keyed by their insertion index, so Count - 1 is always the
                         // entry just added.
-                        this.ElementsClearListGroup[nnnnnn].Add(this.ElementsClearListGroup[nnnnnn].Count, new List<Microsoft.Xna.Framework.Point>[2]);
-                        this.ElementsClearListGroup[nnnnnn][this.ElementsClearListGroup[nnnnnn].Count - 1][0] = new List<Microsoft.Xna.Framework.Point>();
+                        this.ElementsClearListGroup[player].Add(this.ElementsClearListGroup[player].Count, new List<Microsoft.Xna.Framework.Point>[2]);
+                        this.ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][0] = new List<Microsoft.Xna.Framework.Point>();
                         foreach (Microsoft.Xna.Framework.Point p in tempAreaList)
                         {
-                            this.AreaRemovalList[nnnnnn].Add(p);
-                            this.ElementsClearListGroup[nnnnnn][this.ElementsClearListGroup[nnnnnn].Count - 1][0].Add(new Microsoft.Xna.Framework.Point(p.X, p.Y));
+                            this.AreaRemovalList[player].Add(p);
+                            this.ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][0].Add(new Microsoft.Xna.Framework.Point(p.X, p.Y));
                         }
                         switch (eCheck)
                         {
                             case Element.Elements.Fire:
                                 {
-                                    AreaHandlerFire(nnnnnn, ref tempAreaList, ref tempElementList);
+                                    AreaHandlerFire(player, ref tempAreaList, ref tempElementList);
                                     break;
                                 }
                             case Element.Elements.Acid:
                                 {
-                                    AreaHandlerAcid(nnnnnn, ref tempAreaList, ref tempElementList);
+                                    AreaHandlerAcid(player, ref tempAreaList, ref tempElementList);
                                     break;
                                 }
                             case Element.Elements.Water:
                                 {
-                                    AreaHandlerWater(nnnnnn, ref tempAreaList, ref tempElementList);
+                                    AreaHandlerWater(player, ref tempAreaList, ref tempElementList);
 
                                     break;
                                 }
                             case Element.Elements.Bomb:
                                 {
-                                    AreaHandlerBomb(nnnnnn, ref tempAreaList, ref tempElementList);
+                                    AreaHandlerBomb(player, ref tempAreaList, ref tempElementList);
 
                                     break;
                                 }
                             case Element.Elements.Quake:
                                 {
-                                    AreaHandlerQuake(nnnnnn, ref tempAreaList, ref tempElementList);
+                                    AreaHandlerQuake(player, ref tempAreaList, ref tempElementList);
                                     break;
                                 }
                         }
-                        this.ElementsClearListGroup[nnnnnn][this.ElementsClearListGroup[nnnnnn].Count - 1][1] = new List<Microsoft.Xna.Framework.Point>();
+                        this.ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][1] = new List<Microsoft.Xna.Framework.Point>();
                         foreach (Microsoft.Xna.Framework.Point p in tempElementList)
                         {
                             AreaElementRemovalList.Add(p);
-                            this.ElementsClearListGroup[nnnnnn][this.ElementsClearListGroup[nnnnnn].Count - 1][1].Add(new Microsoft.Xna.Framework.Point(p.X, p.Y));
+                            this.ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][1].Add(new Microsoft.Xna.Framework.Point(p.X, p.Y));
                         }
 
-                        eAnimations.StartAnimating(nnnnnn, eCheck, this.ElementsClearListGroup[nnnnnn].Count - 1);
+                        eAnimations.StartAnimating(player, eCheck, this.ElementsClearListGroup[player].Count - 1);
                     }
                 }
-                if (ElementsClearListGroup[nnnnnn].Count > 1 && !game.singlePlayer && game.FeatCounts[nnnnnn][4] == 0)
+                if (ElementsClearListGroup[player].Count > 1 && !game.singlePlayer && game.FeatCounts[player][4] == 0)
                 {
-                    game.FeatCounts[nnnnnn][4] = 1;
-                    StartNewRisingText("New Feat", (int)((nnnnnn - 0.5f) * 640) - 90, 50, Color.Green, 700);
+                    game.FeatCounts[player][4] = 1;
+                    StartNewRisingText("New Feat", (int)((player - 0.5f) * 640) - 90, 50, Color.Green, 700);
                 }
             }
             // Effect cells that are already part of a clearing group are removed from the effect
             // lists, so they are not counted twice.
-            foreach (Microsoft.Xna.Framework.Point p in AreaRemovalList[nnnnnn].Intersect(AreaElementRemovalList))
+            foreach (Microsoft.Xna.Framework.Point p in AreaRemovalList[player].Intersect(AreaElementRemovalList))
             {
-                for (int i = 0; i < this.ElementsClearListGroup[nnnnnn].Count; i++)
+                for (int i = 0; i < this.ElementsClearListGroup[player].Count; i++)
                 {
-                    if (this.ElementsClearListGroup[nnnnnn][i][1].Contains(p)) this.ElementsClearListGroup[nnnnnn][i][1].Remove(p);
+                    if (this.ElementsClearListGroup[player][i][1].Contains(p)) this.ElementsClearListGroup[player][i][1].Remove(p);
                 }
             }
             #region Count areas cleared and return the number
-            for (int i = 0; i < this.ElementsClearListGroup[nnnnnn].Count; i++)
+            for (int i = 0; i < this.ElementsClearListGroup[player].Count; i++)
             {
-                foreach (Microsoft.Xna.Framework.Point p in this.ElementsClearListGroup[nnnnnn][i][1])
+                foreach (Microsoft.Xna.Framework.Point p in this.ElementsClearListGroup[player][i][1])
                 {
                     // Effect targets may lie off the grid (for example, Acid returns row 19), so
                     // they are bounds-checked. Only filled cells add to the total.
                     if (p.X >= 0 && p.X < NUM_ROWS)//if the spot is empty, we still want to know if there was a square here, so the first row gets counted.
                     {
-                        if (!this.Fields[nnnnnn][p.X][p.Y].IsEmpty)
+                        if (!this.Fields[player][p.X][p.Y].IsEmpty)
                         {
                             totalCt++;
                         }
@@ -2167,41 +2167,41 @@ namespace DorteNia.GameObjects.States
         /// Fire also clears the filled cell directly above each group cell, when that cell is not
         /// part of the group.
         /// </summary>
-        private void AreaHandlerFire(int nnnnnn, ref List<Microsoft.Xna.Framework.Point> tempAreaList, ref List<Microsoft.Xna.Framework.Point> tempElementList)
+        private void AreaHandlerFire(int player, ref List<Microsoft.Xna.Framework.Point> tempAreaList, ref List<Microsoft.Xna.Framework.Point> tempElementList)
         {
             //check above each square for other squares
             foreach (Microsoft.Xna.Framework.Point p in tempAreaList)
             {
                 Microsoft.Xna.Framework.Point temp = new Microsoft.Xna.Framework.Point(p.X - 1, p.Y);
-                if (!tempAreaList.Contains(temp) && p.X - 1 >= 0 && !this.Fields[nnnnnn][p.X - 1][p.Y].IsEmpty)
+                if (!tempAreaList.Contains(temp) && p.X - 1 >= 0 && !this.Fields[player][p.X - 1][p.Y].IsEmpty)
                 {
                     tempElementList.Add(temp);
                 }
 
             }
-            tempElementList.Except(AreaRemovalList[nnnnnn]);
+            tempElementList.Except(AreaRemovalList[player]);
         }
         /// <summary>
         /// Acid also clears the first filled cell below each cell at the bottom of its column
         /// within the group. Row 19 is stored when there is none.
         /// </summary>
-        private void AreaHandlerAcid(int nnnnnn, ref List<Microsoft.Xna.Framework.Point> tempAreaList, ref List<Microsoft.Xna.Framework.Point> tempElementList)
+        private void AreaHandlerAcid(int player, ref List<Microsoft.Xna.Framework.Point> tempAreaList, ref List<Microsoft.Xna.Framework.Point> tempElementList)
         {
             foreach (Microsoft.Xna.Framework.Point p in tempAreaList)
             {
                 if (!tempAreaList.Contains(new Microsoft.Xna.Framework.Point(p.X + 1, p.Y)))
                 {
-                    int n = FindAcidTargetRow(nnnnnn, p.X, p.Y);
+                    int n = FindAcidTargetRow(player, p.X, p.Y);
                     tempElementList.Add(new Microsoft.Xna.Framework.Point(n, p.Y));
                 }
             }
-            tempElementList.Except(AreaRemovalList[nnnnnn]);
+            tempElementList.Except(AreaRemovalList[player]);
         }
         /// <summary>
         /// Water marks every empty cell below each group cell; those cells are used as drop targets
         /// when the columns are collapsed.
         /// </summary>
-        public void AreaHandlerWater(int nnnnnn, ref List<Microsoft.Xna.Framework.Point> tempAreaList, ref List<Microsoft.Xna.Framework.Point> tempElementList)
+        public void AreaHandlerWater(int player, ref List<Microsoft.Xna.Framework.Point> tempAreaList, ref List<Microsoft.Xna.Framework.Point> tempElementList)
         {
             //check all from last row to row of square for empty squares in the column, if empty, square needs to drop and be added to newAreaList
             foreach (Microsoft.Xna.Framework.Point p in tempAreaList)
@@ -2209,7 +2209,7 @@ namespace DorteNia.GameObjects.States
                 for (int i = NumRows - 1; i > p.X; i--)
                 {
                     Microsoft.Xna.Framework.Point temp = new Microsoft.Xna.Framework.Point(i, p.Y);
-                    if (this.Fields[nnnnnn][i][p.Y].IsEmpty && !tempElementList.Contains(temp))
+                    if (this.Fields[player][i][p.Y].IsEmpty && !tempElementList.Contains(temp))
                     {
                         tempElementList.Add(temp);
                     }
@@ -2217,12 +2217,12 @@ namespace DorteNia.GameObjects.States
                 }
             }
         }
-        private Microsoft.Xna.Framework.Point RoomBelowPt(Microsoft.Xna.Framework.Point p, int nnnnnn)
+        private Microsoft.Xna.Framework.Point RoomBelowPt(Microsoft.Xna.Framework.Point p, int player)
         {
             //returns the row and col of next empty square
             for (int i = NumRows - 1; i > p.X; i--)
             {
-                if (this.Fields[nnnnnn][i][p.Y].IsEmpty)//if this area is empty return that point
+                if (this.Fields[player][i][p.Y].IsEmpty)//if this area is empty return that point
                 {
                     return new Microsoft.Xna.Framework.Point(i, p.Y);
                 }
@@ -2234,21 +2234,21 @@ namespace DorteNia.GameObjects.States
         /// For each cell of a Bomb group, flood-fills outward through adjacent bombs including
         /// diagonals, collecting hit cells into tempElementList.
         /// </summary>
-        private void AreaHandlerBomb(int nnnnnn, ref List<Microsoft.Xna.Framework.Point> tempAreaList, ref List<Microsoft.Xna.Framework.Point> tempElementList)
+        private void AreaHandlerBomb(int player, ref List<Microsoft.Xna.Framework.Point> tempAreaList, ref List<Microsoft.Xna.Framework.Point> tempElementList)
         {
             #region Bomb Effect - Take care of landing on another bomb
             int totalBombsDetonated = 0;//bombs that triggered effect
             foreach (Microsoft.Xna.Framework.Point p in tempAreaList)
             {
-                totalBombsDetonated += AreaCheck3(this.Fields[nnnnnn], nnnnnn, p.X, p.Y, Element.Elements.None, true, ref tempAreaList, ref tempElementList);
+                totalBombsDetonated += AreaCheck3(this.Fields[player], player, p.X, p.Y, Element.Elements.None, true, ref tempAreaList, ref tempElementList);
             }
-            if (totalBombsDetonated > 0) tempElementList.Except(AreaRemovalList[nnnnnn]);
+            if (totalBombsDetonated > 0) tempElementList.Except(AreaRemovalList[player]);
             #endregion
         }
         /// <summary>
         /// Quake also clears the lowest filled cell of each column not already in the group.
         /// </summary>
-        private void AreaHandlerQuake(int nnnnnn, ref List<Microsoft.Xna.Framework.Point> tempAreaList, ref List<Microsoft.Xna.Framework.Point> tempElementList)
+        private void AreaHandlerQuake(int player, ref List<Microsoft.Xna.Framework.Point> tempAreaList, ref List<Microsoft.Xna.Framework.Point> tempElementList)
         {
             #region Quake Effect
             //cycle through all the spots in the field, and see if the lowest square in the column is part of the list.  If not add to the list
@@ -2257,7 +2257,7 @@ namespace DorteNia.GameObjects.States
                 for (int r = NUM_ROWS - 1; r >= 0; r--)
                 {
                     Microsoft.Xna.Framework.Point temp = new Microsoft.Xna.Framework.Point(r, c);
-                    if (!this.Fields[nnnnnn][r][c].IsEmpty && !tempAreaList.Contains(temp))
+                    if (!this.Fields[player][r][c].IsEmpty && !tempAreaList.Contains(temp))
                     {
                         tempElementList.Add(temp);
                         // Setting r to -1 ends the inner loop after the first hit in the column.
@@ -2272,9 +2272,9 @@ namespace DorteNia.GameObjects.States
         /// (oneAwayOK false) it follows orthogonal cells of eCheck and records them in
         /// tempAreaRemovalList. In bomb mode it records every filled cell reached in
         /// tempElementalSquareRemovalList; only bombs keep spreading, and they spread diagonally as
-        /// well. Death never groups, and nnnnnn of -1 skips the pending-removal check.
+        /// well. Death never groups, and a player of -1 skips the pending-removal check.
         /// </summary>
-        private int AreaCheck3(Square[][] field, int nnnnnn/* if -1 don't do area removal check (tempAreaList)*/, int r, int c, Element.Elements eCheck, bool oneAwayOK, ref List<Microsoft.Xna.Framework.Point> tempAreaRemovalList, ref List<Microsoft.Xna.Framework.Point> tempElementalSquareRemovalList)
+        private int AreaCheck3(Square[][] field, int player/* if -1 don't do area removal check (tempAreaList)*/, int r, int c, Element.Elements eCheck, bool oneAwayOK, ref List<Microsoft.Xna.Framework.Point> tempAreaRemovalList, ref List<Microsoft.Xna.Framework.Point> tempElementalSquareRemovalList)
         {
             if (r < 0 || c < 0 || r >= NUM_ROWS || c >= NUM_COLS) return 0;//if off grid return
             if (eCheck == Element.Elements.Death) return 0;//if death, don't group
@@ -2284,7 +2284,7 @@ namespace DorteNia.GameObjects.States
             Microsoft.Xna.Framework.Point thisPoint = new Microsoft.Xna.Framework.Point(r, c);
             // In normal mode a cell already listed for removal stops the walk, which also prevents
             // revisiting cells.
-            if (nnnnnn >= 0 && this.AreaRemovalList[nnnnnn].Contains(thisPoint) || tempAreaRemovalList.Contains(thisPoint))
+            if (player >= 0 && this.AreaRemovalList[player].Contains(thisPoint) || tempAreaRemovalList.Contains(thisPoint))
             {
                 if (!oneAwayOK) return 0;//block recursion loop
             }
@@ -2306,15 +2306,15 @@ namespace DorteNia.GameObjects.States
                 // Only a bomb keeps bomb mode on for its neighbours; any other cell reached
                 // switches to a normal check, which then stops at eCheck None.
                 bmb = field[r][c].Element == Element.Elements.Bomb;
-                count += AreaCheck3(field, nnnnnn, r - 1, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-                count += AreaCheck3(field, nnnnnn, r - 1, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-                count += AreaCheck3(field, nnnnnn, r + 1, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-                count += AreaCheck3(field, nnnnnn, r + 1, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                count += AreaCheck3(field, player, r - 1, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                count += AreaCheck3(field, player, r - 1, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                count += AreaCheck3(field, player, r + 1, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                count += AreaCheck3(field, player, r + 1, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
             }
-            count += AreaCheck3(field, nnnnnn, r - 1, c, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-            count += AreaCheck3(field, nnnnnn, r + 1, c, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-            count += AreaCheck3(field, nnnnnn, r, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-            count += AreaCheck3(field, nnnnnn, r, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            count += AreaCheck3(field, player, r - 1, c, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            count += AreaCheck3(field, player, r + 1, c, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            count += AreaCheck3(field, player, r, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            count += AreaCheck3(field, player, r, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
             return count;
         }
         internal void UpdateRedout()
@@ -2384,13 +2384,13 @@ namespace DorteNia.GameObjects.States
         /// Returns the first row, from the top, that contains any empty cell, or 0 when no cell is
         /// empty.
         /// </summary>
-        internal int FindRowOfHighestSquare(int nnnnnn)
+        internal int FindRowOfHighestSquare(int player)
         {
             for (int i = 0; i < NUM_ROWS; i++)
             {
                 for (int j = 0; j < NUM_COLS; j++)
                 {
-                    if (Fields[nnnnnn][i][j].IsEmpty)//returns the first empty row, which is the highest square
+                    if (Fields[player][i][j].IsEmpty)//returns the first empty row, which is the highest square
                     {
                         return i;
                     }
@@ -2399,10 +2399,10 @@ namespace DorteNia.GameObjects.States
             //if it was empty return 0
             return 0;
         }
-        internal int FindFireTargetRow(int nnnnnn, int r, int c)
+        internal int FindFireTargetRow(int player, int r, int c)
         {
             // Fire targets the filled non-Fire cell directly above; -3 means there is none.
-            if (r > 0 && !Fields[nnnnnn][r - 1][c].IsEmpty && Fields[nnnnnn][r - 1][c].Element != Element.Elements.Fire)
+            if (r > 0 && !Fields[player][r - 1][c].IsEmpty && Fields[player][r - 1][c].Element != Element.Elements.Fire)
             {
                 return r - 1;
             }
@@ -2412,11 +2412,11 @@ namespace DorteNia.GameObjects.States
         /// Returns the first filled row below r in column c, or 19, one past the last row, when
         /// there is none.
         /// </summary>
-        internal int FindAcidTargetRow(int nnnnnn, int r, int c)
+        internal int FindAcidTargetRow(int player, int r, int c)
         {
             for (int i = r + 1; i < NUM_ROWS; i++)
             {
-                if (!Fields[nnnnnn][i][c].IsEmpty)
+                if (!Fields[player][i][c].IsEmpty)
                 {
                     return i;
                 }
@@ -2435,21 +2435,21 @@ namespace DorteNia.GameObjects.States
         /// groups in the shifted columns. A new group continues the chain; otherwise the next piece
         /// falls.
         /// </summary>
-        internal void InformAnimationDone(int nnnnnn)//informs that animation is finished and checks if anything else should be cleared
+        internal void InformAnimationDone(int player)//informs that animation is finished and checks if anything else should be cleared
         {
-            List<int> columns = RemoveSquares(nnnnnn);
-            eAnimations.CollectResources(nnnnnn);
-            this.ElementsClearListGroup[nnnnnn].Clear();
-            this.AreaRemovalList[nnnnnn].Clear();
-            int goldFound = CheckForNewArea(nnnnnn, columns);
+            List<int> columns = RemoveSquares(player);
+            eAnimations.CollectResources(player);
+            this.ElementsClearListGroup[player].Clear();
+            this.AreaRemovalList[player].Clear();
+            int goldFound = CheckForNewArea(player, columns);
             if (goldFound > 0)//more squares to clear
             {
-                this.data.StartOfPieceFall[nnnnnn] = this.data.StartOfPieceFall[nnnnnn].AddSeconds(2);
-                UpdateScores(nnnnnn, goldFound);
+                this.data.StartOfPieceFall[player] = this.data.StartOfPieceFall[player].AddSeconds(2);
+                UpdateScores(player, goldFound);
             }
             else
             {
-                StartNewPieceFalling(nnnnnn);
+                StartNewPieceFalling(player);
                 if (game.singlePlayer && game.tutorialMode && !tutorialEventOccured[3])
                 {
                     tutorialEvent = 3;
@@ -2462,7 +2462,7 @@ namespace DorteNia.GameObjects.States
         /// element effects, and queues their animations. It returns cells cleared plus 5 per chain
         /// step. For example, a second chained group of 9 returns 9 + 10 = 19.
         /// </summary>
-        private int CheckForNewArea(int nnnnnn, List<int> columnsRecentlyShifted)
+        private int CheckForNewArea(int player, List<int> columnsRecentlyShifted)
         {
             List<Microsoft.Xna.Framework.Point> prevLevelAreaSquareRemovalList = new List<Microsoft.Xna.Framework.Point>();
             int ct = 0, totalCt = 0;
@@ -2472,7 +2472,7 @@ namespace DorteNia.GameObjects.States
                 for (int i = 0; i < NUM_ROWS; i++)
                 {
 
-                    if (!this.Fields[nnnnnn][i][c].IsEmpty)
+                    if (!this.Fields[player][i][c].IsEmpty)
                     {
                         List<Microsoft.Xna.Framework.Point> tempAreaList = new List<Microsoft.Xna.Framework.Point>();
                         List<Microsoft.Xna.Framework.Point> tempElementList = new List<Microsoft.Xna.Framework.Point>();
@@ -2481,9 +2481,9 @@ namespace DorteNia.GameObjects.States
                         ct = 0;
                         if (!examinedListPoints.Contains(temp))
                         {
-                            Element.Elements eCheck = this.Fields[nnnnnn][i][c].Element;
-                            ct = AreaCheck3(this.Fields[nnnnnn], nnnnnn, i, c, eCheck, false, ref tempAreaList, ref tempElementList);
-                            foreach (Microsoft.Xna.Framework.Point p in AreaRemovalList[nnnnnn])
+                            Element.Elements eCheck = this.Fields[player][i][c].Element;
+                            ct = AreaCheck3(this.Fields[player], player, i, c, eCheck, false, ref tempAreaList, ref tempElementList);
+                            foreach (Microsoft.Xna.Framework.Point p in AreaRemovalList[player])
                             {
                                 examinedListPoints.Add(p);
                             }
@@ -2494,22 +2494,22 @@ namespace DorteNia.GameObjects.States
                         }
                         if (ct >= 9)
                         {
-                            chaining[nnnnnn]++;
-                            if (chaining[nnnnnn] == 2 && !game.singlePlayer)
+                            chaining[player]++;
+                            if (chaining[player] == 2 && !game.singlePlayer)
                             {
-                                game.FeatCounts[nnnnnn][3]++;
-                                StartNewRisingText("New Feat", (int)((nnnnnn - 0.5f) * 640) - 90, 50, Color.Green, 700);
+                                game.FeatCounts[player][3]++;
+                                StartNewRisingText("New Feat", (int)((player - 0.5f) * 640) - 90, 50, Color.Green, 700);
                             }
                             totalCt += ct;
-                            this.ElementsClearListGroup[nnnnnn].Add(this.ElementsClearListGroup[nnnnnn].Count, new List<Microsoft.Xna.Framework.Point>[2]);
+                            this.ElementsClearListGroup[player].Add(this.ElementsClearListGroup[player].Count, new List<Microsoft.Xna.Framework.Point>[2]);
                             #region handle additional effects in chain reaction triggered by a 9+ group
                             List<Element.Elements> chainElementss = new List<Element.Elements>();
-                            this.ElementsClearListGroup[nnnnnn][this.ElementsClearListGroup[nnnnnn].Count - 1][0] = new List<Microsoft.Xna.Framework.Point>();
+                            this.ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][0] = new List<Microsoft.Xna.Framework.Point>();
                             foreach (Microsoft.Xna.Framework.Point p in tempAreaList)
                             {
-                                AreaRemovalList[nnnnnn].Add(p);
-                                this.ElementsClearListGroup[nnnnnn][this.ElementsClearListGroup[nnnnnn].Count - 1][0].Add(new Microsoft.Xna.Framework.Point(p.X, p.Y));
-                                if (!chainElementss.Contains(this.Fields[nnnnnn][p.X][p.Y].Element)) chainElementss.Add(this.Fields[nnnnnn][p.X][p.Y].Element);
+                                AreaRemovalList[player].Add(p);
+                                this.ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][0].Add(new Microsoft.Xna.Framework.Point(p.X, p.Y));
+                                if (!chainElementss.Contains(this.Fields[player][p.X][p.Y].Element)) chainElementss.Add(this.Fields[player][p.X][p.Y].Element);
                             }
                             foreach (Element.Elements ee in chainElementss)
                             {
@@ -2517,42 +2517,42 @@ namespace DorteNia.GameObjects.States
                                 {
                                     case Element.Elements.Fire:
                                         {
-                                            AreaHandlerFire(nnnnnn, ref tempAreaList, ref tempElementList);
+                                            AreaHandlerFire(player, ref tempAreaList, ref tempElementList);
                                             break;
                                         }
                                     case Element.Elements.Acid:
                                         {
-                                            AreaHandlerAcid(nnnnnn, ref tempAreaList, ref tempElementList);
+                                            AreaHandlerAcid(player, ref tempAreaList, ref tempElementList);
                                             break;
                                         }
                                     case Element.Elements.Water:
                                         {
-                                            AreaHandlerWater(nnnnnn, ref tempAreaList, ref tempElementList);
+                                            AreaHandlerWater(player, ref tempAreaList, ref tempElementList);
 
                                             break;
                                         }
                                     case Element.Elements.Bomb:
                                         {
-                                            AreaHandlerBomb(nnnnnn, ref tempAreaList, ref tempElementList);
+                                            AreaHandlerBomb(player, ref tempAreaList, ref tempElementList);
 
                                             break;
                                         }
                                     case Element.Elements.Quake:
                                         {
-                                            AreaHandlerQuake(nnnnnn, ref tempAreaList, ref tempElementList);
+                                            AreaHandlerQuake(player, ref tempAreaList, ref tempElementList);
                                             break;
                                         }
                                 }
                             }
-                            this.ElementsClearListGroup[nnnnnn][this.ElementsClearListGroup[nnnnnn].Count - 1][1] = new List<Microsoft.Xna.Framework.Point>();
+                            this.ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][1] = new List<Microsoft.Xna.Framework.Point>();
                             foreach (Microsoft.Xna.Framework.Point p in tempElementList)
                             {
                                 prevLevelAreaSquareRemovalList.Add(p);
-                                this.ElementsClearListGroup[nnnnnn][this.ElementsClearListGroup[nnnnnn].Count - 1][1].Add(new Microsoft.Xna.Framework.Point(p.X, p.Y));
+                                this.ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][1].Add(new Microsoft.Xna.Framework.Point(p.X, p.Y));
                             }
                             foreach (Element.Elements ee in chainElementss)
                             {
-                                eAnimations.StartAnimating(nnnnnn, ee, this.ElementsClearListGroup[nnnnnn].Count - 1);
+                                eAnimations.StartAnimating(player, ee, this.ElementsClearListGroup[player].Count - 1);
                             }
                             #endregion
                         }
@@ -2563,15 +2563,15 @@ namespace DorteNia.GameObjects.States
             }
             // Effect cells already in a group are removed from the effect lists so they are not
             // counted twice.
-            foreach (Microsoft.Xna.Framework.Point p in AreaRemovalList[nnnnnn].Intersect(prevLevelAreaSquareRemovalList))
+            foreach (Microsoft.Xna.Framework.Point p in AreaRemovalList[player].Intersect(prevLevelAreaSquareRemovalList))
             {
-                for (int i = 0; i < this.ElementsClearListGroup[nnnnnn].Count; i++)
+                for (int i = 0; i < this.ElementsClearListGroup[player].Count; i++)
                 {
-                    if (this.ElementsClearListGroup[nnnnnn][i][1].Contains(p)) this.ElementsClearListGroup[nnnnnn][i][1].Remove(p);
+                    if (this.ElementsClearListGroup[player][i][1].Contains(p)) this.ElementsClearListGroup[player][i][1].Remove(p);
                 }
             }
-            AreaRemovalList[nnnnnn].Clear();
-            return totalCt + (totalCt > 0 ? 5 * chaining[nnnnnn] : 0);
+            AreaRemovalList[player].Clear();
+            return totalCt + (totalCt > 0 ? 5 * chaining[player] : 0);
 
 
         }
@@ -2580,13 +2580,13 @@ namespace DorteNia.GameObjects.States
         /// columns touched. Duplicate points are removed first, and cells are sorted by row and
         /// then column.
         /// </summary>
-        public List<int> RemoveSquares(int nnnnnn)
+        public List<int> RemoveSquares(int player)
         {
             List<Microsoft.Xna.Framework.Point> clearedLocs = new List<Microsoft.Xna.Framework.Point>();
-            foreach (var kvp in ElementsClearListGroup[nnnnnn])//retrieve the railings to expand around areas
+            foreach (var kvp in ElementsClearListGroup[player])//retrieve the railings to expand around areas
             {
-                clearedLocs.AddRange(this.ElementsClearListGroup[nnnnnn][kvp.Key][0]);
-                clearedLocs.AddRange(this.ElementsClearListGroup[nnnnnn][kvp.Key][1]);
+                clearedLocs.AddRange(this.ElementsClearListGroup[player][kvp.Key][0]);
+                clearedLocs.AddRange(this.ElementsClearListGroup[player][kvp.Key][1]);
             }
             List<int> columnsRAffected = new List<int>();
             if (clearedLocs.Count == 0) return columnsRAffected;
@@ -2598,10 +2598,10 @@ namespace DorteNia.GameObjects.States
             {
                 // Each time a new column appears, the cells gathered so far are collapsed as one
                 // batch before the new cell is added.
-                if (!columnsRAffected.Contains(p.Y)) { columnsRAffected.Add(p.Y); RemovePointsFromColumn(nnnnnn, pointsRemovedByColumn); }
+                if (!columnsRAffected.Contains(p.Y)) { columnsRAffected.Add(p.Y); RemovePointsFromColumn(player, pointsRemovedByColumn); }
                 pointsRemovedByColumn.Add(p);
             }
-            RemovePointsFromColumn(nnnnnn, pointsRemovedByColumn);
+            RemovePointsFromColumn(player, pointsRemovedByColumn);
 
             return columnsRAffected;
         }
@@ -2610,14 +2610,14 @@ namespace DorteNia.GameObjects.States
         /// above. Targets past the bottom row (for example, Acid's 19) instead drop the column
         /// until its bottom cell is filled.
         /// </summary>
-        private void RemovePointsFromColumn(int nnnnnn, List<Microsoft.Xna.Framework.Point> pointsRemovedByColumn)
+        private void RemovePointsFromColumn(int player, List<Microsoft.Xna.Framework.Point> pointsRemovedByColumn)
         {
             if (pointsRemovedByColumn.Count == 0) return;
             for (int j = 1; j < pointsRemovedByColumn[0].X; j++)
             {
-                if (this.Fields[nnnnnn][j][pointsRemovedByColumn[0].Y].IsEmpty)
+                if (this.Fields[player][j][pointsRemovedByColumn[0].Y].IsEmpty)
                 {
-                    DropColumnOneSpace(nnnnnn, j, pointsRemovedByColumn[0].Y);
+                    DropColumnOneSpace(player, j, pointsRemovedByColumn[0].Y);
                 }
 
             }
@@ -2628,18 +2628,18 @@ namespace DorteNia.GameObjects.States
                     int i = 0;
                     do
                     {
-                        DropColumnOneSpace(nnnnnn, pt.X, pt.Y);
-                        if (this.Fields[nnnnnn][pt.X][pt.Y].IsEmpty)
+                        DropColumnOneSpace(player, pt.X, pt.Y);
+                        if (this.Fields[player][pt.X][pt.Y].IsEmpty)
                         {
                             i++;
                         }
-                    } while (i + 1 < pt.X && this.Fields[nnnnnn][pt.X][pt.Y].IsEmpty);
+                    } while (i + 1 < pt.X && this.Fields[player][pt.X][pt.Y].IsEmpty);
                 }
-                if (pt.X > NUM_ROWS && this.Fields[nnnnnn][NumRows - 1][pt.Y].IsEmpty)
+                if (pt.X > NUM_ROWS && this.Fields[player][NumRows - 1][pt.Y].IsEmpty)
                 {//if we already know the bottom square is empty
-                    for (int k = 1; k + 1 < NUM_ROWS && this.Fields[nnnnnn][NumRows - 1][pt.Y].IsEmpty; k++)
+                    for (int k = 1; k + 1 < NUM_ROWS && this.Fields[player][NumRows - 1][pt.Y].IsEmpty; k++)
                     {
-                        DropColumnOneSpace(nnnnnn, NumRows - 1, pt.Y);
+                        DropColumnOneSpace(player, NumRows - 1, pt.Y);
                     }
                 }
             }
@@ -2660,27 +2660,27 @@ namespace DorteNia.GameObjects.States
         /// Shifts rows 1 through r of column c down one row and leaves row 0 empty. Textures are
         /// reloaded only where the element changes.
         /// </summary>
-        private void DropColumnOneSpace(int nnnnnn, int r, int c)
+        private void DropColumnOneSpace(int player, int r, int c)
         {
             for (int j = r; j > 0; j--)
             {
-                this.Fields[nnnnnn][j][c].IsEmpty = this.Fields[nnnnnn][j - 1][c].IsEmpty;
-                if (!this.Fields[nnnnnn][j][c].IsEmpty && this.Fields[nnnnnn][j][c].Element != this.Fields[nnnnnn][j - 1][c].Element)
+                this.Fields[player][j][c].IsEmpty = this.Fields[player][j - 1][c].IsEmpty;
+                if (!this.Fields[player][j][c].IsEmpty && this.Fields[player][j][c].Element != this.Fields[player][j - 1][c].Element)
                 {
-                    this.Fields[nnnnnn][j][c].SetNewTexture(this.Fields[nnnnnn][j - 1][c].Element.ToString(), rand.Next(2));
-                    this.Fields[nnnnnn][j][c].Element = this.Fields[nnnnnn][j - 1][c].Element;
+                    this.Fields[player][j][c].SetNewTexture(this.Fields[player][j - 1][c].Element.ToString(), rand.Next(2));
+                    this.Fields[player][j][c].Element = this.Fields[player][j - 1][c].Element;
                 }
             }
-            this.Fields[nnnnnn][0][c].IsEmpty = true;
+            this.Fields[player][0][c].IsEmpty = true;
         }
-        internal void CompressColsBelowRow(int nnnnnn, int r)
+        internal void CompressColsBelowRow(int player, int r)
         {
             bool[] AlreadyShifted = new bool[NumCols];
             for (int c = 0; c < NumCols; c++)
             {
                 if (!AlreadyShifted[c])
                 {
-                    AlreadyShifted[c] = ShiftingSquaresDownNTimes(nnnnnn, r, c);
+                    AlreadyShifted[c] = ShiftingSquaresDownNTimes(player, r, c);
                 }
             }
         }
@@ -2688,16 +2688,16 @@ namespace DorteNia.GameObjects.States
         /// Returns true when the column needs no further shifting, so CompressColsBelowRow skips
         /// it.
         /// </summary>
-        private bool ShiftingSquaresDownNTimes(int nnnnnn, int r, int c)
+        private bool ShiftingSquaresDownNTimes(int player, int r, int c)
         {
             bool Continuous = false;
             if (r + 1 > NumRows) return true;
             for (int j = r; j > 0; j--)//r is the number of empty rows above this one
             {
-                if (!Continuous && !this.Fields[nnnnnn][j][c].IsEmpty)
+                if (!Continuous && !this.Fields[player][j][c].IsEmpty)
                 {
                     int n = r + 1;
-                    for (; n < NumRows && !this.Fields[nnnnnn][n][c].IsEmpty; n++) ;
+                    for (; n < NumRows && !this.Fields[player][n][c].IsEmpty; n++) ;
                     // A run of filled cells reaching the last row (17) means there is nothing
                     // below to drop into.
                     if (n > 17)
@@ -2707,12 +2707,12 @@ namespace DorteNia.GameObjects.States
                     j = n;
                 }
                 Continuous = true;
-                if (this.Fields[nnnnnn][j][c].IsEmpty)
+                if (this.Fields[player][j][c].IsEmpty)
                 {
-                    this.Fields[nnnnnn][j][c].IsEmpty = this.Fields[nnnnnn][j - 1][c].IsEmpty;
+                    this.Fields[player][j][c].IsEmpty = this.Fields[player][j - 1][c].IsEmpty;
                     Microsoft.Xna.Framework.Point temp = new Microsoft.Xna.Framework.Point(j - 1, c);
                     List<Microsoft.Xna.Framework.Point> tempDict = null;
-                    foreach (var kvp in ElementsClearListGroup[nnnnnn])
+                    foreach (var kvp in ElementsClearListGroup[player])
                     {
                         foreach (List<Microsoft.Xna.Framework.Point> lp in kvp.Value)
                         {
@@ -2727,11 +2727,11 @@ namespace DorteNia.GameObjects.States
                         tempDict.Add(new Microsoft.Xna.Framework.Point(j, c));
 
                     }
-                    if (!this.Fields[nnnnnn][j][c].IsEmpty)
+                    if (!this.Fields[player][j][c].IsEmpty)
                     {
-                        this.Fields[nnnnnn][j][c].Element = this.Fields[nnnnnn][j - 1][c].Element;
-                        this.Fields[nnnnnn][j][c].SetNewTexture(this.Fields[nnnnnn][j][c].Element.ToString(), rand.Next(2));
-                        this.Fields[nnnnnn][j - 1][c].IsEmpty = true;//clear lower level
+                        this.Fields[player][j][c].Element = this.Fields[player][j - 1][c].Element;
+                        this.Fields[player][j][c].SetNewTexture(this.Fields[player][j][c].Element.ToString(), rand.Next(2));
+                        this.Fields[player][j - 1][c].IsEmpty = true;//clear lower level
                     }
 
                 }
@@ -2759,17 +2759,17 @@ namespace DorteNia.GameObjects.States
         /// Moves queue slot 0 into the falling piece and refills the queue. Greed counters reset
         /// only when elementLock is off, so a queued Death keeps the buyer in Greed.
         /// </summary>
-        internal void StartNewPieceFalling(int nnnnnn)
+        internal void StartNewPieceFalling(int player)
         {
-            if (!this.elementLock[nnnnnn])
+            if (!this.elementLock[player])
             {
-                numPiecesBoughtSinceRegularDrop[nnnnnn] = 0;
-                ElementalPieceCost[nnnnnn] = InitialElementalPieceCost;
-                numConsecutiveDeathDrop[nnnnnn] = 0;
+                numPiecesBoughtSinceRegularDrop[player] = 0;
+                ElementalPieceCost[player] = InitialElementalPieceCost;
+                numConsecutiveDeathDrop[player] = 0;
             }
-            randomPieceInQueue[nnnnnn] = false;
-            p[nnnnnn].Reset(PieceQueue[nnnnnn][0].Shape, PieceQueue[nnnnnn][0].ElementEnums);
-            p[nnnnnn].ChangedColumn = true;
+            randomPieceInQueue[player] = false;
+            p[player].Reset(PieceQueue[player][0].Shape, PieceQueue[player][0].ElementEnums);
+            p[player].ChangedColumn = true;
 
             #region Releasing Sound Effects
             // Every finished cue is released per new piece.
@@ -2786,42 +2786,42 @@ namespace DorteNia.GameObjects.States
             }
             #endregion
 
-            if (p[nnnnnn].ElementEnums[0] == Element.Elements.Death)
+            if (p[player].ElementEnums[0] == Element.Elements.Death)
             {
                 if (!game.singlePlayer)
                 {
-                    game.FeatCounts[1 - nnnnnn][0]++;
-                    if (game.FeatCounts[1 - nnnnnn][0] == 50)
+                    game.FeatCounts[1 - player][0]++;
+                    if (game.FeatCounts[1 - player][0] == 50)
                     {
-                        StartNewRisingText("New Feat", (int)((1 - nnnnnn - 0.5f) * 640) - 90, 50, Color.Green, 700);
+                        StartNewRisingText("New Feat", (int)((1 - player - 0.5f) * 640) - 90, 50, Color.Green, 700);
                     }
                 }
                 Microsoft.Xna.Framework.Audio.Cue pA = game.ESBank.GetCue("demented-Wiretrip-7786");
                 EffectsCues.Add(pA);
                 pA.Play();
-                numConsecutiveDeathDrop[nnnnnn]++;
+                numConsecutiveDeathDrop[player]++;
             }
             // If a hold happened this turn and the hold is now empty, the swapped piece goes back
             // into slot 0.
-            if (holdingLock[nnnnnn] && !holdingPiece[nnnnnn])
+            if (holdingLock[player] && !holdingPiece[player])
             {
-                PieceQueue[nnnnnn][0].Reset(holdp[nnnnnn].Shape, holdp[nnnnnn].ElementEnums);
+                PieceQueue[player][0].Reset(holdp[player].Shape, holdp[player].ElementEnums);
             }
-            else if (PieceQueue[nnnnnn][1].IsInQueueAndActive)
+            else if (PieceQueue[player][1].IsInQueueAndActive)
             {
-                PieceQueue[nnnnnn][0].Reset(PieceQueue[nnnnnn][1].Shape, PieceQueue[nnnnnn][1].ElementEnums);
-                PieceQueue[nnnnnn][1].IsInQueueAndActive = PieceQueue[nnnnnn][2].IsInQueueAndActive;
-                if (PieceQueue[nnnnnn][1].IsInQueueAndActive)
+                PieceQueue[player][0].Reset(PieceQueue[player][1].Shape, PieceQueue[player][1].ElementEnums);
+                PieceQueue[player][1].IsInQueueAndActive = PieceQueue[player][2].IsInQueueAndActive;
+                if (PieceQueue[player][1].IsInQueueAndActive)
                 {
-                    PieceQueue[nnnnnn][1].Reset(PieceQueue[nnnnnn][2].Shape, PieceQueue[nnnnnn][2].ElementEnums);
-                    PieceQueue[nnnnnn][2].IsInQueueAndActive = false;
+                    PieceQueue[player][1].Reset(PieceQueue[player][2].Shape, PieceQueue[player][2].ElementEnums);
+                    PieceQueue[player][2].IsInQueueAndActive = false;
                 }
             }
             else
             {
                 // An empty queue releases the lock and gets a random normal piece.
-                elementLock[nnnnnn] = false;
-                randomPieceInQueue[nnnnnn] = true;
+                elementLock[player] = false;
+                randomPieceInQueue[player] = true;
                 #region make an element piece
                 Element.Elements[] elements = new Element.Elements[4];
                 for (int j = 0; j < 4; j++)
@@ -2830,51 +2830,51 @@ namespace DorteNia.GameObjects.States
                 }
                 // Copies one random slot onto another random slot, which may be the same slot.
                 elements[rand.Next(0, 4)] = elements[rand.Next(0, 4)];
-                PieceQueue[nnnnnn][0].Reset((Piece.Shapes)rand.Next(0, 7), elements);
+                PieceQueue[player][0].Reset((Piece.Shapes)rand.Next(0, 7), elements);
                 #endregion
             }
-            holdingLock[nnnnnn] = false;
-            data.StartOfPieceFall[nnnnnn] = DateTime.Now;
-            if (eAnimations.InProgress(nnnnnn)) this.data.StartOfPieceFall[nnnnnn] = this.data.StartOfPieceFall[nnnnnn].AddSeconds(2);
-            chaining[nnnnnn] = 0;
+            holdingLock[player] = false;
+            data.StartOfPieceFall[player] = DateTime.Now;
+            if (eAnimations.InProgress(player)) this.data.StartOfPieceFall[player] = this.data.StartOfPieceFall[player].AddSeconds(2);
+            chaining[player] = 0;
         }
-        public bool IsSquareEmpty(int nnnnnn, int r, int c)
+        public bool IsSquareEmpty(int player, int r, int c)
         {
             // Off-grid cells count as not empty, so pieces cannot move there.
             if (r >= NumRows || c >= NumCols || r < 0 || c < 0) return false;
-            if (Fields[nnnnnn][r][c].IsEmpty) return true;
+            if (Fields[player][r][c].IsEmpty) return true;
             else return false;
         }
-        internal int CostForElement(int nnnnnn, Element.Elements e)
+        internal int CostForElement(int player, Element.Elements e)
         {
-            return ElementalPieceCost[nnnnnn][(int)e];
+            return ElementalPieceCost[player][(int)e];
         }
         /// <summary>
         /// One hold per falling piece. The first hold stores slot 0 and refills it randomly; later
         /// holds swap slot 0 with the held piece.
         /// </summary>
-        internal void HoldPiece(int nnnnnn, Piece piece)
+        internal void HoldPiece(int player, Piece piece)
         {
-            if (holdingLock[nnnnnn]) return;
-            if (holdingPiece[nnnnnn])
+            if (holdingLock[player]) return;
+            if (holdingPiece[player])
             {
-                Piece.Shapes shapetemp = PieceQueue[nnnnnn][0].Shape;
-                Element.Elements[] elementtemp = PieceQueue[nnnnnn][0].ElementEnums;
-                PieceQueue[nnnnnn][0].Reset(holdp[nnnnnn].Shape, holdp[nnnnnn].ElementEnums);
-                holdp[nnnnnn].Reset(shapetemp, elementtemp);
+                Piece.Shapes shapetemp = PieceQueue[player][0].Shape;
+                Element.Elements[] elementtemp = PieceQueue[player][0].ElementEnums;
+                PieceQueue[player][0].Reset(holdp[player].Shape, holdp[player].ElementEnums);
+                holdp[player].Reset(shapetemp, elementtemp);
             }
             else
             {
-                holdp[nnnnnn].Reset(PieceQueue[nnnnnn][0].Shape, PieceQueue[nnnnnn][0].ElementEnums);
+                holdp[player].Reset(PieceQueue[player][0].Shape, PieceQueue[player][0].ElementEnums);
                 Element.Elements[] ee = new Element.Elements[4];
                 for (int i = 0; i < 4; i++)
                 {
                     ee[i] = Piece.RandElement(rand.Next(0, 50));
                 }
-                PieceQueue[nnnnnn][0].Reset((Piece.Shapes)rand.Next(0, 7), ee);
+                PieceQueue[player][0].Reset((Piece.Shapes)rand.Next(0, 7), ee);
             }
-            holdingLock[nnnnnn] = true;
-            holdingPiece[nnnnnn] = !holdingPiece[nnnnnn];
+            holdingLock[player] = true;
+            holdingPiece[player] = !holdingPiece[player];
         }
         internal void PauseGame(int controllerNum, bool dc)
         {
