@@ -61,8 +61,8 @@ namespace DorteNia
         public int OffsetY_ElementRow2 = 376;
         public int OffsetX_TitleSafeAreaLeft = 128;
         public int OffsetX_TitleSafeAreaRight = 1152;
-        public int OffsetX_TitleSafeAreaTop = 72;
-        public int OffsetX_TitleSafeAreaBottom = 648;
+        public int OffsetY_TitleSafeAreaTop = 72;
+        public int OffsetY_TitleSafeAreaBottom = 648;
 
         public AudioEngine AEngine;
         public SoundBank MenuESBank, ESBank, MSBank;

@@ -130,19 +130,19 @@ namespace DorteNia.GameObjects
             t.TextColor = Color.White;
             if (game.singlePlayerMode == 0)
             {
-                t.DrawText("Death pieces:", game.OffsetX_Player2 - 60, game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 50);
-                t.DrawText(("    " + NumBought.ToString() + " / " + totalNeeded.ToString()), game.OffsetX_Player2 - 65, game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 80);
+                t.DrawText("Death pieces:", game.OffsetX_Player2 - 60, game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 50);
+                t.DrawText(("    " + NumBought.ToString() + " / " + totalNeeded.ToString()), game.OffsetX_Player2 - 65, game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 80);
             }
             else if (game.singlePlayerMode == 1)
             {
-                t.DrawText("Death pieces:", game.OffsetX_Player2 - 60, game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 50);
-                t.DrawText(("      " + NumBought.ToString()), game.OffsetX_Player2 - 65, game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 80);
+                t.DrawText("Death pieces:", game.OffsetX_Player2 - 60, game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 50);
+                t.DrawText(("      " + NumBought.ToString()), game.OffsetX_Player2 - 65, game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 80);
             }
             else if (game.singlePlayerMode == 2) // gold rush
             {
-                t.DrawText("  Gold Rush", game.OffsetX_Player2 - 62, game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 50);
+                t.DrawText("  Gold Rush", game.OffsetX_Player2 - 62, game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 50);
                 t.TextColor = Color.Gold;
-                t.DrawText((game.GoldRushGold[0]).ToString(), game.OffsetX_Player2 - 40, game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 80);
+                t.DrawText((game.GoldRushGold[0]).ToString(), game.OffsetX_Player2 - 40, game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 80);
 
                 // The trend arrow compares the current gold with GoldRushGold[10], so that array
                 // needs at least 11 entries.
@@ -150,12 +150,12 @@ namespace DorteNia.GameObjects
                 if (diff > 0)
                 {
                     t.TextColor = Color.Green;
-                    t.DrawText("^", game.OffsetX_Player2 - 60, game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 80);
+                    t.DrawText("^", game.OffsetX_Player2 - 60, game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 80);
                 }
                 else if (diff < 0)
                 {
                     t.TextColor = Color.OrangeRed;
-                    t.DrawTextUSD("^", game.OffsetX_Player2 - 60, game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 80);
+                    t.DrawTextUSD("^", game.OffsetX_Player2 - 60, game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 80);
                     
                 }
             }

@@ -432,7 +432,7 @@ namespace DorteNia.GameObjects
                                     {
                                         int xxxx = game.OffsetX_TitleSafeAreaLeft + GameController.Fields[i][p.X][p.Y].UpperLeft.Y;
                                         if (game.FALSE) { v.X = xxxx + game.OffsetX_SinglePlayer; } else { v.X = xxxx + (i > 0 ? game.OffsetX_Player2 : 0); }
-                                        v.Y = game.OffsetX_TitleSafeAreaTop + GameController.Fields[i][p.X][p.Y].UpperLeft.X - 32;
+                                        v.Y = game.OffsetY_TitleSafeAreaTop + GameController.Fields[i][p.X][p.Y].UpperLeft.X - 32;
                                         game.GraphicsDevice.Viewport = v;
                                         dAniSprites[i]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + j.ToString()].Draw();
                                     }
@@ -454,7 +454,7 @@ namespace DorteNia.GameObjects
                                     int xxx = game.OffsetX_TitleSafeAreaLeft + GameController.Fields[i][p.X][p.Y].UpperLeft.Y;
                                     if (game.FALSE) { v2.X = xxx + game.OffsetX_SinglePlayer; } else { v2.X = xxx + (i > 0 ? game.OffsetX_Player2 : 0); }
 
-                                    v2.Y = game.OffsetX_TitleSafeAreaTop + GameController.Fields[i][p.X][p.Y].UpperLeft.X + 24;
+                                    v2.Y = game.OffsetY_TitleSafeAreaTop + GameController.Fields[i][p.X][p.Y].UpperLeft.X + 24;
                                     Trace.WriteLine(p.X.ToString() + p.Y.ToString() + "water viewport Y:" + v2.Y.ToString());
                                     game.GraphicsDevice.Viewport = v2;
                                     dAniSprites[i]["watercolumn" + ((p.X * GameController.NumCols) + p.Y).ToString()].Draw();
@@ -485,7 +485,7 @@ namespace DorteNia.GameObjects
                         case Element.Elements.Acid:
                             Viewport v3 = new Viewport();
                             v3.X = game.OffsetX_TitleSafeAreaLeft + (game.FALSE ? game.OffsetX_SinglePlayer : 0) + (i > 0 ? game.OffsetX_Player2 : 0);
-                            v3.Y = game.OffsetX_TitleSafeAreaTop;
+                            v3.Y = game.OffsetY_TitleSafeAreaTop;
                             v3.Width = GameController.NumCols * 32;
                             v3.Height = GameController.NumRows * 32;
                             game.GraphicsDevice.Viewport = v3;
@@ -503,7 +503,7 @@ namespace DorteNia.GameObjects
                             // below so fragments can spread past the board edges. Fragment offsets
                             // add 40 to match.
                             v4.X = game.OffsetX_TitleSafeAreaLeft + (i > 0 ? game.OffsetX_Player2 : 0) - 40;
-                            v4.Y = game.OffsetX_TitleSafeAreaTop;
+                            v4.Y = game.OffsetY_TitleSafeAreaTop;
                             v4.Width = 32 * GameController.NumCols + 80;
                             v4.Height = 32 * GameController.NumRows + 40;
                             game.GraphicsDevice.Viewport = v4;
@@ -577,7 +577,7 @@ namespace DorteNia.GameObjects
                             Viewport quakeV = new Viewport();
                             int xxxxx = game.OffsetX_TitleSafeAreaLeft + (game.FALSE ? game.OffsetX_SinglePlayer : 0) + (i > 0 ? game.OffsetX_Player2 : 0);
                             quakeV.X =  xxxxx- 40;
-                            quakeV.Y = game.OffsetX_TitleSafeAreaTop + 548;
+                            quakeV.Y = game.OffsetY_TitleSafeAreaTop + 548;
                             quakeV.Width = 400;
                             quakeV.Height = 64;
                             game.GraphicsDevice.Viewport = quakeV;
@@ -641,7 +641,7 @@ namespace DorteNia.GameObjects
                 {
                     Viewport v4 = new Viewport();
                     v4.X = game.OffsetX_TitleSafeAreaLeft + (player > 0 ? game.OffsetX_Player2 : 0) - 40;
-                    v4.Y = game.OffsetX_TitleSafeAreaTop;
+                    v4.Y = game.OffsetY_TitleSafeAreaTop;
                     v4.Width = 32 * GameController.NumCols + 80;
                     v4.Height = 32 * GameController.NumRows + 40;
                     game.GraphicsDevice.Viewport = v4;

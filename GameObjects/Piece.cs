@@ -565,7 +565,7 @@ namespace DorteNia.GameObjects
                     // Queue slots are stacked downward: Q1 at one offset, Q2 at two, Q3 at three,
                     // with Hold at zero.
                     offy += job == Jobs.Q2 ? game.OffsetY_QueueP : job == Jobs.Q3 ? game.OffsetY_QueueP * 2 : 0;
-                    newViewport.Y = game.OffsetX_TitleSafeAreaTop + offy + ra4Squares[i].UpperLeft.X;
+                    newViewport.Y = game.OffsetY_TitleSafeAreaTop + offy + ra4Squares[i].UpperLeft.X;
                     game.GraphicsDevice.Viewport = newViewport;
                     if (squareDraw != null)
                     {

@@ -769,7 +769,7 @@ namespace DorteNia.GameObjects.States
             // Placed left of the queue of the player who paid. The 38 px offset positions it
             // relative to the queue border.
             int startX = game.OffsetX_TitleSafeAreaLeft + (player > 0 ? game.OffsetX_Player2QueueP + game.OffsetX_QueueWidth - 38 : game.OffsetX_QueueP - 38);
-            int startY = game.OffsetX_TitleSafeAreaTop + 15;
+            int startY = game.OffsetY_TitleSafeAreaTop + 15;
             text.StartScrollingText("X" + deathMult.ToString() + " ", startX, startY, startX, startY, Color.Silver, 1000);
             ScrollingTexts.Add(text);
         }
@@ -1333,7 +1333,7 @@ namespace DorteNia.GameObjects.States
                     }
                     vpBorder.Width = 480;
                     vpBorder.X = game.OffsetX_Player2 - game.OffsetX_BorderWidth * 2;
-                    vpBorder.Y = game.OffsetX_TitleSafeAreaTop + 143;
+                    vpBorder.Y = game.OffsetY_TitleSafeAreaTop + 143;
                     graphics.Viewport = vpBorder;
                     ((Menu)states[GameState.Menu]).DrawMenu(vpBorder, true, true, true);
                     graphics.Viewport = globalvp;
@@ -1351,7 +1351,7 @@ namespace DorteNia.GameObjects.States
                 vpBorder.Height = 138;
                 vpBorder.Width = 484;
                 vpBorder.X = game.OffsetX_Player2 - game.OffsetX_BorderWidth * 2;
-                vpBorder.Y = game.OffsetX_TitleSafeAreaTop + 143;
+                vpBorder.Y = game.OffsetY_TitleSafeAreaTop + 143;
                 graphics.Viewport = vpBorder;
                 ((Menu)states[GameState.Menu]).DrawMenu(vpBorder, true, true, true);
                 graphics.Viewport = globalvp;
@@ -1415,7 +1415,7 @@ namespace DorteNia.GameObjects.States
             // sets the border's position and size.
             vp.Width = 340;
             vp.X = game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-            vp.Y = game.OffsetX_TitleSafeAreaTop - 5;
+            vp.Y = game.OffsetY_TitleSafeAreaTop - 5;
             graphics.Viewport = vp;
             this.DrawNeonTexture(neonborderfield);
             
@@ -1424,13 +1424,13 @@ namespace DorteNia.GameObjects.States
             vp.Height = 248;
             vp.Width = 148;
             vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-            vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_QueueP - NUM_COLS;
+            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_QueueP - NUM_COLS;
             graphics.Viewport = vp;
             this.DrawNeonTexture(neonborderqueue3);
             //__Border for Elements 1-6_____________________       3x2 of the elements above the buy section
             vp.Height = 100;
             vp.Width = 150;
-            vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow1 - NUM_COLS;
+            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 - NUM_COLS;
             vp.X = game.OffsetX_QueueP - NUM_COLS + game.OffsetX_TitleSafeAreaLeft;
             graphics.Viewport = vp;
             this.DrawNeonTexture(neonborderelement6);
@@ -1438,14 +1438,14 @@ namespace DorteNia.GameObjects.States
             vp.Height = 82;
             vp.Width = 148;
             vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-            vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
+            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
             graphics.Viewport = vp;
             this.DrawNeonTextureColor(neonborderlowerdata, Color.Turquoise);
             // Border for Time, Level, Clears Box
             vp.Height = 70;
             vp.Width = 322;
             vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-            vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 + 60;
+            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 + 60;
             graphics.Viewport = vp;
             this.DrawNeonTexture(neonborderlowerdata2);
             if (game.singlePlayer)
@@ -1453,7 +1453,7 @@ namespace DorteNia.GameObjects.States
                 vp.Height = 74;
                 vp.Width = 200;
                 vp.X = game.OffsetX_Player2QueueP + game.OffsetX_TitleSafeAreaLeft - 40;
-                vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
                 graphics.Viewport = vp;
                 this.DrawNeonTextureColor(neonborderlowerdatacomp, Color.White);
             }
@@ -1463,14 +1463,14 @@ namespace DorteNia.GameObjects.States
                 vp.Height = 591;
                 vp.Width = 340;
                 vp.X = game.OffsetX_Player2 + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetX_TitleSafeAreaTop - 5;
+                vp.Y = game.OffsetY_TitleSafeAreaTop - 5;
                 graphics.Viewport = vp;
                 this.DrawNeonTexture(neonborderfield);
                 //__Border for Field Two Score and Gold Display____________________________
                 vp.Height = 22;
                 vp.Width = 387;
                 vp.X = game.OffsetX_TitleSafeAreaLeft - NUM_COLS + 326;
-                vp.Y = game.OffsetX_TitleSafeAreaTop - 5 - 22;
+                vp.Y = game.OffsetY_TitleSafeAreaTop - 5 - 22;
                 graphics.Viewport = vp;
                 this.DrawNeonTexture(neonbordertop2);
 
@@ -1478,13 +1478,13 @@ namespace DorteNia.GameObjects.States
                 vp.Height = 248;
                 vp.Width = 148;
                 vp.X = game.OffsetX_Player2QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_QueueP - NUM_COLS;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_QueueP - NUM_COLS;
                 graphics.Viewport = vp;
                 this.DrawNeonTexture(neonborderqueue3);
                 //__Border for Elements 1-6_____________________
                 vp.Height = 100;
                 vp.Width = 150;
-                vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow1 - NUM_COLS;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 - NUM_COLS;
                 vp.X = game.OffsetX_Player2QueueP - NUM_COLS + game.OffsetX_TitleSafeAreaLeft;
                 graphics.Viewport = vp;
                 this.DrawNeonTexture(neonborderelement6);
@@ -1492,7 +1492,7 @@ namespace DorteNia.GameObjects.States
                 vp.Height = 74;
                 vp.Width = 148;
                 vp.X = game.OffsetX_Player2QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
                 graphics.Viewport = vp;
                 this.DrawNeonTextureColor(neonborderlowerdata, Color.Yellow);
             }
@@ -1559,7 +1559,7 @@ namespace DorteNia.GameObjects.States
             vp.Height = 32;
             vp.Width = 232;
             vp.X = game.OffsetX_Player2;
-            vp.Y = game.OffsetX_TitleSafeAreaTop + 90;
+            vp.Y = game.OffsetY_TitleSafeAreaTop + 90;
             graphics.Viewport = vp;
 
             // Content.Load caches by name, so loading every frame returns the same texture after
@@ -1571,77 +1571,77 @@ namespace DorteNia.GameObjects.States
             //Create Message
             graphics.Viewport = currentViewport;
             
-            gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 100);
-            buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetX_TitleSafeAreaTop + 72, .4f, .4f, false);
+            gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 100);
+            buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetY_TitleSafeAreaTop + 72, .4f, .4f, false);
             switch (tutorialEvent)
             {
                 case 0:
-                    gameFont.DrawText("Welcome to DorteNia Tutorial.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
+                    gameFont.DrawText("Welcome to DorteNia Tutorial.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
                     // The gaps in the strings leave room for controller button glyphs drawn on top
                     // from buttonFont. Moving a glyph means moving its coordinates to match.
-                    gameFont.DrawText("Your first piece is beginning to fall.\n\nUse     or    to move the piece left and\nright.  Use      and      to rotate the\npiece.  Holding Down will increase the\nspeed pieces drop.  The main goal is to\ncontinuously clear areas by grouping 9\nadjacent elemental orbs of the same kind.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 200);
-                    buttonFont.DrawText("!", game.OffsetX_Player2 + (int)(45 * posfactor), game.OffsetX_TitleSafeAreaTop + 224, .18f, .18f, false);
-                    buttonFont.DrawText(" ", game.OffsetX_Player2 + (int)(120 * posfactor), game.OffsetX_TitleSafeAreaTop + 224, .18f, .18f, false);
-                    buttonFont.DrawText("-", game.OffsetX_Player2 + (int)(225 * posfactor), game.OffsetX_TitleSafeAreaTop + 248, .18f, .18f, false);
-                    buttonFont.DrawText("*", game.OffsetX_Player2 + (int)(140 * posfactor), game.OffsetX_TitleSafeAreaTop + 248, .18f, .18f, false);
+                    gameFont.DrawText("Your first piece is beginning to fall.\n\nUse     or    to move the piece left and\nright.  Use      and      to rotate the\npiece.  Holding Down will increase the\nspeed pieces drop.  The main goal is to\ncontinuously clear areas by grouping 9\nadjacent elemental orbs of the same kind.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 200);
+                    buttonFont.DrawText("!", game.OffsetX_Player2 + (int)(45 * posfactor), game.OffsetY_TitleSafeAreaTop + 224, .18f, .18f, false);
+                    buttonFont.DrawText(" ", game.OffsetX_Player2 + (int)(120 * posfactor), game.OffsetY_TitleSafeAreaTop + 224, .18f, .18f, false);
+                    buttonFont.DrawText("-", game.OffsetX_Player2 + (int)(225 * posfactor), game.OffsetY_TitleSafeAreaTop + 248, .18f, .18f, false);
+                    buttonFont.DrawText("*", game.OffsetX_Player2 + (int)(140 * posfactor), game.OffsetY_TitleSafeAreaTop + 248, .18f, .18f, false);
                     break;
                 case 1:
-                    gameFont.DrawText("You have enough gold to purchase your\nfirst piece.  To purchase elements, hold\n   and press the element specific button.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
-                    gameFont.DrawText("Each element has a different cost and\neffect.  These effects can clear out\norbs around them.  Fire for example,\nburns an orb directly above it.  Try out\neach element to find out it's effect.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 430);
-                    gameFont.DrawText("   +        Acid", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 315);
-                    gameFont.DrawText("   +        Bomb", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 395);
-                    gameFont.DrawText("   +        Water", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 275);
-                    gameFont.DrawText("   +        Fire", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 235);
-                    gameFont.DrawText("   +        Quake", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 355);
-                    buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 190, .18f, .18f, false);
-                    buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 235, .18f, .18f, false);
-                    buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 275, .18f, .18f, false);
-                    buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 315, .18f, .18f, false);
-                    buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 355, .18f, .18f, false);
-                    buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 395, .18f, .18f, false);
-                    buttonFont.DrawText("'", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetX_TitleSafeAreaTop + 292, .4f, .4f, false);
-                    buttonFont.DrawText(")", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetX_TitleSafeAreaTop + 372, .4f, .4f, false);
-                    buttonFont.DrawText("&", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetX_TitleSafeAreaTop + 252, .4f, .4f, false);
-                    buttonFont.DrawText("(", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetX_TitleSafeAreaTop + 212, .4f, .4f, false);
-                    buttonFont.DrawText("\"", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetX_TitleSafeAreaTop + 352, .18f, .18f, false);
+                    gameFont.DrawText("You have enough gold to purchase your\nfirst piece.  To purchase elements, hold\n   and press the element specific button.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
+                    gameFont.DrawText("Each element has a different cost and\neffect.  These effects can clear out\norbs around them.  Fire for example,\nburns an orb directly above it.  Try out\neach element to find out it's effect.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 430);
+                    gameFont.DrawText("   +        Acid", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 315);
+                    gameFont.DrawText("   +        Bomb", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 395);
+                    gameFont.DrawText("   +        Water", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 275);
+                    gameFont.DrawText("   +        Fire", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 235);
+                    gameFont.DrawText("   +        Quake", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 355);
+                    buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 190, .18f, .18f, false);
+                    buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 235, .18f, .18f, false);
+                    buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 275, .18f, .18f, false);
+                    buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 315, .18f, .18f, false);
+                    buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 355, .18f, .18f, false);
+                    buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 395, .18f, .18f, false);
+                    buttonFont.DrawText("'", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetY_TitleSafeAreaTop + 292, .4f, .4f, false);
+                    buttonFont.DrawText(")", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetY_TitleSafeAreaTop + 372, .4f, .4f, false);
+                    buttonFont.DrawText("&", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetY_TitleSafeAreaTop + 252, .4f, .4f, false);
+                    buttonFont.DrawText("(", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetY_TitleSafeAreaTop + 212, .4f, .4f, false);
+                    buttonFont.DrawText("\"", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetY_TitleSafeAreaTop + 352, .18f, .18f, false);
                     break;
                 case 2:
-                    gameFont.DrawText("The Death piece is a special piece.  It\nis bought to punish the opponent.  This\npiece can not be cleared by grouping them\ntogether.  Once it is bought it will\nappear in the opposing players queue.\nTo buy one you press    +\n\nNote that you can buy over an opponent's\nbought pieces unless it is the first\n(Next) piece in queue.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
-                    buttonFont.DrawText(",", game.OffsetX_Player2 + 235, game.OffsetX_TitleSafeAreaTop + 248, .18f, .18f, false);
-                    buttonFont.DrawText("+", game.OffsetX_Player2 + 290, game.OffsetX_TitleSafeAreaTop + 248, .18f, .18f, false);
+                    gameFont.DrawText("The Death piece is a special piece.  It\nis bought to punish the opponent.  This\npiece can not be cleared by grouping them\ntogether.  Once it is bought it will\nappear in the opposing players queue.\nTo buy one you press    +\n\nNote that you can buy over an opponent's\nbought pieces unless it is the first\n(Next) piece in queue.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
+                    buttonFont.DrawText(",", game.OffsetX_Player2 + 235, game.OffsetY_TitleSafeAreaTop + 248, .18f, .18f, false);
+                    buttonFont.DrawText("+", game.OffsetX_Player2 + 290, game.OffsetY_TitleSafeAreaTop + 248, .18f, .18f, false);
                     break;
                 case 3:
-                    gameFont.DrawText("You cleared an area. Note that you got\nextra gold for doing so.  The more orbs\ncleared at one time, the larger the gold\nreward will be.  You can clear multiple\nelements at one time or even combo them\ninto each other.  Pay attention to how\nyou pack pieces together because with the\neffects the elemental orbs have you can\nclear out other orbs.  Bomb's effect can\neven trigger other nearby bombs.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
+                    gameFont.DrawText("You cleared an area. Note that you got\nextra gold for doing so.  The more orbs\ncleared at one time, the larger the gold\nreward will be.  You can clear multiple\nelements at one time or even combo them\ninto each other.  Pay attention to how\nyou pack pieces together because with the\neffects the elemental orbs have you can\nclear out other orbs.  Bomb's effect can\neven trigger other nearby bombs.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
                     break;
                 case 4:
-                    gameFont.DrawText("You have reached level 2. Levels are a\ncombined effort of both players.  Each\nlevel is obtained by clearing 8 areas.\nOnce a level is hit, the speed at which\nthe pieces fall will increase.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 150);
+                    gameFont.DrawText("You have reached level 2. Levels are a\ncombined effort of both players.  Each\nlevel is obtained by clearing 8 areas.\nOnce a level is hit, the speed at which\nthe pieces fall will increase.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 150);
                     break;
                 case 5:
-                    gameFont.DrawText("You bought               pieces in a row\nwithout letting a normal random piece\ndrop and it doubled the piece costs.  Be\ncareful as each   more consecutive\npieces will double cost again.  To get\nout of the Greed effect, just let a\nnormal piece drop on your side.  Your\nopponent may have other plans however and\nattempt to keep you in the Greed effect\nby buying Death pieces.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
+                    gameFont.DrawText("You bought               pieces in a row\nwithout letting a normal random piece\ndrop and it doubled the piece costs.  Be\ncareful as each   more consecutive\npieces will double cost again.  To get\nout of the Greed effect, just let a\nnormal piece drop on your side.  Your\nopponent may have other plans however and\nattempt to keep you in the Greed effect\nby buying Death pieces.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
                     gameFont.TextColor = Color.LawnGreen;
                     // Drawn over the grey text in green to fill the gaps with the greed step for
                     // the current handicap.
-                    gameFont.DrawText("           " + (game.Handicap < 0 ? "7 (5 in Even)" : "5 (7 in Easy)") + "\n\n\n                " + (game.Handicap < 0 ? 7 : 5).ToString(), game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
+                    gameFont.DrawText("           " + (game.Handicap < 0 ? "7 (5 in Even)" : "5 (7 in Easy)") + "\n\n\n                " + (game.Handicap < 0 ? 7 : 5).ToString(), game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
                     break;
                 case 7:
-                    gameFont.DrawText("You have earned plenty of gold now but \nhave yet to buy a piece.\n", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
-                    gameFont.DrawText("\n\n\n\nBuying pieces is an integral part of\nbeing sucessful in EleMental Orbs.\n", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
+                    gameFont.DrawText("You have earned plenty of gold now but \nhave yet to buy a piece.\n", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
+                    gameFont.DrawText("\n\n\n\nBuying pieces is an integral part of\nbeing sucessful in EleMental Orbs.\n", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
                     vp.Height = 32;
                     vp.Width = 400;
                     vp.X = game.OffsetX_Player2;
-                    vp.Y = game.OffsetX_TitleSafeAreaTop + 290;
+                    vp.Y = game.OffsetY_TitleSafeAreaTop + 290;
                     graphics.Viewport = vp;
 
                     this.DrawNeonTexture(neonborderqueue3b);
                     graphics.Viewport = currentViewport;
-                    gameFont.DrawText("Press    to quit now and run tutorial.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 300);
-                    buttonFont.DrawText("(", game.OffsetX_Player2 + 66, game.OffsetX_TitleSafeAreaTop + 272, .4f, .4f, false);
+                    gameFont.DrawText("Press    to quit now and run tutorial.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 300);
+                    buttonFont.DrawText("(", game.OffsetX_Player2 + 66, game.OffsetY_TitleSafeAreaTop + 272, .4f, .4f, false);
                     break;
                 default:
                     if (tutorialEvent == 6)
                     {
-                        gameFont.DrawText("Congratulations!  You have finished the\ntutorial.  You are on your own to beat\nyour opponents into EleMental submission.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
-                        gameFont.DrawText("Good Luck!" , game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 250);
+                        gameFont.DrawText("Congratulations!  You have finished the\ntutorial.  You are on your own to beat\nyour opponents into EleMental submission.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
+                        gameFont.DrawText("Good Luck!" , game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 250);
                     }
                     break;
             }
@@ -1662,7 +1662,7 @@ namespace DorteNia.GameObjects.States
                         // UpperLeft stores (row offset, column offset), so X and Y are swapped
                         // when building screen coordinates. Fields use the same convention.
                         fieldvp.X = game.OffsetX_TitleSafeAreaLeft - game.OffsetX_BorderWidth + elementBuy[player*6 + element].UpperLeft.Y;
-                        fieldvp.Y = game.OffsetX_TitleSafeAreaTop - game.OffsetX_BorderWidth + elementBuy[player*6 + element].UpperLeft.X;
+                        fieldvp.Y = game.OffsetY_TitleSafeAreaTop - game.OffsetX_BorderWidth + elementBuy[player*6 + element].UpperLeft.X;
                         graphics.Viewport = fieldvp;
                         int goldDelta = 0;
                         if (elementRedout[player*6 + element].Visible)
@@ -1772,13 +1772,13 @@ namespace DorteNia.GameObjects.States
         {
             this.gameFont.TextColor = Color.White;
             int x = game.OffsetX_TitleSafeAreaLeft + (game.FALSE ? game.OffsetX_SinglePlayer : 0) + game.OffsetX_QueueP - 22;
-            int y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 49;
+            int y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 49;
 
             // Draw element purchase multiplier indicator
             int greedMultiple = this.ElementalPieceCost[0][0] / InitialElementalPieceCost[0];
             if (greedMultiple > 1)
             {
-                gameFontLarge.DrawText(" X" + greedMultiple.ToString(), x, game.OffsetX_TitleSafeAreaTop + 35);
+                gameFontLarge.DrawText(" X" + greedMultiple.ToString(), x, game.OffsetY_TitleSafeAreaTop + 35);
             }
             if (this.numConsecutiveDeathDrop[0] > 0)
             {
@@ -1806,7 +1806,7 @@ namespace DorteNia.GameObjects.States
             // Draw Player 1
             x = game.OffsetX_TitleSafeAreaLeft + game.OffsetX_QueueP + 1;
             this.gameFont.TextColor = Color.Turquoise;
-            this.gameFont.DrawText(XBCInput.Player1Name, x - 30, game.OffsetX_TitleSafeAreaTop - 5);
+            this.gameFont.DrawText(XBCInput.Player1Name, x - 30, game.OffsetY_TitleSafeAreaTop - 5);
             this.gameFont.TextColor = Color.White;
             string val = this.data.Score[0].ToString();
             if (tutorialEvent < 0)
@@ -1823,18 +1823,18 @@ namespace DorteNia.GameObjects.States
             if (!this.game.singlePlayer)
             {
                 this.gameFont.TextColor = Color.Yellow;
-                this.gameFont.DrawText(XBCInput.Player2Name, x + 225, game.OffsetX_TitleSafeAreaTop - 5, 1.0f, 1.0f, true);
+                this.gameFont.DrawText(XBCInput.Player2Name, x + 225, game.OffsetY_TitleSafeAreaTop - 5, 1.0f, 1.0f, true);
                 this.gameFont.TextColor = Color.White;
                 greedMultiple = this.ElementalPieceCost[1][0] / InitialElementalPieceCost[0];
                 if (greedMultiple > 1)
                 {
                     if (greedMultiple < NUM_COLS)
                     {
-                        gameFontLarge.DrawText("X" + greedMultiple.ToString(), x + 200 - 58, game.OffsetX_TitleSafeAreaTop + 35, 1.0f, 1.0f, true);
+                        gameFontLarge.DrawText("X" + greedMultiple.ToString(), x + 200 - 58, game.OffsetY_TitleSafeAreaTop + 35, 1.0f, 1.0f, true);
                     }
                     else
                     {
-                        gameFontLarge.DrawText("X" + greedMultiple.ToString(), x + 200 - 87, game.OffsetX_TitleSafeAreaTop + 35, 1.0f, 1.0f, true);
+                        gameFontLarge.DrawText("X" + greedMultiple.ToString(), x + 200 - 87, game.OffsetY_TitleSafeAreaTop + 35, 1.0f, 1.0f, true);
                     }
                 }
                 if (this.numConsecutiveDeathDrop[1] > 0)
@@ -1896,7 +1896,7 @@ namespace DorteNia.GameObjects.States
                                 fieldvpSquare.X = fieldX + game.OffsetX_SinglePlayer;
                             else
                                 fieldvpSquare.X = fieldX + (player > 0 ? game.OffsetX_Player2 : 0);
-                            fieldvpSquare.Y = game.OffsetX_TitleSafeAreaTop + this.Fields[player][r][c].UpperLeft.X;
+                            fieldvpSquare.Y = game.OffsetY_TitleSafeAreaTop + this.Fields[player][r][c].UpperLeft.X;
                             graphics.Viewport = fieldvpSquare;
 
                             // Cells hidden after a quake stay marked full but are not drawn.
@@ -2078,7 +2078,7 @@ namespace DorteNia.GameObjects.States
             this.goldBag[0].TextureName = "Textures\\Misc\\goldbag";
             this.goldBag[0].Initialize();
             this.goldBag[0].Visible = true;
-            this.goldBag[0].PosY = game.OffsetX_TitleSafeAreaTop - 3;
+            this.goldBag[0].PosY = game.OffsetY_TitleSafeAreaTop - 3;
             this.goldBag[0].PosX = game.OffsetX_TitleSafeAreaLeft + game.OffsetX_QueueP;
             this.goldBag[0].Height = 30f;
             this.goldBag[0].Width = 30f;
@@ -2088,7 +2088,7 @@ namespace DorteNia.GameObjects.States
             this.deathIndicator[0].SourceTexture = game.Content.Load<Texture2D>(game.Content.RootDirectory + "\\Textures\\Misc\\Column20Death");
             this.deathIndicator[0].Initialize();
             this.deathIndicator[0].Visible = true;
-            this.deathIndicator[0].PosY = game.OffsetX_TitleSafeAreaTop + 30;
+            this.deathIndicator[0].PosY = game.OffsetY_TitleSafeAreaTop + 30;
             this.deathIndicator[0].PosX = game.OffsetX_TitleSafeAreaLeft + game.OffsetX_QueueP - 22;
 
             this.greedIndicator[0] = new SimpleSprite(this.game);
@@ -2104,7 +2104,7 @@ namespace DorteNia.GameObjects.States
             }
             this.greedIndicator[0].Initialize();
             this.greedIndicator[0].Visible = true;
-            this.greedIndicator[0].PosY = game.OffsetX_TitleSafeAreaTop + 30;
+            this.greedIndicator[0].PosY = game.OffsetY_TitleSafeAreaTop + 30;
             this.greedIndicator[0].PosX = game.OffsetX_TitleSafeAreaLeft + game.OffsetX_QueueP - 35;
 
             p = new Piece[2];
@@ -2266,7 +2266,7 @@ namespace DorteNia.GameObjects.States
                 this.goldBag[1].TextureName = "Textures\\Misc\\goldbag";
                 this.goldBag[1].Initialize();
                 this.goldBag[1].Visible = true;
-                this.goldBag[1].PosY = game.OffsetX_TitleSafeAreaTop - 3;
+                this.goldBag[1].PosY = game.OffsetY_TitleSafeAreaTop - 3;
                 this.goldBag[1].PosX = game.OffsetX_TitleSafeAreaLeft + game.OffsetX_Player2 - 72;
                 this.goldBag[1].Height = 30f;
                 this.goldBag[1].Width = 30f;
@@ -2276,7 +2276,7 @@ namespace DorteNia.GameObjects.States
                 this.deathIndicator[1].SourceTexture = game.Content.Load<Texture2D>(game.Content.RootDirectory + "\\Textures\\Misc\\Column20Death");
                 this.deathIndicator[1].Initialize();
                 this.deathIndicator[1].Visible = true;
-                this.deathIndicator[1].PosY = game.OffsetX_TitleSafeAreaTop + 30;
+                this.deathIndicator[1].PosY = game.OffsetY_TitleSafeAreaTop + 30;
                 this.deathIndicator[1].PosX = game.OffsetX_TitleSafeAreaLeft + game.OffsetX_Player2 - 72 + 36;
 
                 this.greedIndicator[1] = new SimpleSprite(this.game);
@@ -2292,7 +2292,7 @@ namespace DorteNia.GameObjects.States
                 }
                 this.greedIndicator[1].Initialize();
                 this.greedIndicator[1].Visible = true;
-                this.greedIndicator[1].PosY = game.OffsetX_TitleSafeAreaTop + 30;
+                this.greedIndicator[1].PosY = game.OffsetY_TitleSafeAreaTop + 30;
                 this.greedIndicator[1].PosX = game.OffsetX_TitleSafeAreaLeft + game.OffsetX_Player2 - 72 + 50;
             }
         }
@@ -2575,7 +2575,7 @@ namespace DorteNia.GameObjects.States
                 text.Initialize(this.game, this.game.ModeNineFont);
                 
                 int startX = p[player].cLoc0 * 32 + game.OffsetX_TitleSafeAreaLeft + (player > 0 ? game.OffsetX_Player2 : 0);
-                int startY = p[player].rLoc0 * 32 + game.OffsetX_TitleSafeAreaTop;
+                int startY = p[player].rLoc0 * 32 + game.OffsetY_TitleSafeAreaTop;
                 text.StartScrollingText("+"+scoreAdjust.ToString(), startX, startY, (graphics.Viewport.TitleSafeArea.Center.X+ (player > 0 ? 60 : -110)), graphics.Viewport.TitleSafeArea.Y + game.OffsetY_ElementRow2 + 65, Color.Gold, 2000);
                 ScrollingTexts.Add(text);
                 // A feat fires when the lifetime area total plus this match's count reaches the

@@ -573,9 +573,9 @@ namespace DorteNia.GameObjects.States
             {
                 titleBouncingText.StartBouncingText("Help",
                     graphics.Viewport.TitleSafeArea.Center.X - 32,
-                    game.OffsetX_TitleSafeAreaTop,
+                    game.OffsetY_TitleSafeAreaTop,
                     graphics.Viewport.TitleSafeArea.Center.X - (32 * 2),
-                    game.OffsetX_TitleSafeAreaTop - 10,
+                    game.OffsetY_TitleSafeAreaTop - 10,
                     1, 2,
                     Color.NavajoWhite, 400, 800, -1);
             }
@@ -604,9 +604,9 @@ namespace DorteNia.GameObjects.States
             {
                 titleBouncingText.StartBouncingText("Credits",
                     graphics.Viewport.TitleSafeArea.Center.X - 48,
-                    game.OffsetX_TitleSafeAreaTop,
+                    game.OffsetY_TitleSafeAreaTop,
                     graphics.Viewport.TitleSafeArea.Center.X - (48 * 2),
-                    game.OffsetX_TitleSafeAreaTop - 10,
+                    game.OffsetY_TitleSafeAreaTop - 10,
                     1, 2,
                     Color.NavajoWhite, 400, 800, -1);
             }
@@ -1121,9 +1121,9 @@ namespace DorteNia.GameObjects.States
             {
                 titleBouncingText.StartBouncingText("Feats",
                     graphics.Viewport.TitleSafeArea.Center.X - 40,
-                    game.OffsetX_TitleSafeAreaTop,
+                    game.OffsetY_TitleSafeAreaTop,
                     graphics.Viewport.TitleSafeArea.Center.X - ("Feats".Length * 16),
-                    game.OffsetX_TitleSafeAreaTop - 10,
+                    game.OffsetY_TitleSafeAreaTop - 10,
                     1, 2,
                     Color.NavajoWhite, 400, 800, -1);
             }
@@ -1341,9 +1341,9 @@ namespace DorteNia.GameObjects.States
             {
                 titleBouncingText.StartBouncingText("Options",
                     graphics.Viewport.TitleSafeArea.Center.X - 56,
-                    game.OffsetX_TitleSafeAreaTop,
+                    game.OffsetY_TitleSafeAreaTop,
                     graphics.Viewport.TitleSafeArea.Center.X - ("Options".Length * 16),
-                    game.OffsetX_TitleSafeAreaTop - 10,
+                    game.OffsetY_TitleSafeAreaTop - 10,
                     1, 2,
                     Color.NavajoWhite, 400, 800, -1);
             }
@@ -1838,7 +1838,7 @@ namespace DorteNia.GameObjects.States
                                 profileSprites[i].Initialize();
 
                                 profileSprites[i].PosX = i == 0 ? game.OffsetX_TitleSafeAreaLeft + 200 : (game.OffsetX_TitleSafeAreaRight - 200) - profileSprites[i].Width;
-                                profileSprites[i].PosY = game.OffsetX_TitleSafeAreaTop + 130;
+                                profileSprites[i].PosY = game.OffsetY_TitleSafeAreaTop + 130;
                             }
                             catch
                             {
@@ -1893,7 +1893,7 @@ namespace DorteNia.GameObjects.States
             // The right-hand position is always taken from profileSprites[1]'s width, whichever
             // seat is being reset.
             profileSprites[seat].PosX = seat == 0 ? game.OffsetX_TitleSafeAreaLeft + 200 : (game.OffsetX_TitleSafeAreaRight - 200) - profileSprites[1].Width;
-            profileSprites[seat].PosY = game.OffsetX_TitleSafeAreaTop + 130;
+            profileSprites[seat].PosY = game.OffsetY_TitleSafeAreaTop + 130;
         }
 
         /// <summary>
@@ -2123,7 +2123,7 @@ namespace DorteNia.GameObjects.States
             profileSprites[seat].Initialize();
 
             profileSprites[seat].PosX = seat == 0 ? game.OffsetX_TitleSafeAreaLeft + 200 : (game.OffsetX_TitleSafeAreaRight - 200) - profileSprites[1].Width;
-            profileSprites[seat].PosY = game.OffsetX_TitleSafeAreaTop + 130;
+            profileSprites[seat].PosY = game.OffsetY_TitleSafeAreaTop + 130;
         }
 
         /// <summary>
@@ -2431,8 +2431,8 @@ namespace DorteNia.GameObjects.States
             largeFont.DrawText("Gameplay, Art Design, Play Testing", curView.TitleSafeArea.Center.X - (int)(game.LargeModeNineFont.MeasureString("Programming, Game Idea, Sound Trac").X / 2), 240);
             largeFont.DrawText("Audio/Sound Effects", curView.TitleSafeArea.Center.X - (int)(game.LargeModeNineFont.MeasureString("Audio/Sound Effects").X / 2), 380);
 
-            gameFont.DrawText("     OK", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 20);
-            buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 45, 0.4f, 0.4f, false);
+            gameFont.DrawText("     OK", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 20);
+            buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 45, 0.4f, 0.4f, false);
         }
 
         private void DrawHelp2Screen(Viewport curView)
@@ -2482,16 +2482,16 @@ namespace DorteNia.GameObjects.States
             if (TextHelper.TextCounter < 2600)
                 TextHelper.TextCounter += 100;
 
-            TextHelper.CursorLocation = new Vector2(game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaTop + 20);
+            TextHelper.CursorLocation = new Vector2(game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaTop + 20);
             gameFont.Print(a.Substring(0, TextHelper.TextCounter));
 
             gameFont.TextColor = Color.White;
 
             titleBouncingText.Draw();
-            gameFont.DrawText("     More", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 60);
-            gameFont.DrawText("     Back", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 20);
-            buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 85, 0.4f, 0.4f, false);
-            buttonFont.DrawText(")", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 45, 0.4f, 0.4f, false);
+            gameFont.DrawText("     More", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 60);
+            gameFont.DrawText("     Back", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 20);
+            buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 85, 0.4f, 0.4f, false);
+            buttonFont.DrawText(")", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 45, 0.4f, 0.4f, false);
         }
 
         private void DrawHelp3Screen(Viewport curView)
@@ -2540,16 +2540,16 @@ namespace DorteNia.GameObjects.States
             if (TextHelper.TextCounter < 2700)
                 TextHelper.TextCounter += 100;
 
-            TextHelper.CursorLocation = new Vector2(game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaTop + 20);
+            TextHelper.CursorLocation = new Vector2(game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaTop + 20);
             gameFont.Print(a.Substring(0, TextHelper.TextCounter));
 
             gameFont.TextColor = Color.White;
 
             titleBouncingText.Draw();
-            gameFont.DrawText("     More", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 60);
-            gameFont.DrawText("     Back", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 20);
-            buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 85, 0.4f, 0.4f, false);
-            buttonFont.DrawText(")", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 45, 0.4f, 0.4f, false);
+            gameFont.DrawText("     More", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 60);
+            gameFont.DrawText("     Back", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 20);
+            buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 85, 0.4f, 0.4f, false);
+            buttonFont.DrawText(")", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 45, 0.4f, 0.4f, false);
         }
 
         private void DrawHelp1Screen(Viewport curView)
@@ -2568,8 +2568,8 @@ namespace DorteNia.GameObjects.States
             DrawControls();
 
             titleBouncingText.Draw();
-            gameFont.DrawText("     More", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 60);
-            buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 88, 0.4f, 0.4f, false);
+            gameFont.DrawText("     More", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 60);
+            buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 88, 0.4f, 0.4f, false);
         }
 
         private void DrawControls()
@@ -2578,8 +2578,8 @@ namespace DorteNia.GameObjects.States
             game.spriteBatch.Draw(controls, new Vector2(0, 0), Color.White);
             game.spriteBatch.End();
 
-            gameFont.DrawText("     Back", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 20);
-            buttonFont.DrawText(")", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 48, 0.4f, 0.4f, false);
+            gameFont.DrawText("     Back", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 20);
+            buttonFont.DrawText(")", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 48, 0.4f, 0.4f, false);
         }
 
         private void DrawTitleScreen(Viewport curView)
@@ -2641,38 +2641,38 @@ namespace DorteNia.GameObjects.States
             if (featsLoaded)
             {
                 boldFont.TextColor = Color.White;
-                boldFont.DrawText(nameOfRequester, game.OffsetX_TitleSafeAreaLeft + 52, game.OffsetX_TitleSafeAreaTop);
+                boldFont.DrawText(nameOfRequester, game.OffsetX_TitleSafeAreaLeft + 52, game.OffsetY_TitleSafeAreaTop);
 
                 boldFont.TextColor = Color.Yellow;
-                boldFont.DrawText("Stats:", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaTop + 40);
+                boldFont.DrawText("Stats:", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaTop + 40);
                 // Stats take indices 20 onwards of featCounts, and feats take 0..TotalFeats-1.
                 // Both rows are 20 px high.
                 for (int i = 20; i < 20 + featMan.TotalStats; i++)
                 {
-                    gameFont.DrawText(featMan.GetFeatTitle(i), game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaTop + (i - 17) * 20);
-                    gameFont.DrawText(featCounts[i].ToString(), game.OffsetX_TitleSafeAreaLeft + 180, game.OffsetX_TitleSafeAreaTop + (i - 17) * 20);
+                    gameFont.DrawText(featMan.GetFeatTitle(i), game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaTop + (i - 17) * 20);
+                    gameFont.DrawText(featCounts[i].ToString(), game.OffsetX_TitleSafeAreaLeft + 180, game.OffsetY_TitleSafeAreaTop + (i - 17) * 20);
                 }
 
-                boldFont.DrawText("Feats:  (Versus Only)", game.OffsetX_TitleSafeAreaLeft + 340, game.OffsetX_TitleSafeAreaTop + 40);
+                boldFont.DrawText("Feats:  (Versus Only)", game.OffsetX_TitleSafeAreaLeft + 340, game.OffsetY_TitleSafeAreaTop + 40);
                 gameFont.TextColor = Color.White;
                 for (int i = 0; i < featMan.TotalFeats; i++)
                 {
                     if (featOpt == i)
                     {
-                        gameFont.DrawText(">>", game.OffsetX_TitleSafeAreaLeft + 300, game.OffsetX_TitleSafeAreaTop + (i + 3) * 20);
+                        gameFont.DrawText(">>", game.OffsetX_TitleSafeAreaLeft + 300, game.OffsetY_TitleSafeAreaTop + (i + 3) * 20);
 
                         boldFont.TextColor = Color.NavajoWhite;
-                        boldFont.DrawText(featMan.GetFeatTitle(i), game.OffsetX_TitleSafeAreaLeft + 340, game.OffsetX_TitleSafeAreaTop + (i + 3) * 20);
-                        boldFont.DrawText(featCounts[i].ToString(), game.OffsetX_TitleSafeAreaLeft + 620, game.OffsetX_TitleSafeAreaTop + (i + 3) * 20);
+                        boldFont.DrawText(featMan.GetFeatTitle(i), game.OffsetX_TitleSafeAreaLeft + 340, game.OffsetY_TitleSafeAreaTop + (i + 3) * 20);
+                        boldFont.DrawText(featCounts[i].ToString(), game.OffsetX_TitleSafeAreaLeft + 620, game.OffsetY_TitleSafeAreaTop + (i + 3) * 20);
                     }
                     else
                     {
-                        gameFont.DrawText(featMan.GetFeatTitle(i), game.OffsetX_TitleSafeAreaLeft + 340, game.OffsetX_TitleSafeAreaTop + (i + 3) * 20);
-                        gameFont.DrawText(featCounts[i].ToString(), game.OffsetX_TitleSafeAreaLeft + 620, game.OffsetX_TitleSafeAreaTop + (i + 3) * 20);
+                        gameFont.DrawText(featMan.GetFeatTitle(i), game.OffsetX_TitleSafeAreaLeft + 340, game.OffsetY_TitleSafeAreaTop + (i + 3) * 20);
+                        gameFont.DrawText(featCounts[i].ToString(), game.OffsetX_TitleSafeAreaLeft + 620, game.OffsetY_TitleSafeAreaTop + (i + 3) * 20);
                     }
                 }
 
-                gameFont.DrawText(featMan.GetFeatDescription(featOpt), game.OffsetX_TitleSafeAreaLeft + 300, game.OffsetX_TitleSafeAreaTop + 380);
+                gameFont.DrawText(featMan.GetFeatDescription(featOpt), game.OffsetX_TitleSafeAreaLeft + 300, game.OffsetY_TitleSafeAreaTop + 380);
 
                 boldFont.TextColor = Color.Yellow;
 
@@ -2680,42 +2680,42 @@ namespace DorteNia.GameObjects.States
                 {
                     case 1:
 
-                        boldFont.DrawText("" + "Versus Computer", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetX_TitleSafeAreaTop + 40);
+                        boldFont.DrawText("" + "Versus Computer", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 40);
                         boldFont.TextColor = Color.White;
-                        boldFont.DrawText("<                 >  Score", game.OffsetX_TitleSafeAreaLeft + 775, game.OffsetX_TitleSafeAreaTop + 40);
+                        boldFont.DrawText("<                 >  Score", game.OffsetX_TitleSafeAreaLeft + 775, game.OffsetY_TitleSafeAreaTop + 40);
 
                         break;
 
                     case 2:
 
-                        boldFont.DrawText("" + "Death Dealer", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetX_TitleSafeAreaTop + 40);
+                        boldFont.DrawText("" + "Death Dealer", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 40);
                         boldFont.TextColor = Color.White;
-                        boldFont.DrawText("<              >  Pieces", game.OffsetX_TitleSafeAreaLeft + 775, game.OffsetX_TitleSafeAreaTop + 40);
+                        boldFont.DrawText("<              >  Pieces", game.OffsetX_TitleSafeAreaLeft + 775, game.OffsetY_TitleSafeAreaTop + 40);
 
                         break;
 
                     case 3:
 
-                        boldFont.DrawText("" + "Gold Rush", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetX_TitleSafeAreaTop + 40);
+                        boldFont.DrawText("" + "Gold Rush", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 40);
                         boldFont.TextColor = Color.White;
-                        boldFont.DrawText("<           >  Gold", game.OffsetX_TitleSafeAreaLeft + 775, game.OffsetX_TitleSafeAreaTop + 40);
+                        boldFont.DrawText("<           >  Gold", game.OffsetX_TitleSafeAreaLeft + 775, game.OffsetY_TitleSafeAreaTop + 40);
 
                         break;
 
                     default:
 
-                        boldFont.DrawText("" + "Versus", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetX_TitleSafeAreaTop + 40);
+                        boldFont.DrawText("" + "Versus", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 40);
                         boldFont.TextColor = Color.White;
-                        boldFont.DrawText("<        >  Score", game.OffsetX_TitleSafeAreaLeft + 775, game.OffsetX_TitleSafeAreaTop + 40);
+                        boldFont.DrawText("<        >  Score", game.OffsetX_TitleSafeAreaLeft + 775, game.OffsetY_TitleSafeAreaTop + 40);
 
                         break;
                 }
 
                 gameFont.TextColor = Color.NavajoWhite;
-                gameFont.DrawText(OptionModes[0][0] + " / " + OptionModes[1][0], game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetX_TitleSafeAreaTop + 60);
-                gameFont.DrawText(OptionModes[0][0] + " / " + OptionModes[1][1], game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetX_TitleSafeAreaTop + 180);
-                gameFont.DrawText("Easy / " + OptionModes[1][0], game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetX_TitleSafeAreaTop + 300);
-                gameFont.DrawText("Easy / " + OptionModes[1][1], game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetX_TitleSafeAreaTop + 420);
+                gameFont.DrawText(OptionModes[0][0] + " / " + OptionModes[1][0], game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 60);
+                gameFont.DrawText(OptionModes[0][0] + " / " + OptionModes[1][1], game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 180);
+                gameFont.DrawText("Easy / " + OptionModes[1][0], game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 300);
+                gameFont.DrawText("Easy / " + OptionModes[1][1], game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 420);
 
                 gameFont.TextColor = Color.White;
                 string[] scoreDesc = {" Cozy: ", " Easy: ", " Even: ", " Hard: ", " Grim: ", };
@@ -2727,27 +2727,27 @@ namespace DorteNia.GameObjects.States
                     {
                         gameFont.DrawText(scoreDesc[mod2] + highest[mod2 + (mod1 * 5)].ToString(),
                             game.OffsetX_TitleSafeAreaLeft + 800,
-                            game.OffsetX_TitleSafeAreaTop + ((mod2 + (mod1 * 5)) * 20) + (mod1 * 20) + 80);
+                            game.OffsetY_TitleSafeAreaTop + ((mod2 + (mod1 * 5)) * 20) + (mod1 * 20) + 80);
                     }
                 }
 
-                buttonFont.DrawText("*", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaTop - 10, 0.18f, 0.18f, false);
-                buttonFont.DrawText("-", game.OffsetX_TitleSafeAreaLeft + (int)game.ModeNineBFont.MeasureString(nameOfRequester).X + 64, game.OffsetX_TitleSafeAreaTop - 10, 0.18f, 0.18f, false);
+                buttonFont.DrawText("*", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaTop - 10, 0.18f, 0.18f, false);
+                buttonFont.DrawText("-", game.OffsetX_TitleSafeAreaLeft + (int)game.ModeNineBFont.MeasureString(nameOfRequester).X + 64, game.OffsetY_TitleSafeAreaTop - 10, 0.18f, 0.18f, false);
             }
             else if (!featsRequested)
             {
                 gameFont.TextColor = Color.White;
-                gameFont.DrawText("No Stats Found.", game.OffsetX_TitleSafeAreaLeft * 2, game.OffsetX_TitleSafeAreaBottom * 2);
+                gameFont.DrawText("No Stats Found.", game.OffsetX_TitleSafeAreaLeft * 2, game.OffsetY_TitleSafeAreaBottom * 2);
             }
 
             if (Guide.IsTrialMode)
-                gameFont.DrawText("     Purchase to Save and View Stats.", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 60);
+                gameFont.DrawText("     Purchase to Save and View Stats.", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 60);
             else
-                gameFont.DrawText("     Choose New Storage Device", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 60);
+                gameFont.DrawText("     Choose New Storage Device", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 60);
 
-            gameFont.DrawText("     OK", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 20);
-            buttonFont.DrawText("(", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 85, 0.4f, 0.4f, false);
-            buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 45, 0.4f, 0.4f, false);
+            gameFont.DrawText("     OK", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 20);
+            buttonFont.DrawText("(", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 85, 0.4f, 0.4f, false);
+            buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 45, 0.4f, 0.4f, false);
         }
 
         private void DrawGetReplayScreen(Viewport curView)
@@ -2774,15 +2774,15 @@ namespace DorteNia.GameObjects.States
             titleBouncingText.Draw();
 
             boldFont.TextColor = optionslot == 0 ? Color.NavajoWhite : Color.White;
-            boldFont.DrawText("Gold Mode", curView.TitleSafeArea.Center.X - (int)(game.LargeModeNineFont.MeasureString("Gold Mode").X / 2), game.OffsetX_TitleSafeAreaTop + 70);
+            boldFont.DrawText("Gold Mode", curView.TitleSafeArea.Center.X - (int)(game.LargeModeNineFont.MeasureString("Gold Mode").X / 2), game.OffsetY_TitleSafeAreaTop + 70);
             boldFont.TextColor = optionslot == 1 ? Color.NavajoWhite : Color.White;
-            boldFont.DrawText("Speed Mode", curView.TitleSafeArea.Center.X - (int)(game.LargeModeNineFont.MeasureString("Speed Mode").X / 2), game.OffsetX_TitleSafeAreaTop + 80 + 70);
+            boldFont.DrawText("Speed Mode", curView.TitleSafeArea.Center.X - (int)(game.LargeModeNineFont.MeasureString("Speed Mode").X / 2), game.OffsetY_TitleSafeAreaTop + 80 + 70);
             boldFont.TextColor = optionslot == 2 ? Color.NavajoWhite : Color.White;
-            boldFont.DrawText("Movement Mode", curView.TitleSafeArea.Center.X - (int)(game.LargeModeNineFont.MeasureString("Movement Mode").X / 2), game.OffsetX_TitleSafeAreaTop + 160 + 70);
+            boldFont.DrawText("Movement Mode", curView.TitleSafeArea.Center.X - (int)(game.LargeModeNineFont.MeasureString("Movement Mode").X / 2), game.OffsetY_TitleSafeAreaTop + 160 + 70);
             boldFont.TextColor = optionslot == 3 ? Color.NavajoWhite : Color.White;
-            boldFont.DrawText("Music", curView.TitleSafeArea.Center.X - (int)(game.LargeModeNineFont.MeasureString("Music").X / 2), game.OffsetX_TitleSafeAreaTop + 240 + 70);
+            boldFont.DrawText("Music", curView.TitleSafeArea.Center.X - (int)(game.LargeModeNineFont.MeasureString("Music").X / 2), game.OffsetY_TitleSafeAreaTop + 240 + 70);
             boldFont.TextColor = optionslot == 4 ? Color.NavajoWhite : Color.White;
-            boldFont.DrawText("Effects", curView.TitleSafeArea.Center.X - (int)(game.LargeModeNineFont.MeasureString("Effects").X / 2), game.OffsetX_TitleSafeAreaTop + 320 + 70);
+            boldFont.DrawText("Effects", curView.TitleSafeArea.Center.X - (int)(game.LargeModeNineFont.MeasureString("Effects").X / 2), game.OffsetY_TitleSafeAreaTop + 320 + 70);
 
             boldFont.TextColor = Color.Yellow;
 
@@ -2801,13 +2801,13 @@ namespace DorteNia.GameObjects.States
                         if (j == game.Options[i])
                         {
                             boldFont.DrawText(OptionModes[i][j], half - (int)(game.ModeNineBFont.MeasureString(OptionModes[i][j]).X / 2) + (j * 150),
-                                game.OffsetX_TitleSafeAreaTop + (80 * i + 100));
+                                game.OffsetY_TitleSafeAreaTop + (80 * i + 100));
                         }
                         else
                         {
                             gameFont.TextColor = new Color(100, 100, 100);
                             gameFont.DrawText(OptionModes[i][j], half - (int)(game.ModeNineFont.MeasureString(OptionModes[i][j]).X / 2) + (j * 150),
-                                game.OffsetX_TitleSafeAreaTop + (80 * i + 100));
+                                game.OffsetY_TitleSafeAreaTop + (80 * i + 100));
                         }
                     }
                 }
@@ -2819,21 +2819,21 @@ namespace DorteNia.GameObjects.States
                         {
                             gameFont.TextColor = Color.Yellow;
                             gameFont.DrawText(OptionModes[i][j], half - (int)(game.ModeNineFont.MeasureString(OptionModes[i][j]).X / 2) + (j * 150),
-                                game.OffsetX_TitleSafeAreaTop + (80 * i + 100));
+                                game.OffsetY_TitleSafeAreaTop + (80 * i + 100));
                         }
                         else
                         {
                             gameFont.TextColor = new Color(100, 100, 100);
                             gameFont.DrawText(OptionModes[i][j], half - (int)(game.ModeNineFont.MeasureString(OptionModes[i][j]).X / 2) + (j * 150),
-                                game.OffsetX_TitleSafeAreaTop + (80 * i + 100));
+                                game.OffsetY_TitleSafeAreaTop + (80 * i + 100));
                         }
                     }
                 }
             }
 
             gameFont.TextColor = Color.White;
-            gameFont.DrawText("     OK", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 20);
-            buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft, game.OffsetX_TitleSafeAreaBottom - 45, 0.4f, 0.4f, false);
+            gameFont.DrawText("     OK", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 20);
+            buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft, game.OffsetY_TitleSafeAreaBottom - 45, 0.4f, 0.4f, false);
         }
 
         private void DrawJoinScreen(Viewport curView)
@@ -2844,17 +2844,17 @@ namespace DorteNia.GameObjects.States
             if (XBCInput.Player1Name == "")
             {
                 gameFont.TextColor = Color.White;
-                gameFont.DrawText("Player1", game.OffsetX_TitleSafeAreaLeft + 200, game.OffsetX_TitleSafeAreaTop + 50);
-                gameFont.DrawText("     Join", game.OffsetX_TitleSafeAreaLeft + 200, game.OffsetX_TitleSafeAreaTop + 50 + 27);
-                buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft + 200, game.OffsetX_TitleSafeAreaTop + 50 + 2, 0.4f, 0.4f, false);
+                gameFont.DrawText("Player1", game.OffsetX_TitleSafeAreaLeft + 200, game.OffsetY_TitleSafeAreaTop + 50);
+                gameFont.DrawText("     Join", game.OffsetX_TitleSafeAreaLeft + 200, game.OffsetY_TitleSafeAreaTop + 50 + 27);
+                buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaLeft + 200, game.OffsetY_TitleSafeAreaTop + 50 + 2, 0.4f, 0.4f, false);
             }
             else
             {
                 gameFont.TextColor = Color.Turquoise;
-                gameFont.DrawText(XBCInput.Player1Name, game.OffsetX_TitleSafeAreaLeft + 200, game.OffsetX_TitleSafeAreaTop + 50);
+                gameFont.DrawText(XBCInput.Player1Name, game.OffsetX_TitleSafeAreaLeft + 200, game.OffsetY_TitleSafeAreaTop + 50);
                 gameFont.TextColor = Color.White;
-                gameFont.DrawText("     Leave", game.OffsetX_TitleSafeAreaLeft + 200, game.OffsetX_TitleSafeAreaTop + 50 + 27);
-                buttonFont.DrawText(")", game.OffsetX_TitleSafeAreaLeft + 200, game.OffsetX_TitleSafeAreaTop + 50 + 2, 0.4f, 0.4f, false);
+                gameFont.DrawText("     Leave", game.OffsetX_TitleSafeAreaLeft + 200, game.OffsetY_TitleSafeAreaTop + 50 + 27);
+                buttonFont.DrawText(")", game.OffsetX_TitleSafeAreaLeft + 200, game.OffsetY_TitleSafeAreaTop + 50 + 2, 0.4f, 0.4f, false);
 
                 profileSprites[0].Draw();
             }
@@ -2865,22 +2865,22 @@ namespace DorteNia.GameObjects.States
                 {
                     gameFont.TextColor = Color.White;
                     gameFont.DrawText("Player2", game.OffsetX_TitleSafeAreaRight - 200 - (int)game.ModeNineFont.MeasureString("Player2").X,
-                        game.OffsetX_TitleSafeAreaTop + 50);
+                        game.OffsetY_TitleSafeAreaTop + 50);
                     gameFont.DrawText("Join", game.OffsetX_TitleSafeAreaRight - 200 - (int)game.ModeNineFont.MeasureString("Join     ").X,
-                        game.OffsetX_TitleSafeAreaTop + 50 + 27);
+                        game.OffsetY_TitleSafeAreaTop + 50 + 27);
                     buttonFont.DrawText("'", game.OffsetX_TitleSafeAreaRight - 198 - (int)game.ModeNineFont.MeasureString("Joi").X,
-                        game.OffsetX_TitleSafeAreaTop + 50 + 2, 0.4f, 0.4f, false);
+                        game.OffsetY_TitleSafeAreaTop + 50 + 2, 0.4f, 0.4f, false);
                 }
                 else
                 {
                     gameFont.TextColor = Color.Yellow;
                     gameFont.DrawText(XBCInput.Player2Name, game.OffsetX_TitleSafeAreaRight - 200 - (int)game.ModeNineFont.MeasureString(XBCInput.Player2Name).X,
-                        game.OffsetX_TitleSafeAreaTop + 50);
+                        game.OffsetY_TitleSafeAreaTop + 50);
                     gameFont.TextColor = Color.White;
                     gameFont.DrawText("Leave", game.OffsetX_TitleSafeAreaRight - 200 - (int)game.ModeNineFont.MeasureString("Leave     ").X,
-                        game.OffsetX_TitleSafeAreaTop + 50 + 27);
+                        game.OffsetY_TitleSafeAreaTop + 50 + 27);
                     buttonFont.DrawText(")", game.OffsetX_TitleSafeAreaRight - 198 - (int)game.ModeNineFont.MeasureString("Lea").X,
-                        game.OffsetX_TitleSafeAreaTop + 50 + 2, 0.4f, 0.4f, false);
+                        game.OffsetY_TitleSafeAreaTop + 50 + 2, 0.4f, 0.4f, false);
 
                     profileSprites[1].Draw();
                 }
@@ -2889,11 +2889,11 @@ namespace DorteNia.GameObjects.States
             {
                 gameFont.TextColor = Color.White;
                 gameFont.DrawText("Tutorial Mode", game.OffsetX_TitleSafeAreaRight - 200 - (int)game.ModeNineFont.MeasureString("Tutorial Mode").X,
-                    game.OffsetX_TitleSafeAreaTop + 50);
+                    game.OffsetY_TitleSafeAreaTop + 50);
                 gameFont.DrawText("Toggle", game.OffsetX_TitleSafeAreaRight - 200 - (int)game.ModeNineFont.MeasureString("Toggle     ").X,
-                    game.OffsetX_TitleSafeAreaTop + 50 + 27);
+                    game.OffsetY_TitleSafeAreaTop + 50 + 27);
                 buttonFont.DrawText("&", game.OffsetX_TitleSafeAreaRight - 198 - (int)game.ModeNineFont.MeasureString("To ").X,
-                    game.OffsetX_TitleSafeAreaTop + 50 + 2, 0.4f, 0.4f, false);
+                    game.OffsetY_TitleSafeAreaTop + 50 + 2, 0.4f, 0.4f, false);
 
                 if (game.tutorialMode == true)
                 {
@@ -2901,7 +2901,7 @@ namespace DorteNia.GameObjects.States
                     X.SourceTexture = game.textureManager.textureContent["X"];
                     X.Initialize();
                     X.PosX = (game.OffsetX_TitleSafeAreaRight - 200) - 180;
-                    X.PosY = game.OffsetX_TitleSafeAreaTop + 50;
+                    X.PosY = game.OffsetY_TitleSafeAreaTop + 50;
                     X.Scale = 0.125f;
                     X.Draw();
                 }
@@ -2921,32 +2921,32 @@ namespace DorteNia.GameObjects.States
                 }
 
                 gameFont.DrawText(mode1name, curView.TitleSafeArea.Center.X - (int)(game.ModeNineFont.MeasureString(mode1name).X / 2), 
-                    game.OffsetX_TitleSafeAreaTop + 200 + 100);
+                    game.OffsetY_TitleSafeAreaTop + 200 + 100);
                 gameFont.DrawText("     Change", curView.TitleSafeArea.Center.X - 60, 
-                    game.OffsetX_TitleSafeAreaTop + 200 + 127);
+                    game.OffsetY_TitleSafeAreaTop + 200 + 127);
                 buttonFont.DrawText("(", curView.TitleSafeArea.Center.X - 60, 
-                    game.OffsetX_TitleSafeAreaTop + 200 + 102, 0.4f, 0.4f, false);
+                    game.OffsetY_TitleSafeAreaTop + 200 + 102, 0.4f, 0.4f, false);
                 gameFont.DrawText(mode1desc, curView.TitleSafeArea.Center.X - (int)(game.ModeNineFont.MeasureString(mode1desc).X / 2),
-                    game.OffsetX_TitleSafeAreaTop + 200 + 180);
+                    game.OffsetY_TitleSafeAreaTop + 200 + 180);
             }
 
             if (XBCInput.PlayersList().Count == 1 && currentOption == TitleOptions.Single ||
                 XBCInput.PlayersList().Count == 2)
             {
                 gameFont.DrawText("     Begin", curView.TitleSafeArea.Center.X - (int)(game.ModeNineFont.MeasureString("     Begin").X / 2),
-                    game.OffsetX_TitleSafeAreaBottom - 60);
+                    game.OffsetY_TitleSafeAreaBottom - 60);
                 buttonFont.DrawText("%", curView.TitleSafeArea.Center.X - (int)(game.ModeNineFont.MeasureString("     Begin").X / 2),
-                    game.OffsetX_TitleSafeAreaBottom - 90, 0.4f, 0.4f, false);
+                    game.OffsetY_TitleSafeAreaBottom - 90, 0.4f, 0.4f, false);
             }
 
             gameFont.DrawText("     Exit", curView.TitleSafeArea.Center.X - (int)(game.ModeNineFont.MeasureString("     Exit").X / 2),
-                game.OffsetX_TitleSafeAreaBottom - 30);
+                game.OffsetY_TitleSafeAreaBottom - 30);
             buttonFont.DrawText("#", curView.TitleSafeArea.Center.X - (int)(game.ModeNineFont.MeasureString("     Exit").X / 2),
-                game.OffsetX_TitleSafeAreaBottom - 60, 0.4f, 0.4f, false);
+                game.OffsetY_TitleSafeAreaBottom - 60, 0.4f, 0.4f, false);
 
             if (!game.singlePlayer)
             {
-                gameFont.DrawText("Handicap", curView.TitleSafeArea.Center.X - 45, game.OffsetX_TitleSafeAreaTop + 150);
+                gameFont.DrawText("Handicap", curView.TitleSafeArea.Center.X - 45, game.OffsetY_TitleSafeAreaTop + 150);
                 
                 SimpleSprite[] X = new SimpleSprite[5];
                 for (int i = 0; i < 5; i++)
@@ -2955,7 +2955,7 @@ namespace DorteNia.GameObjects.States
                     X[i].SourceTexture = game.textureManager.textureContent["X"];
                     X[i].Initialize();
                     X[i].PosX = curView.TitleSafeArea.Center.X + (i - 2) * 100 - 12;
-                    X[i].PosY = game.OffsetX_TitleSafeAreaTop + 175;
+                    X[i].PosY = game.OffsetY_TitleSafeAreaTop + 175;
                     // The marker for the current handicap (index - 2) is opaque, and the others
                     // are drawn at 20% alpha.
                     X[i].ColorToUse = new Color(1f, 1f, 1f, i - 2 == game.Handicap ? 1f : 0.2f);
@@ -2965,13 +2965,13 @@ namespace DorteNia.GameObjects.States
             }
             else
             {
-                gameFont.DrawText("Difficulty", curView.TitleSafeArea.Center.X - 54, game.OffsetX_TitleSafeAreaTop + 150);
+                gameFont.DrawText("Difficulty", curView.TitleSafeArea.Center.X - 54, game.OffsetY_TitleSafeAreaTop + 150);
                 
                 string[] difficulty = { "Cozy", "Easy", "Fair", "Hard", "Grim" };
                 for (int i = 0; i < 5; i++)
                 {
                     gameFont.TextColor = new Color(1f, 1f, 1f, i - 2 == game.Handicap ? 1f : 0.2f);
-                    gameFont.DrawText(difficulty[i], (curView.TitleSafeArea.Center.X) + ((i - 2) * 100) - 18 - 4, game.OffsetX_TitleSafeAreaTop + 175);
+                    gameFont.DrawText(difficulty[i], (curView.TitleSafeArea.Center.X) + ((i - 2) * 100) - 18 - 4, game.OffsetY_TitleSafeAreaTop + 175);
                 }
             }
         }

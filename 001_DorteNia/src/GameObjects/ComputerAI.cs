@@ -150,20 +150,20 @@ namespace DorteNia.GameObjects
             if (game.singlePlayerMode == 0)
             {
                 txt.DrawText("Buy Death", (int)(game.OffsetX_Player2 - 10), 
-                    game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 90);
+                    game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 90);
                 txt.DrawText("pieces to win:", (int)(game.OffsetX_Player2 - 10),
-                    game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 110);
+                    game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 110);
                 txt.DrawText(NumBought.ToString() + " / " + totalNeeded.ToString(),
                     (int)(game.OffsetX_Player2 - 10),
-                    game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 140);
+                    game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 140);
             }
             else
             {                
                 txt.DrawText("Death pieces:", (int)(game.OffsetX_Player2),
-                    game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 90);
+                    game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 90);
                 txt.DrawText(NumBought.ToString(),
                     (int)(game.OffsetX_Player2),
-                    game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 120);
+                    game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 120);
             }
         }
 

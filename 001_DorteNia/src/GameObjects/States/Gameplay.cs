@@ -614,7 +614,7 @@ namespace DorteNia.GameObjects.States
             // The text starts and ends at the same point, so it stays in place for 1000 ms and
             // does not scroll.
             int startx = game.OffsetX_TitleSafeAreaLeft + (player > 0 ? game.OffsetX_Player2QueueP + game.OffsetX_QueueWidth - 38 : game.OffsetX_QueueP - 38);
-            int starty = game.OffsetX_TitleSafeAreaTop + (deathMult > 2 ? game.OffsetY_QueueP * 3 : game.OffsetY_QueueP * 2);
+            int starty = game.OffsetY_TitleSafeAreaTop + (deathMult > 2 ? game.OffsetY_QueueP * 3 : game.OffsetY_QueueP * 2);
             sT.StartScrollingText("X" + deathMult.ToString() + " ", startx, starty, startx, starty, Color.Silver, 1000);
             ScrollingTexts.Add(sT);
         }
@@ -1027,7 +1027,7 @@ namespace DorteNia.GameObjects.States
                 }
                 newViewport.Width = 480;
                 newViewport.X = game.OffsetX_Player2 - game.OffsetX_BorderWidth * 2;
-                newViewport.Y = game.OffsetX_TitleSafeAreaTop + 143;
+                newViewport.Y = game.OffsetY_TitleSafeAreaTop + 143;
                 graphics.Viewport = newViewport;
                 ((Menu)states[GameState.Menu]).DrawMenu(newViewport, true, true, true);
                 graphics.Viewport = oldViewport;
@@ -1093,18 +1093,18 @@ namespace DorteNia.GameObjects.States
             vp.Height = 591;
             vp.Width = 340;
             vp.X = game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-            vp.Y = game.OffsetX_TitleSafeAreaTop - 5;
+            vp.Y = game.OffsetY_TitleSafeAreaTop - 5;
             graphics.Viewport = vp;
             DrawNeonTexture(neonborderfield);
             vp.Height = 248;
             vp.Width = 148;
             vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-            vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_QueueP - NUM_COLS;
+            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_QueueP - NUM_COLS;
             graphics.Viewport = vp;
             DrawNeonTexture(neonborderqueue3);
             vp.Height = 100;
             vp.Width = 150;
-            vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow1 - NUM_COLS;
+            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 - NUM_COLS;
             vp.X = game.OffsetX_QueueP - NUM_COLS + game.OffsetX_TitleSafeAreaLeft;
             graphics.Viewport = vp;
             DrawNeonTexture(neonborderelement6);
@@ -1113,13 +1113,13 @@ namespace DorteNia.GameObjects.States
                 vp.Height = 84;
                 vp.Width = 148;
                 vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetX_TitleSafeAreaTop - NUM_COLS;
+                vp.Y = game.OffsetY_TitleSafeAreaTop - NUM_COLS;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderupperdata);
                 vp.Height = 148;
                 vp.Width = 392;
                 vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderlowerdata);
             }
@@ -1128,31 +1128,31 @@ namespace DorteNia.GameObjects.States
                 vp.Height = 591;
                 vp.Width = 340;
                 vp.X = game.OffsetX_Player2 + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetX_TitleSafeAreaTop - 5;
+                vp.Y = game.OffsetY_TitleSafeAreaTop - 5;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderfield);
                 vp.Height = 248;
                 vp.Width = 148;
                 vp.X = game.OffsetX_Player2QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_QueueP - NUM_COLS;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_QueueP - NUM_COLS;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderqueue3);
                 vp.Height = 100;
                 vp.Width = 150;
-                vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow1 - NUM_COLS;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 - NUM_COLS;
                 vp.X = game.OffsetX_Player2QueueP - NUM_COLS + game.OffsetX_TitleSafeAreaLeft;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderelement6);
                 vp.Height = 84;
                 vp.Width = 322;
                 vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetX_TitleSafeAreaTop - NUM_COLS;
+                vp.Y = game.OffsetY_TitleSafeAreaTop - NUM_COLS;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderupperdata);
                 vp.Height = 148;
                 vp.Width = 322;
                 vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderlowerdata);
             }
@@ -1184,80 +1184,80 @@ namespace DorteNia.GameObjects.States
             {
                 case 0: //intro
                     {
-                        gameFont.DrawText("Welcome to DorteNia Tutorial.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
+                        gameFont.DrawText("Welcome to DorteNia Tutorial.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
                         gameFont.DrawText("Your first piece is beginning to fall." +
                             "\n\nUse     or    to move the piece left and\nright.  Use      and      to rotate the\npiece.  Holding Down will increase the\nspeed pieces drop.  The main goal is to\ncontinuously clear areas by grouping 9\nadjacent elemental orbs of the same kind.", 
-                            game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 200);
-                        buttonFont.DrawText("!", game.OffsetX_Player2 + (int)(45 * tL), game.OffsetX_TitleSafeAreaTop + 224, 0.18f, 0.18f, false);
-                        buttonFont.DrawText(" ", game.OffsetX_Player2 + (int)(120 * tL), game.OffsetX_TitleSafeAreaTop + 224, 0.18f, 0.18f, false);
-                        buttonFont.DrawText("-", game.OffsetX_Player2 + (int)(225 * tL), game.OffsetX_TitleSafeAreaTop + 248, 0.18f, 0.18f, false);
-                        buttonFont.DrawText("*", game.OffsetX_Player2 + (int)(140 * tL), game.OffsetX_TitleSafeAreaTop + 248, 0.18f, 0.18f, false);
-                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 100);
-                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetX_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
+                            game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 200);
+                        buttonFont.DrawText("!", game.OffsetX_Player2 + (int)(45 * tL), game.OffsetY_TitleSafeAreaTop + 224, 0.18f, 0.18f, false);
+                        buttonFont.DrawText(" ", game.OffsetX_Player2 + (int)(120 * tL), game.OffsetY_TitleSafeAreaTop + 224, 0.18f, 0.18f, false);
+                        buttonFont.DrawText("-", game.OffsetX_Player2 + (int)(225 * tL), game.OffsetY_TitleSafeAreaTop + 248, 0.18f, 0.18f, false);
+                        buttonFont.DrawText("*", game.OffsetX_Player2 + (int)(140 * tL), game.OffsetY_TitleSafeAreaTop + 248, 0.18f, 0.18f, false);
+                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 100);
+                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetY_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
                         break;
                     }
                 case 1: //buy
                     {
-                        gameFont.DrawText("You have enough gold to purchase your\nfirst piece.  To purchase elements, hold\n   and press the element specific button.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
-                        gameFont.DrawText("Each element has a different cost and\neffect.  These effects can clear out\norbs around them.  Fire for example,\nburns an orb directly above it.  Try out\neach element to find out it's effect.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 430);
-                        gameFont.DrawText("   +        Acid", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 315);
-                        gameFont.DrawText("   +        Bomb", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 395);
-                        gameFont.DrawText("   +        Water", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 275);
-                        gameFont.DrawText("   +        Fire", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 235);
-                        gameFont.DrawText("   +        Quake", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 355);
-                        buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 190, 0.18f, 0.18f, false);
-                        buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 235, 0.18f, 0.18f, false);
-                        buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 275, 0.18f, 0.18f, false);
-                        buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 315, 0.18f, 0.18f, false);
-                        buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 355, 0.18f, 0.18f, false);
-                        buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 395, 0.18f, 0.18f, false);
-                        buttonFont.DrawText("'", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetX_TitleSafeAreaTop + 292, 0.4f, 0.4f, false);
-                        buttonFont.DrawText(")", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetX_TitleSafeAreaTop + 372, 0.4f, 0.4f, false);
-                        buttonFont.DrawText("&", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetX_TitleSafeAreaTop + 252, 0.4f, 0.4f, false);
-                        buttonFont.DrawText("(", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetX_TitleSafeAreaTop + 212, 0.4f, 0.4f, false);
-                        buttonFont.DrawText("\"", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetX_TitleSafeAreaTop + 352, 0.18f, 0.18f, false);
-                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 100);
-                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetX_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
+                        gameFont.DrawText("You have enough gold to purchase your\nfirst piece.  To purchase elements, hold\n   and press the element specific button.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
+                        gameFont.DrawText("Each element has a different cost and\neffect.  These effects can clear out\norbs around them.  Fire for example,\nburns an orb directly above it.  Try out\neach element to find out it's effect.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 430);
+                        gameFont.DrawText("   +        Acid", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 315);
+                        gameFont.DrawText("   +        Bomb", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 395);
+                        gameFont.DrawText("   +        Water", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 275);
+                        gameFont.DrawText("   +        Fire", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 235);
+                        gameFont.DrawText("   +        Quake", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 355);
+                        buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 190, 0.18f, 0.18f, false);
+                        buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 235, 0.18f, 0.18f, false);
+                        buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 275, 0.18f, 0.18f, false);
+                        buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 315, 0.18f, 0.18f, false);
+                        buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 355, 0.18f, 0.18f, false);
+                        buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 395, 0.18f, 0.18f, false);
+                        buttonFont.DrawText("'", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetY_TitleSafeAreaTop + 292, 0.4f, 0.4f, false);
+                        buttonFont.DrawText(")", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetY_TitleSafeAreaTop + 372, 0.4f, 0.4f, false);
+                        buttonFont.DrawText("&", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetY_TitleSafeAreaTop + 252, 0.4f, 0.4f, false);
+                        buttonFont.DrawText("(", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetY_TitleSafeAreaTop + 212, 0.4f, 0.4f, false);
+                        buttonFont.DrawText("\"", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetY_TitleSafeAreaTop + 352, 0.18f, 0.18f, false);
+                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 100);
+                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetY_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
                         break;
                     }
                 case 2: //death
                     {
-                        gameFont.DrawText("The Death piece is a special piece.  It\nis bought to punish the opponent.  This\npiece can not be cleared by grouping them\ntogether.  Once it is bought it will\nappear in the opposing players queue.\nTo buy one you press    +\n\nNote that you can buy over an opponent's\nbought pieces unless it is the first\n(Next) piece in queue.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
-                        buttonFont.DrawText(",", game.OffsetX_Player2 + 235, game.OffsetX_TitleSafeAreaTop + 248, 0.18f, 0.18f, false);
-                        buttonFont.DrawText("+", game.OffsetX_Player2 + 290, game.OffsetX_TitleSafeAreaTop + 248, 0.18f, 0.18f, false);
-                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 100);
-                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetX_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
+                        gameFont.DrawText("The Death piece is a special piece.  It\nis bought to punish the opponent.  This\npiece can not be cleared by grouping them\ntogether.  Once it is bought it will\nappear in the opposing players queue.\nTo buy one you press    +\n\nNote that you can buy over an opponent's\nbought pieces unless it is the first\n(Next) piece in queue.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
+                        buttonFont.DrawText(",", game.OffsetX_Player2 + 235, game.OffsetY_TitleSafeAreaTop + 248, 0.18f, 0.18f, false);
+                        buttonFont.DrawText("+", game.OffsetX_Player2 + 290, game.OffsetY_TitleSafeAreaTop + 248, 0.18f, 0.18f, false);
+                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 100);
+                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetY_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
                         break;
                     }
                 case 3: //scoring
                     {
-                        gameFont.DrawText("You cleared an area. Note that you got\nextra gold for doing so.  The more orbs\ncleared at one time, the larger the gold\nreward will be.  You can clear multiple\nelements at one time or even combo them\ninto each other.  Pay attention to how\nyou pack pieces together because with the\neffects the elemental orbs have you can\nclear out other orbs.  Bomb's effect can\neven trigger other nearby bombs.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
-                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 100);
-                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetX_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
+                        gameFont.DrawText("You cleared an area. Note that you got\nextra gold for doing so.  The more orbs\ncleared at one time, the larger the gold\nreward will be.  You can clear multiple\nelements at one time or even combo them\ninto each other.  Pay attention to how\nyou pack pieces together because with the\neffects the elemental orbs have you can\nclear out other orbs.  Bomb's effect can\neven trigger other nearby bombs.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
+                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 100);
+                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetY_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
                         break;
                     }
                 case 4: //levels
                     {
-                        gameFont.DrawText("You have reached level 2. Levels are a\ncombined effort of both players.  Each\nlevel is obtained by clearing 8 areas.\nOnce a level is hit, the speed at which\nthe pieces fall will increase.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 150);
-                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 100);
-                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetX_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
+                        gameFont.DrawText("You have reached level 2. Levels are a\ncombined effort of both players.  Each\nlevel is obtained by clearing 8 areas.\nOnce a level is hit, the speed at which\nthe pieces fall will increase.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 150);
+                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 100);
+                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetY_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
                         break;
                     }
                 case 5: //greed
                     {
-                        gameFont.DrawText("You bought               pieces in a row\nwithout letting a normal random piece\ndrop and it doubled the piece costs.  Be\ncareful as each   more consecutive\npieces will double cost again.  To get\nout of the Greed effect, just let a\nnormal piece drop on your side.  Your\nopponent may have other plans however and\nattempt to keep you in the Greed effect\nby buying Death pieces.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
-                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 100);
-                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetX_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
+                        gameFont.DrawText("You bought               pieces in a row\nwithout letting a normal random piece\ndrop and it doubled the piece costs.  Be\ncareful as each   more consecutive\npieces will double cost again.  To get\nout of the Greed effect, just let a\nnormal piece drop on your side.  Your\nopponent may have other plans however and\nattempt to keep you in the Greed effect\nby buying Death pieces.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
+                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 100);
+                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetY_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
                         gameFont.TextColor = Color.LawnGreen;
-                        gameFont.DrawText("           " + (game.Handicap < 0 ? "7 (5 in Even)" : "5 (7 in Easy)") + "\n\n\n                " + (game.Handicap < 0 ? 7 : 5).ToString(), game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
+                        gameFont.DrawText("           " + (game.Handicap < 0 ? "7 (5 in Even)" : "5 (7 in Easy)") + "\n\n\n                " + (game.Handicap < 0 ? 7 : 5).ToString(), game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
                         break;
                     }
                 case 6: //final
                     {
-                        gameFont.DrawText("Congratulations!  You have finished the\ntutorial.  You are on your own to beat\nyour opponents into EleMental submission.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 155);
-                        gameFont.DrawText("Good Luck!", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 250);
-                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetX_TitleSafeAreaTop + 100);
-                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetX_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
+                        gameFont.DrawText("Congratulations!  You have finished the\ntutorial.  You are on your own to beat\nyour opponents into EleMental submission.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 155);
+                        gameFont.DrawText("Good Luck!", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 250);
+                        gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 100);
+                        buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetY_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
                         break;
                     }
                 default:
@@ -1277,7 +1277,7 @@ namespace DorteNia.GameObjects.States
                     if (!elementBuy[i * 6 + j].IsEmpty)
                     {
                         newViewport.X = game.OffsetX_TitleSafeAreaLeft - game.OffsetX_BorderWidth + elementBuy[i * 6 + j].UpperLeft.Y;
-                        newViewport.Y = game.OffsetX_TitleSafeAreaTop - game.OffsetX_BorderWidth + elementBuy[i * 6 + j].UpperLeft.X;
+                        newViewport.Y = game.OffsetY_TitleSafeAreaTop - game.OffsetX_BorderWidth + elementBuy[i * 6 + j].UpperLeft.X;
                         graphics.Viewport = newViewport;
                         elementBuy[i * 6 + j].Draw();
                         int reddified = 0;
@@ -1349,11 +1349,11 @@ namespace DorteNia.GameObjects.States
         {
             gameFont.TextColor = Color.White;
             int startx = game.OffsetX_TitleSafeAreaLeft + (game.FALSE ? game.OffsetX_SinglePlayer : 0) + game.OffsetX_QueueP + 8;
-            int starty = game.OffsetX_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 50;
+            int starty = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 50;
             // The current cost multiplier is read back from slot 0 divided by its base of 1000000.
             int mod = ElementalPieceCost[0][0] / InitialElementalPieceCost[0];
-            gameFont.DrawText("  " + numPiecesBoughtSinceRegularDrop[0].ToString() + " > X" + mod.ToString(), startx, game.OffsetX_TitleSafeAreaTop);
-            gameFont.DrawText("  " + numConsecutiveDeathDrop[0].ToString(), startx, game.OffsetX_TitleSafeAreaTop + 40);
+            gameFont.DrawText("  " + numPiecesBoughtSinceRegularDrop[0].ToString() + " > X" + mod.ToString(), startx, game.OffsetY_TitleSafeAreaTop);
+            gameFont.DrawText("  " + numConsecutiveDeathDrop[0].ToString(), startx, game.OffsetY_TitleSafeAreaTop + 40);
             goldBag[0].Draw();
             deathIcon[0].Draw();
             if (game.singlePlayer)
@@ -1379,8 +1379,8 @@ namespace DorteNia.GameObjects.States
             else
             {
                 mod = ElementalPieceCost[1][0] / InitialElementalPieceCost[0];
-                gameFont.DrawText("X" + mod.ToString() + " < " + numPiecesBoughtSinceRegularDrop[1].ToString(), startx + 175, game.OffsetX_TitleSafeAreaTop, 1.0f, 1.0f, true);
-                gameFont.DrawText("  " + numConsecutiveDeathDrop[1].ToString(), startx + 175, game.OffsetX_TitleSafeAreaTop + 40, 1.0f, 1.0f, true);
+                gameFont.DrawText("X" + mod.ToString() + " < " + numPiecesBoughtSinceRegularDrop[1].ToString(), startx + 175, game.OffsetY_TitleSafeAreaTop, 1.0f, 1.0f, true);
+                gameFont.DrawText("  " + numConsecutiveDeathDrop[1].ToString(), startx + 175, game.OffsetY_TitleSafeAreaTop + 40, 1.0f, 1.0f, true);
                 goldBag[1].Draw();
                 deathIcon[1].Draw();
 
@@ -1420,7 +1420,7 @@ namespace DorteNia.GameObjects.States
                             {
                                 newViewport.X = leftOffset + (i > 0 ? game.OffsetX_Player2 : 0);
                             }
-                            newViewport.Y = game.OffsetX_TitleSafeAreaTop + Fields[i][row][col].UpperLeft.X;
+                            newViewport.Y = game.OffsetY_TitleSafeAreaTop + Fields[i][row][col].UpperLeft.X;
                             graphics.Viewport = newViewport;
                             if (Fields[i][row][col].IsVisible)
                             {
@@ -1623,7 +1623,7 @@ namespace DorteNia.GameObjects.States
             goldBag[0].TextureName = @"Textures\Misc\goldbag";
             goldBag[0].Initialize();
             goldBag[0].Visible = true;
-            goldBag[0].PosY = game.OffsetX_TitleSafeAreaTop - 3;
+            goldBag[0].PosY = game.OffsetY_TitleSafeAreaTop - 3;
             goldBag[0].PosX = game.OffsetX_TitleSafeAreaLeft + game.OffsetX_QueueP;
             goldBag[0].Height = 30;
             goldBag[0].Width = 30;
@@ -1631,7 +1631,7 @@ namespace DorteNia.GameObjects.States
             deathIcon[0].SourceTexture = game.textureManager.elementTextureContent["Death"][0];
             deathIcon[0].Initialize();
             deathIcon[0].Visible = true;
-            deathIcon[0].PosY = game.OffsetX_TitleSafeAreaTop + 30;
+            deathIcon[0].PosY = game.OffsetY_TitleSafeAreaTop + 30;
             deathIcon[0].PosX = game.OffsetX_TitleSafeAreaLeft + game.OffsetX_QueueP;
             #endregion
             #region Init Pieces
@@ -1781,7 +1781,7 @@ namespace DorteNia.GameObjects.States
                 goldBag[1].TextureName = @"Textures\Misc\goldbag";
                 goldBag[1].Initialize();
                 goldBag[1].Visible = true;
-                goldBag[1].PosY = game.OffsetX_TitleSafeAreaTop - 3;
+                goldBag[1].PosY = game.OffsetY_TitleSafeAreaTop - 3;
                 goldBag[1].PosX = game.OffsetX_TitleSafeAreaLeft + game.OffsetX_Player2 - 72;
                 goldBag[1].Height = 30;
                 goldBag[1].Width = 30;
@@ -1789,7 +1789,7 @@ namespace DorteNia.GameObjects.States
                 deathIcon[1].SourceTexture = game.textureManager.elementTextureContent["Death"][0];
                 deathIcon[1].Initialize();
                 deathIcon[1].Visible = true;
-                deathIcon[1].PosY = game.OffsetX_TitleSafeAreaTop + 30;
+                deathIcon[1].PosY = game.OffsetY_TitleSafeAreaTop + 30;
                 deathIcon[1].PosX = game.OffsetX_TitleSafeAreaLeft + game.OffsetX_Player2 - 72;
             }
         }
@@ -1994,7 +1994,7 @@ namespace DorteNia.GameObjects.States
                 ScrollingText sT = new ScrollingText();
                 sT.Initialize(game, game.ModeNineFont);
                 int startx = p[player].cLoc0 * 32 + game.OffsetX_TitleSafeAreaLeft + (game.FALSE ? game.OffsetX_SinglePlayer : 0) + (player > 0 ? game.OffsetX_Player2 : 0);
-                int starty = p[player].rLoc0 * 32 + game.OffsetX_TitleSafeAreaTop;
+                int starty = p[player].rLoc0 * 32 + game.OffsetY_TitleSafeAreaTop;
                 sT.StartScrollingText("+" + score.ToString(), startx, starty, graphics.Viewport.TitleSafeArea.Center.X + (game.FALSE ? game.OffsetX_SinglePlayer - 15 : -15), graphics.Viewport.TitleSafeArea.Y + game.OffsetY_ElementRow2 + 65, Color.Gold, 2000);
                 ScrollingTexts.Add(sT);
                 // The "New Feat" message fires once the lifetime clear count reaches a multiple of
