@@ -34,7 +34,8 @@ namespace DorteNia
 
         public SpriteFont ModeNineFont, ModeNineBFont, LargeModeNineFont, TitleModeNineFont, GothicFont, XBoxButtonsFont;
 
-        public bool FALSE = false;
+        // Lays the single player's field out OffsetX_SinglePlayer to the right; nothing sets it.
+        public bool singlePlayerLayout = false;
         public int[] Options;
         public bool myMenu = false;
         public bool FirstTime = true;

@@ -431,7 +431,7 @@ namespace DorteNia.GameObjects
                                     if (dAniSprites[i].ContainsKey("fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + j.ToString()))
                                     {
                                         int xxxx = game.OffsetX_TitleSafeAreaLeft + GameController.Fields[i][p.X][p.Y].UpperLeft.Y;
-                                        if (game.FALSE) { v.X = xxxx + game.OffsetX_SinglePlayer; } else { v.X = xxxx + (i > 0 ? game.OffsetX_Player2 : 0); }
+                                        if (game.singlePlayerLayout) { v.X = xxxx + game.OffsetX_SinglePlayer; } else { v.X = xxxx + (i > 0 ? game.OffsetX_Player2 : 0); }
                                         v.Y = game.OffsetY_TitleSafeAreaTop + GameController.Fields[i][p.X][p.Y].UpperLeft.X - 32;
                                         game.GraphicsDevice.Viewport = v;
                                         dAniSprites[i]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + j.ToString()].Draw();
@@ -452,7 +452,7 @@ namespace DorteNia.GameObjects
                                     // water cell.
                                     v2.Height = (GameController.NumRows * 32) - (p.X * 32) - 24;
                                     int xxx = game.OffsetX_TitleSafeAreaLeft + GameController.Fields[i][p.X][p.Y].UpperLeft.Y;
-                                    if (game.FALSE) { v2.X = xxx + game.OffsetX_SinglePlayer; } else { v2.X = xxx + (i > 0 ? game.OffsetX_Player2 : 0); }
+                                    if (game.singlePlayerLayout) { v2.X = xxx + game.OffsetX_SinglePlayer; } else { v2.X = xxx + (i > 0 ? game.OffsetX_Player2 : 0); }
 
                                     v2.Y = game.OffsetY_TitleSafeAreaTop + GameController.Fields[i][p.X][p.Y].UpperLeft.X + 24;
                                     Trace.WriteLine(p.X.ToString() + p.Y.ToString() + "water viewport Y:" + v2.Y.ToString());
@@ -484,7 +484,7 @@ namespace DorteNia.GameObjects
                             break;
                         case Element.Elements.Acid:
                             Viewport v3 = new Viewport();
-                            v3.X = game.OffsetX_TitleSafeAreaLeft + (game.FALSE ? game.OffsetX_SinglePlayer : 0) + (i > 0 ? game.OffsetX_Player2 : 0);
+                            v3.X = game.OffsetX_TitleSafeAreaLeft + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0) + (i > 0 ? game.OffsetX_Player2 : 0);
                             v3.Y = game.OffsetY_TitleSafeAreaTop;
                             v3.Width = GameController.NumCols * 32;
                             v3.Height = GameController.NumRows * 32;
@@ -575,7 +575,7 @@ namespace DorteNia.GameObjects
                             break;
                         case Element.Elements.Quake:
                             Viewport quakeV = new Viewport();
-                            int xxxxx = game.OffsetX_TitleSafeAreaLeft + (game.FALSE ? game.OffsetX_SinglePlayer : 0) + (i > 0 ? game.OffsetX_Player2 : 0);
+                            int xxxxx = game.OffsetX_TitleSafeAreaLeft + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0) + (i > 0 ? game.OffsetX_Player2 : 0);
                             quakeV.X =  xxxxx- 40;
                             quakeV.Y = game.OffsetY_TitleSafeAreaTop + 548;
                             quakeV.Width = 400;

@@ -557,7 +557,7 @@ namespace DorteNia.GameObjects
                         if (job != Jobs.Fall)
                             offsetx += game.OffsetX_QueueP;
                     }
-                    offsetx += game.FALSE ? game.OffsetX_SinglePlayer : 0;
+                    offsetx += game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0;
                     // UpperLeft stores X as row * 32 and Y as column * 32, so here they swap to
                     // screen Y and X.
                     newViewport.X = offsetx + ra4Squares[i].UpperLeft.Y;

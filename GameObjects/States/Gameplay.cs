@@ -1368,8 +1368,8 @@ namespace DorteNia.GameObjects.States
                     if (!game.tutorialMode || tutorialEvent != 0)
                     {
                         // Text
-                        gameFont.DrawText("Press    to begin.", (globalvp.TitleSafeArea.Center.X - 80) + (game.FALSE ? game.OffsetX_SinglePlayer : 0), game.OffsetY_ElementRow2 + game.OffsetX_BorderElement * 4 + 20);
-                        buttonFont.DrawText("'", (globalvp.TitleSafeArea.Center.X - 20) + (game.FALSE ? game.OffsetX_SinglePlayer : 0), game.OffsetY_ElementRow2 + game.OffsetX_BorderElement * 4 - 8, .4f, .4f, false);
+                        gameFont.DrawText("Press    to begin.", (globalvp.TitleSafeArea.Center.X - 80) + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0), game.OffsetY_ElementRow2 + game.OffsetX_BorderElement * 4 + 20);
+                        buttonFont.DrawText("'", (globalvp.TitleSafeArea.Center.X - 20) + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0), game.OffsetY_ElementRow2 + game.OffsetX_BorderElement * 4 - 8, .4f, .4f, false);
                     }
                     break;
                 case Stage.GameOver:
@@ -1771,7 +1771,7 @@ namespace DorteNia.GameObjects.States
         protected void DrawGameData()
         {
             this.gameFont.TextColor = Color.White;
-            int x = game.OffsetX_TitleSafeAreaLeft + (game.FALSE ? game.OffsetX_SinglePlayer : 0) + game.OffsetX_QueueP - 22;
+            int x = game.OffsetX_TitleSafeAreaLeft + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0) + game.OffsetX_QueueP - 22;
             int y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 49;
 
             // Draw element purchase multiplier indicator
@@ -1892,7 +1892,7 @@ namespace DorteNia.GameObjects.States
                         if (!this.Fields[player][r][c].IsEmpty)
                         {
                             int fieldX = (game.OffsetX_TitleSafeAreaLeft + this.Fields[player][r][c].UpperLeft.Y);
-                            if (game.FALSE)
+                            if (game.singlePlayerLayout)
                                 fieldvpSquare.X = fieldX + game.OffsetX_SinglePlayer;
                             else
                                 fieldvpSquare.X = fieldX + (player > 0 ? game.OffsetX_Player2 : 0);

@@ -1052,8 +1052,8 @@ namespace DorteNia.GameObjects.States
                     {
                         if (!game.tutorialMode || tutorialEvent != 0)
                         {
-                            gameFont.DrawText("Press    to begin.", oldViewport.TitleSafeArea.Center.X - 80 + (game.FALSE ? game.OffsetX_SinglePlayer : 0), game.OffsetY_ElementRow2 + game.OffsetX_BorderElement * 4 + 20);
-                            buttonFont.DrawText("'", oldViewport.TitleSafeArea.Center.X - 20 + (game.FALSE ? game.OffsetX_SinglePlayer : 0), game.OffsetY_ElementRow2 + game.OffsetX_BorderElement * 4 - 8, 0.4f, 0.4f, false);
+                            gameFont.DrawText("Press    to begin.", oldViewport.TitleSafeArea.Center.X - 80 + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0), game.OffsetY_ElementRow2 + game.OffsetX_BorderElement * 4 + 20);
+                            buttonFont.DrawText("'", oldViewport.TitleSafeArea.Center.X - 20 + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0), game.OffsetY_ElementRow2 + game.OffsetX_BorderElement * 4 - 8, 0.4f, 0.4f, false);
 
                         }
                         break;
@@ -1348,7 +1348,7 @@ namespace DorteNia.GameObjects.States
         protected void DrawGameData()
         {
             gameFont.TextColor = Color.White;
-            int startx = game.OffsetX_TitleSafeAreaLeft + (game.FALSE ? game.OffsetX_SinglePlayer : 0) + game.OffsetX_QueueP + 8;
+            int startx = game.OffsetX_TitleSafeAreaLeft + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0) + game.OffsetX_QueueP + 8;
             int starty = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 50;
             // The current cost multiplier is read back from slot 0 divided by its base of 1000000.
             int mod = ElementalPieceCost[0][0] / InitialElementalPieceCost[0];
@@ -1412,7 +1412,7 @@ namespace DorteNia.GameObjects.States
                         if (!Fields[i][row][col].IsEmpty)
                         {
                             int leftOffset = game.OffsetX_TitleSafeAreaLeft + Fields[i][row][col].UpperLeft.Y;
-                            if (game.FALSE)
+                            if (game.singlePlayerLayout)
                             {
                                 newViewport.X = leftOffset + game.OffsetX_SinglePlayer;
                             }
@@ -1453,7 +1453,7 @@ namespace DorteNia.GameObjects.States
                 for (int i = 0; i < 4; i++)
                 {
                     borderqueues1[i].Dispose();
-                    if (!game.FALSE) borderqueues2[i]?.Dispose();
+                    if (!game.singlePlayerLayout) borderqueues2[i]?.Dispose();
                 }
 
                 for (int i = 0; i < 12; i++)
@@ -1541,7 +1541,7 @@ namespace DorteNia.GameObjects.States
             background.Size = new Vector2(graphics.PresentationParameters.BackBufferWidth, graphics.PresentationParameters.BackBufferHeight);
             borderfield1.SourceTexture = game.textureManager.textureContent["borderfield"];
             borderfield1.Initialize();
-            borderfield1.PosX = game.FALSE ? game.OffsetX_SinglePlayer : 0;
+            borderfield1.PosX = game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0;
             borderfield1.PosY = 0;
             borderfield1.Size = new Vector2(32 * 10 + 12, 32 * 18 + 12);
             borderfield1.ColorToUse = Color.Cyan;
@@ -1553,7 +1553,7 @@ namespace DorteNia.GameObjects.States
                 borderqueues1[j].TextureName = @"Textures\Misc\borderqueue";
                 borderqueues1[j].Initialize();
                 borderqueues1[j].PosY = j * game.OffsetY_QueueP;
-                borderqueues1[j].PosX = (game.FALSE ? game.OffsetX_SinglePlayer : 0) + game.OffsetX_QueueP;
+                borderqueues1[j].PosX = (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0) + game.OffsetX_QueueP;
                 borderqueues1[j].Height = 32 * 2 + 12;
                 borderqueues1[j].Width = 32 * 4 + 12;
                 borderqueues1[j].ColorToUse = Color.Lerp(Color.Cyan, Color.TransparentWhite, ((float)j / 4) - .25f);
@@ -1993,9 +1993,9 @@ namespace DorteNia.GameObjects.States
                 }
                 ScrollingText sT = new ScrollingText();
                 sT.Initialize(game, game.ModeNineFont);
-                int startx = p[player].cLoc0 * 32 + game.OffsetX_TitleSafeAreaLeft + (game.FALSE ? game.OffsetX_SinglePlayer : 0) + (player > 0 ? game.OffsetX_Player2 : 0);
+                int startx = p[player].cLoc0 * 32 + game.OffsetX_TitleSafeAreaLeft + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0) + (player > 0 ? game.OffsetX_Player2 : 0);
                 int starty = p[player].rLoc0 * 32 + game.OffsetY_TitleSafeAreaTop;
-                sT.StartScrollingText("+" + score.ToString(), startx, starty, graphics.Viewport.TitleSafeArea.Center.X + (game.FALSE ? game.OffsetX_SinglePlayer - 15 : -15), graphics.Viewport.TitleSafeArea.Y + game.OffsetY_ElementRow2 + 65, Color.Gold, 2000);
+                sT.StartScrollingText("+" + score.ToString(), startx, starty, graphics.Viewport.TitleSafeArea.Center.X + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer - 15 : -15), graphics.Viewport.TitleSafeArea.Y + game.OffsetY_ElementRow2 + 65, Color.Gold, 2000);
                 ScrollingTexts.Add(sT);
                 // The "New Feat" message fires once the lifetime clear count reaches a multiple of
                 // 1000, and only once per feat.
