@@ -2656,7 +2656,7 @@ namespace DorteNia.GameObjects.States
                     List<Point> tempToRemoveList = new List<Point>();
                     List<Point> tempBoundryList = new List<Point>();
                     Element.Elements eMatch = testPiece.ElementEnumNum(i);
-                    areaSum = AreaCheck3(testField, -1, testPiece.rLocs[0] + (i > 0 ? testPiece.rLocs[i] : 0), testPiece.cLocs[0] + (i>0 ? testPiece.cLocs[i] : 0), eMatch,
+                    areaSum = AreaCheck(testField, -1, testPiece.rLocs[0] + (i > 0 ? testPiece.rLocs[i] : 0), testPiece.cLocs[0] + (i>0 ? testPiece.cLocs[i] : 0), eMatch,
                         false, ref tempToRemoveList, ref tempBoundryList);
                     if (areaSum >= NUM_SQUARES_NEEDED_FOR_CLEAR)
                     {
@@ -2690,7 +2690,7 @@ namespace DorteNia.GameObjects.States
                     Element.Elements eMatch = this.p[player].ElementEnumNum(i);
                     // Each orb checks its own group. Cells already in AreaRemovalList are skipped,
                     // so two orbs in one group count it once.
-                    sizeOfAreaClear = AreaCheck3(this.Fields[player], player , this.p[player].rLocs[0] + (i > 0 ? this.p[player].rLocs[i] : 0), this.p[player].cLocs[0] + (i > 0 ? this.p[player].cLocs[i] : 0), 
+                    sizeOfAreaClear = AreaCheck(this.Fields[player], player , this.p[player].rLocs[0] + (i > 0 ? this.p[player].rLocs[i] : 0), this.p[player].cLocs[0] + (i > 0 ? this.p[player].cLocs[i] : 0), 
                         eMatch, false, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
                     if (sizeOfAreaClear >= NUM_SQUARES_NEEDED_FOR_CLEAR)
                     {
@@ -2851,7 +2851,7 @@ namespace DorteNia.GameObjects.States
             int bombCount = 0;
             foreach (Point point in tempAreaList)
             {
-                bombCount += AreaCheck3(this.Fields[player], player, point.X, point.Y, Element.Elements.None, true, ref tempAreaList, ref tempElementList);
+                bombCount += AreaCheck(this.Fields[player], player, point.X, point.Y, Element.Elements.None, true, ref tempAreaList, ref tempElementList);
             }
         }
 
@@ -2885,7 +2885,7 @@ namespace DorteNia.GameObjects.States
         /// <param name="c">Column Number</param>
         /// <param name="eCheck">Element to check</param>
         /// <returns>Count of visited squares.</returns>
-        private int AreaCheck3(Square [][] field, int player, int r, int c, Element.Elements eCheck, bool oneAwayOK,
+        private int AreaCheck(Square [][] field, int player, int r, int c, Element.Elements eCheck, bool oneAwayOK,
             ref List<Point> tempAreaRemovalList, ref List<Point> tempElementalSquareRemovalList)
         {
             if (r < 0 || c < 0 || r >= NUM_ROWS || c >= NUM_COLS)
@@ -2941,15 +2941,15 @@ namespace DorteNia.GameObjects.States
                 // Diagonals are followed only from a bomb cell, so the effect reaches one cell
                 // beyond non-bomb cells and keeps going through bombs.
                 newOneAwayOK = field[r][c].Element == Element.Elements.Bomb;
-                sum += AreaCheck3(field, player, r - 1, c - 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-                sum += AreaCheck3(field, player, r - 1, c + 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-                sum += AreaCheck3(field, player, r + 1, c - 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-                sum += AreaCheck3(field, player, r + 1, c + 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                sum += AreaCheck(field, player, r - 1, c - 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                sum += AreaCheck(field, player, r - 1, c + 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                sum += AreaCheck(field, player, r + 1, c - 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                sum += AreaCheck(field, player, r + 1, c + 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
             }
-            sum += AreaCheck3(field, player, r - 1, c, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-            sum += AreaCheck3(field, player, r + 1, c, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-            sum += AreaCheck3(field, player, r, c - 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-            sum += AreaCheck3(field, player, r, c + 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            sum += AreaCheck(field, player, r - 1, c, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            sum += AreaCheck(field, player, r + 1, c, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            sum += AreaCheck(field, player, r, c - 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            sum += AreaCheck(field, player, r, c + 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
 
             return sum;
         }
@@ -3133,7 +3133,7 @@ namespace DorteNia.GameObjects.States
                         if (!tempElementList.Contains(loc))
                         {
                             Element.Elements el = this.Fields[player][rowToCheck][columnToCheck].Element;
-                            sizeOfAreaRemoval = AreaCheck3(this.Fields[player], player, rowToCheck, 
+                            sizeOfAreaRemoval = AreaCheck(this.Fields[player], player, rowToCheck, 
                                  columnToCheck, el, false, ref tempList, ref tempBoundryList);
                             
                             foreach (Point removeLoc in this.AreaRemovalList[player])

@@ -2049,7 +2049,7 @@ namespace DorteNia.GameObjects.States
                 Element.Elements eCheck = testPiece.ElementEnumNum(i);
                 // -1 skips the AreaRemovalList check, because the test field has no pending
                 // removals.
-                ct = AreaCheck3(testField, -1, testPiece.rLocs[0] + (i > 0 ? testPiece.rLocs[i] : 0), testPiece.cLocs[0] + (i > 0 ? testPiece.cLocs[i] : 0),
+                ct = AreaCheck(testField, -1, testPiece.rLocs[0] + (i > 0 ? testPiece.rLocs[i] : 0), testPiece.cLocs[0] + (i > 0 ? testPiece.cLocs[i] : 0),
                                                     eCheck, false, ref tempAreaList, ref tempElementList);
                 if (ct >= 9)
                 {
@@ -2075,7 +2075,7 @@ namespace DorteNia.GameObjects.States
                     List<Microsoft.Xna.Framework.Point> tempAreaList = new List<Microsoft.Xna.Framework.Point>();
                     List<Microsoft.Xna.Framework.Point> tempElementList = new List<Microsoft.Xna.Framework.Point>();
                     Element.Elements eCheck = p[player].ElementEnumNum(i);
-                    ct = AreaCheck3(Fields[player], player, p[player].rLocs[0] + (i > 0 ? p[player].rLocs[i] : 0), p[player].cLocs[0] + (i > 0 ? p[player].cLocs[i] : 0),
+                    ct = AreaCheck(Fields[player], player, p[player].rLocs[0] + (i > 0 ? p[player].rLocs[i] : 0), p[player].cLocs[0] + (i > 0 ? p[player].cLocs[i] : 0),
                                                         eCheck, false, ref tempAreaList, ref tempElementList);
                     if (ct >= 9)
                     {
@@ -2240,7 +2240,7 @@ namespace DorteNia.GameObjects.States
             int totalBombsDetonated = 0;//bombs that triggered effect
             foreach (Microsoft.Xna.Framework.Point p in tempAreaList)
             {
-                totalBombsDetonated += AreaCheck3(this.Fields[player], player, p.X, p.Y, Element.Elements.None, true, ref tempAreaList, ref tempElementList);
+                totalBombsDetonated += AreaCheck(this.Fields[player], player, p.X, p.Y, Element.Elements.None, true, ref tempAreaList, ref tempElementList);
             }
             if (totalBombsDetonated > 0) tempElementList.Except(AreaRemovalList[player]);
             #endregion
@@ -2274,7 +2274,7 @@ namespace DorteNia.GameObjects.States
         /// tempElementalSquareRemovalList; only bombs keep spreading, and they spread diagonally as
         /// well. Death never groups, and a player of -1 skips the pending-removal check.
         /// </summary>
-        private int AreaCheck3(Square[][] field, int player/* if -1 don't do area removal check (tempAreaList)*/, int r, int c, Element.Elements eCheck, bool oneAwayOK, ref List<Microsoft.Xna.Framework.Point> tempAreaRemovalList, ref List<Microsoft.Xna.Framework.Point> tempElementalSquareRemovalList)
+        private int AreaCheck(Square[][] field, int player/* if -1 don't do area removal check (tempAreaList)*/, int r, int c, Element.Elements eCheck, bool oneAwayOK, ref List<Microsoft.Xna.Framework.Point> tempAreaRemovalList, ref List<Microsoft.Xna.Framework.Point> tempElementalSquareRemovalList)
         {
             if (r < 0 || c < 0 || r >= NUM_ROWS || c >= NUM_COLS) return 0;//if off grid return
             if (eCheck == Element.Elements.Death) return 0;//if death, don't group
@@ -2306,15 +2306,15 @@ namespace DorteNia.GameObjects.States
                 // Only a bomb keeps bomb mode on for its neighbours; any other cell reached
                 // switches to a normal check, which then stops at eCheck None.
                 bmb = field[r][c].Element == Element.Elements.Bomb;
-                count += AreaCheck3(field, player, r - 1, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-                count += AreaCheck3(field, player, r - 1, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-                count += AreaCheck3(field, player, r + 1, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-                count += AreaCheck3(field, player, r + 1, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                count += AreaCheck(field, player, r - 1, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                count += AreaCheck(field, player, r - 1, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                count += AreaCheck(field, player, r + 1, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                count += AreaCheck(field, player, r + 1, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
             }
-            count += AreaCheck3(field, player, r - 1, c, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-            count += AreaCheck3(field, player, r + 1, c, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-            count += AreaCheck3(field, player, r, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-            count += AreaCheck3(field, player, r, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            count += AreaCheck(field, player, r - 1, c, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            count += AreaCheck(field, player, r + 1, c, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            count += AreaCheck(field, player, r, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            count += AreaCheck(field, player, r, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
             return count;
         }
         internal void UpdateRedout()
@@ -2482,7 +2482,7 @@ namespace DorteNia.GameObjects.States
                         if (!examinedListPoints.Contains(temp))
                         {
                             Element.Elements eCheck = this.Fields[player][i][c].Element;
-                            ct = AreaCheck3(this.Fields[player], player, i, c, eCheck, false, ref tempAreaList, ref tempElementList);
+                            ct = AreaCheck(this.Fields[player], player, i, c, eCheck, false, ref tempAreaList, ref tempElementList);
                             foreach (Microsoft.Xna.Framework.Point p in AreaRemovalList[player])
                             {
                                 examinedListPoints.Add(p);
