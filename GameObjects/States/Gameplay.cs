@@ -234,16 +234,14 @@ namespace DorteNia.GameObjects.States
         }
         public IGameState Update(GameTime gametime, IGameState LastActiveState)
         {
-            bool allInputsDisconnected = true;
+            bool allInputsConnected = true;
 
             if (this.initialized)
             {
                 // Check input buttons
                 foreach (int playerNum in XBCInput.PlayersList())
                 {
-                    // Despite its name, this stays true only while every listed controller is
-                    // connected. The reconnect branch below relies on that.
-                    allInputsDisconnected = allInputsDisconnected && XBCInput.IsConnected(playerNum);
+                    allInputsConnected = allInputsConnected && XBCInput.IsConnected(playerNum);
                     // Pause the game if something is disconnected.
                     if (!game.tutorialMode || tutorialEvent < 0)
                     {// Disable this code if in tutorial mode and displaying message
@@ -276,7 +274,7 @@ namespace DorteNia.GameObjects.States
                 }
 
                 // Reconnect
-                if (allInputsDisconnected && gamePausedInfo < 4)
+                if (allInputsConnected && gamePausedInfo < 4)
                 {
                     this.PauseGame(this.gamePausedInfo ,false);
                 }
@@ -453,7 +451,7 @@ namespace DorteNia.GameObjects.States
                             game.GoldRushGold[0] = data.Gold[0];
                         this.UpdateRedout();
                         ResetPieces();
-                        // Setting 4 and then calling PauseGame with dc false moves the state to 5
+                        // Setting 4 and then calling PauseGame with pause false moves the state to 5
                         // and queues "Starting in 3". Play begins when the "Starting in 1" text
                         // ends.
                         this.gamePausedInfo = 4;  // Forces the countdown before start
@@ -580,7 +578,7 @@ namespace DorteNia.GameObjects.States
                         // 10 is the oldest. Slot 0 is refreshed every tick.
                         if (game.TotalGameTimeMs % 2000 < 16)
                         {
-                            for (int i = NUM_COLS; i > 0; i--)
+                            for (int i = 10; i > 0; i--)
                                 game.GoldRushGold[i] = game.GoldRushGold[i - 1];
 
                         }
@@ -754,8 +752,7 @@ namespace DorteNia.GameObjects.States
             // never cut off.
             if ((game.PlayingMusic[slot] == null) || (!game.PlayingMusic[slot].IsPlaying))
             {
-                string soundname = game.MusicList[sound];
-                game.PlayingMusic[slot] = game.MSBank.GetCue(soundname);
+                game.PlayingMusic[slot] = game.MSBank.GetCue(game.MusicList[sound]);
                 this.game.PlayingMusic[slot].SetVariable("Volume", 50f);
                 game.PlayingMusic[slot].Play();
             }
@@ -845,8 +842,8 @@ namespace DorteNia.GameObjects.States
             }
 
             // Update Lists:
-            int comptext = 0;
-            RisingText toDel = null;
+            int nextCountdown = 0;
+            RisingText finishedRisingText = null;
             
             // The exception is swallowed when the list is changed while it is being enumerated;
             // that frame's remaining updates are skipped.
@@ -862,14 +859,14 @@ namespace DorteNia.GameObjects.States
                         }
                         else
                         {
-                            toDel = text;
+                            finishedRisingText = text;
                             if (text.Text == "Starting in 3")
                             {
-                                comptext = 2;
+                                nextCountdown = 2;
                             }
                             if (text.Text == "Starting in 2")
                             {
-                                comptext = 1;
+                                nextCountdown = 1;
                             }
                             if (text.Text == "Starting in 1")
                             {
@@ -891,16 +888,16 @@ namespace DorteNia.GameObjects.States
             catch (InvalidOperationException)
             {
             }
-            if (toDel != null)
-                RisingTexts.Remove(toDel);
-            // Replace Number With comptext
-            if (comptext > 0)
+            if (finishedRisingText != null)
+                RisingTexts.Remove(finishedRisingText);
+            // Replace Number With nextCountdown
+            if (nextCountdown > 0)
             {
                 // The texts go 3 -> 2 -> 1 in sequence, each 1 s long.
-                StartNewRisingText("Starting in " + comptext.ToString(), -75, 0, Color.White, 1000);
+                StartNewRisingText("Starting in " + nextCountdown.ToString(), -75, 0, Color.White, 1000);
             }
 
-            ScrollingText toDel2 = null;
+            ScrollingText finishedScrollingText = null;
             foreach (ScrollingText scrollText in ScrollingTexts)
             {
                 if (!scrollText.MoveEnded)
@@ -909,20 +906,20 @@ namespace DorteNia.GameObjects.States
                 }
                 else
                 {
-                    toDel2 = scrollText;
+                    finishedScrollingText = scrollText;
                 }
             }
-            if (toDel2 != null)
-                ScrollingTexts.Remove(toDel2);
+            if (finishedScrollingText != null)
+                ScrollingTexts.Remove(finishedScrollingText);
             
         }
 
         public void PerformBuyEffects(int player)
         {
   
-            Cue TestCue11 = game.ESBank.GetCue("sound70");
-            TestCue11.Play();
-            this.EffectsCues.Add(TestCue11);
+            Cue buyCue = game.ESBank.GetCue("sound70");
+            buyCue.Play();
+            this.EffectsCues.Add(buyCue);
         }
 
         /// <summary>
@@ -950,13 +947,13 @@ namespace DorteNia.GameObjects.States
             {
                 // (player - 0.5) * 700 puts the text 350 px left for player 1 and 350 px right for
                 // player 2.
-                StartNewRisingText(" Greed \nCost X"+greedMultiple.ToString(), ((int)((float)(player - 0.5f) * 700)) - 30, -50, Color.Red, 1000);
+                StartNewRisingText(" Greed \nCost X"+greedMultiple.ToString(), ((int)((player - 0.5f) * 700)) - 30, -50, Color.Red, 1000);
 
                 RisingText text = new RisingText();
                 text.Initialize(this.game, this.game.ModeNineFont);
-                Cue TestCue11 = game.ESBank.GetCue("greed");
-                TestCue11.Play();
-                this.EffectsCues.Add(TestCue11);
+                Cue greedCue = game.ESBank.GetCue("greed");
+                greedCue.Play();
+                this.EffectsCues.Add(greedCue);
                 // Rumble grows with the multiple. For example, x4 gives motors 0.6/0.4 for 600 ms;
                 // strength is capped at 1.2/1.0.
                 XBCInput.StartMotorsQueue(XBCInput.PlayerIndexNum(player), Math.Min(1.0f, greedMultiple / 10.0f) + .2f, Math.Min(1.0f, greedMultiple / 10.0f), greedMultiple * 100 + 200);
@@ -1001,27 +998,27 @@ namespace DorteNia.GameObjects.States
         /// for None or Death. A Death piece already in the queue takes precedence: the new piece
         /// goes in front of the first Death, which is pushed back.
         /// </summary>
-        private bool AddElementToQueue(int player, Element.Elements ee)
+        private bool AddElementToQueue(int player, Element.Elements element)
         {
             // Ensures not death, see AddDeathToQueue()
-            if ((int)ee == 0 || ee == Element.Elements.Death) return false;
+            if (element == Element.Elements.None || element == Element.Elements.Death) return false;
             // Determine Option.
-            int radioFreqOption = 3; // replace all
-            int deathFilter = 3;
-            // radioFreqOption: 0 overwrites the next piece, 1 inserts at slot 1, 2 inserts at slot
+            int pieceToSwapWith = 3; // replace all
+            int firstDeathSlot = 3;
+            // pieceToSwapWith: 0 overwrites the next piece, 1 inserts at slot 1, 2 inserts at slot
             // 2, 3 shifts every slot back. elementLock and which slots are active decide which one
             // applies.
             if (!elementLock[player])
             {
-                radioFreqOption = 0;  // replace next
+                pieceToSwapWith = 0;  // replace next
             }
             else if (!PieceQueue[player][1].IsInQueueAndActive)
             {
-                radioFreqOption = 1; // replace element 2
+                pieceToSwapWith = 1; // replace element 2
             }
             else if (!PieceQueue[player][2].IsInQueueAndActive)
             {
-                radioFreqOption = 2; // replace element 3
+                pieceToSwapWith = 2; // replace element 3
             }
 
             // Find the first Death piece in the queue
@@ -1029,11 +1026,11 @@ namespace DorteNia.GameObjects.States
             {
                 if ((this.PieceQueue[player][p].ElementEnums[0] == Element.Elements.Death && this.PieceQueue[player][p].IsInQueueAndActive))
                 {
-                    deathFilter = p;
+                    firstDeathSlot = p;
                 }
             }
             // Give space to welcome the new piece.
-            if (deathFilter == 0)
+            if (firstDeathSlot == 0)
             {
                 if (this.PieceQueue[player][1].IsInQueueAndActive)
                 {
@@ -1045,43 +1042,41 @@ namespace DorteNia.GameObjects.States
                 }
                 PieceQueue[player][1].Reset(PieceQueue[player][0].Shape, PieceQueue[player][0].ElementEnums);
                 PieceQueue[player][1].IsInQueueAndActive = true;
-                Piece.Shapes shape = (Piece.Shapes)rand.Next(0, 7);
-                this.PieceQueue[player][0].Reset(shape, 
-                    new Element.Elements[]{ee,ee,ee,ee});
+                this.PieceQueue[player][0].Reset((Piece.Shapes)rand.Next(0, 7), 
+                    new Element.Elements[]{element,element,element,element});
             }
-            else if (deathFilter == 1)
+            else if (firstDeathSlot == 1)
             {
                 this.PieceQueue[player][2].Reset(PieceQueue[player][1].Shape, PieceQueue[player][1].ElementEnums);
                 PieceQueue[player][2].IsInQueueAndActive = true;
 
-                Piece.Shapes shape = (Piece.Shapes)rand.Next(0, 7);
-                this.PieceQueue[player][1].Reset(shape,
-                    new Element.Elements[] { ee, ee, ee, ee });
+                this.PieceQueue[player][1].Reset((Piece.Shapes)rand.Next(0, 7),
+                    new Element.Elements[] { element, element, element, element });
             }
-            else if (deathFilter == 2)
+            else if (firstDeathSlot == 2)
             {
                 // A Death in the last slot is overwritten in place; that Death is lost.
                 this.PieceQueue[player][2].Reset(PieceQueue[player][2].Shape, 
-                    new Element.Elements[] { ee, ee, ee, ee });
+                    new Element.Elements[] { element, element, element, element });
             }
             else
             {
-                if (radioFreqOption == 0)  // replace next piece
+                if (pieceToSwapWith == 0)  // replace next piece
                 {
                     // The shape is kept and only the orbs change, so the buy does not reroll the
                     // shape the player saw.
                     this.PieceQueue[player][0].Reset(PieceQueue[player][0].Shape,
-                    new Element.Elements[] { ee, ee, ee, ee });
+                    new Element.Elements[] { element, element, element, element });
 
                 }
-                else if (radioFreqOption == 1)  // push next piece to slot 2
+                else if (pieceToSwapWith == 1)  // push next piece to slot 2
                 {
                     this.PieceQueue[player][1].Reset((Piece.Shapes)rand.Next(0,7), PieceQueue[player][0].ElementEnums);
                     this.PieceQueue[player][1].IsInQueueAndActive = true;
                     this.PieceQueue[player][0].Reset(PieceQueue[player][0].Shape,
-                    new Element.Elements[] { ee, ee, ee, ee });
+                    new Element.Elements[] { element, element, element, element });
                 }
-                else if (radioFreqOption == 2)
+                else if (pieceToSwapWith == 2)
                 {
                     // Piece Flood options
                     this.PieceQueue[player][2].Reset((Piece.Shapes)rand.Next(0, 7), PieceQueue[player][1].ElementEnums);
@@ -1089,18 +1084,17 @@ namespace DorteNia.GameObjects.States
                     this.PieceQueue[player][1].Reset(PieceQueue[player][1].Shape, PieceQueue[player][0].ElementEnums);
                     this.PieceQueue[player][1].IsInQueueAndActive = true;
                     this.PieceQueue[player][0].Reset(PieceQueue[player][0].Shape,
-                    new Element.Elements[] { ee, ee, ee, ee });
+                    new Element.Elements[] { element, element, element, element });
                 }
-                else if (radioFreqOption == 3)
+                else if (pieceToSwapWith == 3)
                 {
                     // Shift all pieces over 1
                     for (int i = 2; i > 0; i--)
                     {
                         PieceQueue[player][i].Reset(PieceQueue[player][i - 1].Shape, PieceQueue[player][i - 1].ElementEnums);
                     }
-                    Piece.Shapes shape = (Piece.Shapes)rand.Next(0, 7);
-                    this.PieceQueue[player][0].Reset(shape, 
-                        new Element.Elements[] { ee, ee, ee, ee });
+                    this.PieceQueue[player][0].Reset((Piece.Shapes)rand.Next(0, 7), 
+                        new Element.Elements[] { element, element, element, element });
                     // The caller increments the buy count after this, so a full shift leaves the
                     // greed count unchanged.
                     this.numPiecesBoughtSinceRegularDrop[player]--;
@@ -1115,10 +1109,10 @@ namespace DorteNia.GameObjects.States
         /// already holds a Death, or slot 1 does while the victim is locked. The caller then
         /// neither charges nor locks.
         /// </summary>
-        public bool AddDeathToQueue(int player, Element.Elements ee)
+        public bool AddDeathToQueue(int player, Element.Elements element)
         {
             // Ensures is death, see AddElementToQueue()
-            if (ee != Element.Elements.Death) return false;
+            if (element != Element.Elements.Death) return false;
             if (game.singlePlayer)
             {
                 if (player == 1)
@@ -1136,21 +1130,21 @@ namespace DorteNia.GameObjects.States
                 }
             }
             // Determine Option.
-            int radioFreqOption = 3; // replace all
-            int deathFilter = 3;
+            int pieceToSwapWith = 3; // replace all
+            int firstDeathSlot = 3;
             // The next piece is overwritten only if it is not already a Death and no bought piece
             // is waiting.
             if (!elementLock[player] && this.PieceQueue[player][0].ElementEnums[0] != Element.Elements.Death)
             {
-                radioFreqOption = 0;  // replace next
+                pieceToSwapWith = 0;  // replace next
             }
             else if (!PieceQueue[player][1].IsInQueueAndActive)
             {
-                radioFreqOption = 1; // replace element 2
+                pieceToSwapWith = 1; // replace element 2
             }
             else if (!PieceQueue[player][2].IsInQueueAndActive)
             {
-                radioFreqOption = 2; // replace element 3
+                pieceToSwapWith = 2; // replace element 3
             }
 
             // Find the first Death piece in the queue
@@ -1158,54 +1152,52 @@ namespace DorteNia.GameObjects.States
             {
                 if ((this.PieceQueue[player][p].ElementEnums[0] == Element.Elements.Death && this.PieceQueue[player][p].IsInQueueAndActive))
                 {
-                    deathFilter = p;
+                    firstDeathSlot = p;
                 }
             }
             
             // Give space to welcome the new piece.
-            if (radioFreqOption == 0)  // replace next piece
+            if (pieceToSwapWith == 0)  // replace next piece
             {
                     this.PieceQueue[player][0].Reset(PieceQueue[player][0].Shape,
-                    new Element.Elements[] { ee, ee, ee, ee });
+                    new Element.Elements[] { element, element, element, element });
                 
 
             }
-            else if (radioFreqOption == 1)  // add as piece 2
+            else if (pieceToSwapWith == 1)  // add as piece 2
             {
-                    this.PieceQueue[player][1].Reset((Piece.Shapes)rand.Next(0,7), new Element.Elements[] { ee, ee, ee, ee });
+                    this.PieceQueue[player][1].Reset((Piece.Shapes)rand.Next(0,7), new Element.Elements[] { element, element, element, element });
                     this.PieceQueue[player][1].IsInQueueAndActive = true;
 
             }
-            else if (radioFreqOption == 2)
+            else if (pieceToSwapWith == 2)
             {
                     // Piece Flood options
-                    this.PieceQueue[player][2].Reset((Piece.Shapes)rand.Next(0, 7), new Element.Elements[] { ee, ee, ee, ee });
+                    this.PieceQueue[player][2].Reset((Piece.Shapes)rand.Next(0, 7), new Element.Elements[] { element, element, element, element });
                     this.PieceQueue[player][2].IsInQueueAndActive = true;
 
             }
             else
             {
                 // Every slot is taken and none holds a Death: the last slot is overwritten.
-                if (deathFilter == 3)
+                if (firstDeathSlot == 3)
                 {
-                    Piece.Shapes shape = this.PieceQueue[player][2].Shape;
-                    this.PieceQueue[player][2].Reset(shape,
-                    new Element.Elements[] { ee, ee, ee, ee });
+                    this.PieceQueue[player][2].Reset(this.PieceQueue[player][2].Shape,
+                    new Element.Elements[] { element, element, element, element });
 
                 }
-                else if (deathFilter == 2)
+                else if (firstDeathSlot == 2)
                 {
-                    Piece.Shapes shape = this.PieceQueue[player][1].Shape;
-                    this.PieceQueue[player][1].Reset(shape,
-                    new Element.Elements[] { ee, ee, ee, ee });
+                    this.PieceQueue[player][1].Reset(this.PieceQueue[player][1].Shape,
+                    new Element.Elements[] { element, element, element, element });
                 }
                 else
                 {
-                    if (deathFilter == 1 && elementLock[player])
+                    if (firstDeathSlot == 1 && elementLock[player])
                     {
                         return false;
                     }
-                    if (deathFilter == 0)
+                    if (firstDeathSlot == 0)
                     {
                         return false;
                     }
@@ -1219,28 +1211,28 @@ namespace DorteNia.GameObjects.States
         /// <summary>
         /// Data collecting subroutine.
         /// </summary>
-        private void AddSavePieceMoveEBuy(int player, Element.Elements ee, Piece.Shapes shape, int job)
+        private void AddSavePieceMoveEBuy(int player, Element.Elements element, Piece.Shapes shape, int job)
         {
-            SaveReplayPieceMoveData data = new SaveReplayPieceMoveData();
+            SaveReplayPieceMoveData move = new SaveReplayPieceMoveData();
             // The move code is offset by 6 from the element number so buy records (7-12) do not
             // clash with other move codes.
-            data.Move = (byte)((int)ee + 6);
-            data.TimeStamp = (int)game.TotalGameTimeMs;
-            data.Visible = true;
+            move.Move = (byte)((int)element + 6);
+            move.TimeStamp = (int)game.TotalGameTimeMs;
+            move.Visible = true;
             // Packed byte: job * 32 + shape * 4. The low 2 bits are left for orientation, which is
             // 0 here.
-            data.JobShapeOrientation = (byte)(job * 32 + (int)shape * 4);
-            data.Elements = new byte[] { (byte)ee, (byte)ee, (byte)ee, (byte)ee };
+            move.JobShapeOrientation = (byte)(job * 32 + (int)shape * 4);
+            move.Elements = new byte[] { (byte)element, (byte)element, (byte)element, (byte)element };
 
         }
         private void AddSavePieceMoveEEEE(int player, Element.Elements[] elements, Piece.Shapes shape, int job)
         {
-            SaveReplayPieceMoveData data = new SaveReplayPieceMoveData();
-            data.Move = 14;
-            data.TimeStamp = (int)game.TotalGameTimeMs;
-            data.Visible = true;
-            data.JobShapeOrientation = (byte)(job * 32 + (int)shape * 4);
-            data.Elements = new byte[] { (byte)elements[0], (byte)elements[1], (byte)elements[2], (byte)elements[3] };
+            SaveReplayPieceMoveData move = new SaveReplayPieceMoveData();
+            move.Move = 14;
+            move.TimeStamp = (int)game.TotalGameTimeMs;
+            move.Visible = true;
+            move.JobShapeOrientation = (byte)(job * 32 + (int)shape * 4);
+            move.Elements = new byte[] { (byte)elements[0], (byte)elements[1], (byte)elements[2], (byte)elements[3] };
 
         }
 
@@ -1414,7 +1406,7 @@ namespace DorteNia.GameObjects.States
             // Each block sets a viewport and draws its texture at (0,0), so the viewport alone
             // sets the border's position and size.
             vp.Width = 340;
-            vp.X = game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
+            vp.X = game.OffsetX_TitleSafeAreaLeft - 10;
             vp.Y = game.OffsetY_TitleSafeAreaTop - 5;
             graphics.Viewport = vp;
             this.DrawNeonTexture(neonborderfield);
@@ -1423,28 +1415,28 @@ namespace DorteNia.GameObjects.States
             // This border shows the three pieces you are allowed to see.
             vp.Height = 248;
             vp.Width = 148;
-            vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_QueueP - NUM_COLS;
+            vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - 10;
+            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_QueueP - 10;
             graphics.Viewport = vp;
             this.DrawNeonTexture(neonborderqueue3);
             //__Border for Elements 1-6_____________________       3x2 of the elements above the buy section
             vp.Height = 100;
             vp.Width = 150;
-            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 - NUM_COLS;
-            vp.X = game.OffsetX_QueueP - NUM_COLS + game.OffsetX_TitleSafeAreaLeft;
+            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 - 10;
+            vp.X = game.OffsetX_QueueP - 10 + game.OffsetX_TitleSafeAreaLeft;
             graphics.Viewport = vp;
             this.DrawNeonTexture(neonborderelement6);
             //__Border fo LowerData Box
             vp.Height = 82;
             vp.Width = 148;
-            vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
+            vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - 10;
+            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - 10;
             graphics.Viewport = vp;
             this.DrawNeonTextureColor(neonborderlowerdata, Color.Turquoise);
             // Border for Time, Level, Clears Box
             vp.Height = 70;
             vp.Width = 322;
-            vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
+            vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - 10;
             vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 + 60;
             graphics.Viewport = vp;
             this.DrawNeonTexture(neonborderlowerdata2);
@@ -1453,7 +1445,7 @@ namespace DorteNia.GameObjects.States
                 vp.Height = 74;
                 vp.Width = 200;
                 vp.X = game.OffsetX_Player2QueueP + game.OffsetX_TitleSafeAreaLeft - 40;
-                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - 10;
                 graphics.Viewport = vp;
                 this.DrawNeonTextureColor(neonborderlowerdatacomp, Color.White);
             }
@@ -1462,14 +1454,14 @@ namespace DorteNia.GameObjects.States
                 //__Border for Field Two____________________________
                 vp.Height = 591;
                 vp.Width = 340;
-                vp.X = game.OffsetX_Player2 + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
+                vp.X = game.OffsetX_Player2 + game.OffsetX_TitleSafeAreaLeft - 10;
                 vp.Y = game.OffsetY_TitleSafeAreaTop - 5;
                 graphics.Viewport = vp;
                 this.DrawNeonTexture(neonborderfield);
                 //__Border for Field Two Score and Gold Display____________________________
                 vp.Height = 22;
                 vp.Width = 387;
-                vp.X = game.OffsetX_TitleSafeAreaLeft - NUM_COLS + 326;
+                vp.X = game.OffsetX_TitleSafeAreaLeft - 10 + 326;
                 vp.Y = game.OffsetY_TitleSafeAreaTop - 5 - 22;
                 graphics.Viewport = vp;
                 this.DrawNeonTexture(neonbordertop2);
@@ -1477,22 +1469,22 @@ namespace DorteNia.GameObjects.States
                 //__Border for Queue____________________________
                 vp.Height = 248;
                 vp.Width = 148;
-                vp.X = game.OffsetX_Player2QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_QueueP - NUM_COLS;
+                vp.X = game.OffsetX_Player2QueueP + game.OffsetX_TitleSafeAreaLeft - 10;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_QueueP - 10;
                 graphics.Viewport = vp;
                 this.DrawNeonTexture(neonborderqueue3);
                 //__Border for Elements 1-6_____________________
                 vp.Height = 100;
                 vp.Width = 150;
-                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 - NUM_COLS;
-                vp.X = game.OffsetX_Player2QueueP - NUM_COLS + game.OffsetX_TitleSafeAreaLeft;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 - 10;
+                vp.X = game.OffsetX_Player2QueueP - 10 + game.OffsetX_TitleSafeAreaLeft;
                 graphics.Viewport = vp;
                 this.DrawNeonTexture(neonborderelement6);
                 //__Border fo LowerData Box
                 vp.Height = 74;
                 vp.Width = 148;
-                vp.X = game.OffsetX_Player2QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
+                vp.X = game.OffsetX_Player2QueueP + game.OffsetX_TitleSafeAreaLeft - 10;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - 10;
                 graphics.Viewport = vp;
                 this.DrawNeonTextureColor(neonborderlowerdata, Color.Yellow);
             }
@@ -1524,7 +1516,7 @@ namespace DorteNia.GameObjects.States
             // The tint is blended by neonColor.X and the fields are overwritten before drawing. X
             // is put back afterwards; Y and Z are left at 0.
             float alphaSave = neonColor.X;
-            Color mix = Color.Lerp(Color.TransparentBlack, color, (float)neonColor.X);
+            Color mix = Color.Lerp(Color.TransparentBlack, color, neonColor.X);
             neonColor.X = mix.R;
             neonColor.Y = mix.G;
             neonColor.Z = mix.B;
@@ -1547,7 +1539,7 @@ namespace DorteNia.GameObjects.States
         {
             // The step is an even value from -20 to 18, so W does a random walk that stays within
             // 150..255.
-            int change = (rand.Next(NUM_COLS*2) - NUM_COLS) * 2;
+            int change = (rand.Next(20) - 10) * 2;
             neonColor.W = MathHelper.Clamp(neonColor.W + change, 150, 255);
         }
 
@@ -1564,9 +1556,9 @@ namespace DorteNia.GameObjects.States
 
             // Content.Load caches by name, so loading every frame returns the same texture after
             // the first load.
-            Texture2D neonborderqueue3b = game.Content.Load<Texture2D>(game.Content.RootDirectory + "\\Textures\\Misc\\neonShadow");
+            Texture2D neonShadow = game.Content.Load<Texture2D>(game.Content.RootDirectory + "\\Textures\\Misc\\neonShadow");
 
-            this.DrawNeonTexture(neonborderqueue3b);
+            this.DrawNeonTexture(neonShadow);
 
             //Create Message
             graphics.Viewport = currentViewport;
@@ -1632,7 +1624,7 @@ namespace DorteNia.GameObjects.States
                     vp.Y = game.OffsetY_TitleSafeAreaTop + 290;
                     graphics.Viewport = vp;
 
-                    this.DrawNeonTexture(neonborderqueue3b);
+                    this.DrawNeonTexture(neonShadow);
                     graphics.Viewport = currentViewport;
                     gameFont.DrawText("Press    to quit now and run tutorial.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 300);
                     buttonFont.DrawText("(", game.OffsetX_Player2 + 66, game.OffsetY_TitleSafeAreaTop + 272, .4f, .4f, false);
@@ -1664,7 +1656,7 @@ namespace DorteNia.GameObjects.States
                         fieldvp.X = game.OffsetX_TitleSafeAreaLeft - game.OffsetX_BorderWidth + elementBuy[player*6 + element].UpperLeft.Y;
                         fieldvp.Y = game.OffsetY_TitleSafeAreaTop - game.OffsetX_BorderWidth + elementBuy[player*6 + element].UpperLeft.X;
                         graphics.Viewport = fieldvp;
-                        int goldDelta = 0;
+                        int affordableCount = 0;
                         if (elementRedout[player*6 + element].Visible)
                         {
                             elementBuy[player*6 + element].DrawGray();
@@ -1673,9 +1665,9 @@ namespace DorteNia.GameObjects.States
                         {
                             elementBuy[player*6 + element].Draw();
                             // Slots 0-5 are player 1 and slots 6-11 are player 2; slot % 6 + 1 is
-                            // the element index, so slot 5 (and 11) is Death. goldDelta is how
+                            // the element index, so slot 5 (and 11) is Death. affordableCount is how
                             // many of that piece the gold buys.
-                            goldDelta = this.data.Gold[player*6 + element < 6 ? 0 : 1] / this.ElementalPieceCost[player*6 + element < 6 ? 0 : 1][(player*6 + element) % 6 + 1];
+                            affordableCount = this.data.Gold[player*6 + element < 6 ? 0 : 1] / this.ElementalPieceCost[player*6 + element < 6 ? 0 : 1][(player*6 + element) % 6 + 1];
                             if (!game.singlePlayer)
                             {
                                 if (element == 5)  // Item 6 is the death buy....
@@ -1683,7 +1675,7 @@ namespace DorteNia.GameObjects.States
                                     int numOfBoughtPiecesByOpponent = (this.PieceQueue[player*6 + element < 6 ? 1 : 0][0].ElementEnumNum(0) == Element.Elements.Death ? 1 : 0) +
                                         ((this.PieceQueue[player*6 + element < 6 ? 1 : 0][1].IsInQueueAndActive && this.PieceQueue[player*6 + element < 6 ? 1 : 0][1].ElementEnumNum(0) == Element.Elements.Death ? 1 : 0) +
                                         (this.PieceQueue[player*6 + element < 6 ? 1 : 0][2].IsInQueueAndActive && this.PieceQueue[player*6 + element < 6 ? 1 : 0][2].ElementEnumNum(0) == Element.Elements.Death ? 1 : 0));
-                                    goldDelta = this.data.Gold[player * 6 + element < 6 ? 0 : 1] / 
+                                    affordableCount = this.data.Gold[player * 6 + element < 6 ? 0 : 1] / 
                                         (this.ElementalPieceCost[player * 6 + element < 6 ? 0 : 1][(player * 6 + element) % 6 + 1] * 
                                         (int)Math.Pow(2.0f,numOfBoughtPiecesByOpponent));
                                 }
@@ -1692,7 +1684,7 @@ namespace DorteNia.GameObjects.States
                             {
                                 if (element == 5)  // Item 6 is the death buy....
                                 {
-                                    goldDelta = this.data.Gold[player * 6 + element < 6 ? 0 : 1] /
+                                    affordableCount = this.data.Gold[player * 6 + element < 6 ? 0 : 1] /
                                         (this.ElementalPieceCost[player * 6 + element < 6 ? 0 : 1][(player * 6 + element) % 6 + 1] *
                                         (int)Math.Pow(2.0f, this.computerAI.NumBoughtLast7));
                                 }
@@ -1704,12 +1696,12 @@ namespace DorteNia.GameObjects.States
                         fieldvp.Width = 46;
                         fieldvp.Height = 46;
                         graphics.Viewport = fieldvp;
-                        if (goldDelta > 0)
+                        if (affordableCount > 0)
                         {
                             if (XBCInput.IsActionPressed((int)(player*6 + element < 6 ? XBCInput.Player1 : XBCInput.Player2), "Buy"))
                             {
                                 // Counts of 10 or more are shown as "9+" to fit the 46 px cell.
-                                this.gameFont.DrawText(goldDelta < NUM_COLS ? goldDelta.ToString() : "9+",6,1);
+                                this.gameFont.DrawText(affordableCount < 10 ? affordableCount.ToString() : "9+",6,1);
                                 switch (element)
                                 {
                                     case 0:
@@ -1722,13 +1714,13 @@ namespace DorteNia.GameObjects.States
                                         this.buttonFont.DrawText("'", 16, -5, .4f, .4f, false);
                                         break;
                                     case 3:
-                                        this.buttonFont.DrawText("\"", NUM_ROWS, 14, .18f, .18f, false);
+                                        this.buttonFont.DrawText("\"", 18, 14, .18f, .18f, false);
                                         break;
                                     case 4:
                                         this.buttonFont.DrawText(")", 16, -5, .4f, .4f, false);
                                         break;
                                     case 5:
-                                        this.buttonFont.DrawText(",", 25, NUM_ROWS, .18f, .18f, false); // death
+                                        this.buttonFont.DrawText(",", 25, 18, .18f, .18f, false); // death
                                         break;
                                 }
                             }
@@ -1789,7 +1781,7 @@ namespace DorteNia.GameObjects.States
                     deathIndicator[0].Height = 540;
                 }
                 if (this.deathIndicator[0].SourceRectangle.Height != (int)this.deathIndicator[0].Height)
-                    this.deathIndicator[0].SourceRectangle = new Rectangle(0, 0, NUM_ROWS, (int)this.deathIndicator[0].Height);
+                    this.deathIndicator[0].SourceRectangle = new Rectangle(0, 0, 18, (int)this.deathIndicator[0].Height);
                 this.deathIndicator[0].Draw();
                 
             }
@@ -1828,7 +1820,7 @@ namespace DorteNia.GameObjects.States
                 greedMultiple = this.ElementalPieceCost[1][0] / InitialElementalPieceCost[0];
                 if (greedMultiple > 1)
                 {
-                    if (greedMultiple < NUM_COLS)
+                    if (greedMultiple < 10)
                     {
                         gameFontLarge.DrawText("X" + greedMultiple.ToString(), x + 200 - 58, game.OffsetY_TitleSafeAreaTop + 35, 1.0f, 1.0f, true);
                     }
@@ -1845,7 +1837,7 @@ namespace DorteNia.GameObjects.States
                         deathIndicator[1].Height = 540;
                     }
                     if (this.deathIndicator[1].SourceRectangle.Height != (int)this.deathIndicator[1].Height)
-                        this.deathIndicator[1].SourceRectangle = new Rectangle(0, 0, NUM_ROWS, (int)this.deathIndicator[1].Height);
+                        this.deathIndicator[1].SourceRectangle = new Rectangle(0, 0, 18, (int)this.deathIndicator[1].Height);
                     this.deathIndicator[1].Draw();
                 }
 
@@ -2132,11 +2124,11 @@ namespace DorteNia.GameObjects.States
                 this, Piece.Jobs.Q1, this.squareDraw);
             this.PieceQueue[player][0].IsPlayer2 = player > 0;
             this.PieceQueue[player][0].IsInQueueAndActive = true;
-            // Slots 1-2 start inactive with empty orbs and shape 3; they only become visible once
+            // Slots 1-2 start inactive with empty orbs and shape I; they only become visible once
             // a purchase fills them.
-            this.PieceQueue[player][1] = new Piece(this.game, (Piece.Shapes)3, new Element.Elements[4], this, Piece.Jobs.Q2, this.squareDraw);
+            this.PieceQueue[player][1] = new Piece(this.game, Piece.Shapes.I, new Element.Elements[4], this, Piece.Jobs.Q2, this.squareDraw);
             this.PieceQueue[player][1].IsPlayer2 = player > 0;
-            this.PieceQueue[player][2] = new Piece(this.game, (Piece.Shapes)3, new Element.Elements[4], this, Piece.Jobs.Q3, this.squareDraw);
+            this.PieceQueue[player][2] = new Piece(this.game, Piece.Shapes.I, new Element.Elements[4], this, Piece.Jobs.Q3, this.squareDraw);
             this.PieceQueue[player][2].IsPlayer2 = player > 0;
             for (int i = 0; i < 4; i++)
             {
@@ -2238,9 +2230,9 @@ namespace DorteNia.GameObjects.States
                 this.PieceQueue[1][0] = new Piece(this.game, (Piece.Shapes)rand.Next(0, 7), elements, this, Piece.Jobs.Q1, this.squareDraw);
                 this.PieceQueue[1][0].IsPlayer2 = true;
                 this.PieceQueue[1][0].IsInQueueAndActive = true;
-                this.PieceQueue[1][1] = new Piece(this.game, (Piece.Shapes)3, new Element.Elements[4], this, Piece.Jobs.Q2, this.squareDraw);
+                this.PieceQueue[1][1] = new Piece(this.game, Piece.Shapes.I, new Element.Elements[4], this, Piece.Jobs.Q2, this.squareDraw);
                 this.PieceQueue[1][1].IsPlayer2 = true;
-                this.PieceQueue[1][2] = new Piece(this.game, (Piece.Shapes)3, new Element.Elements[4], this, Piece.Jobs.Q3, this.squareDraw);
+                this.PieceQueue[1][2] = new Piece(this.game, Piece.Shapes.I, new Element.Elements[4], this, Piece.Jobs.Q3, this.squareDraw);
                 this.PieceQueue[1][2].IsPlayer2 = true;
                 for (int i = 0; i < 4; i++)
                 {
@@ -2354,28 +2346,28 @@ namespace DorteNia.GameObjects.States
                 }
             }
             // A throwaway piece with no draw helper; only its position and orbs are used.
-            Piece staticPiece = new Piece(this.game, p[player].Shape, p[player].ElementEnums,  this, Piece.Jobs.Fall, null);
+            Piece testPiece = new Piece(this.game, p[player].Shape, p[player].ElementEnums,  this, Piece.Jobs.Fall, null);
 
             for (int i = 0; i < 4; i++)
             {
-                staticPiece.rLocs[i] = p[player].rLocs[i];
-                staticPiece.cLocs[i] = p[player].cLocs[i];
+                testPiece.rLocs[i] = p[player].rLocs[i];
+                testPiece.cLocs[i] = p[player].cLocs[i];
             }
 
             // Hard-drops the copy to where the real piece would land.
-            while (staticPiece.IsMoveSpaceAvailable(player, true, true))
+            while (testPiece.IsMoveSpaceAvailable(player, true, true))
             {
-                staticPiece.MovePiece(true, true);
+                testPiece.MovePiece(true, true);
             }
 
             for (int i = 0; i < 4; i++)
             {
                 // Orb 0's offsets are the piece origin and orbs 1-3 are relative to it, the same
                 // layout used throughout.
-                testField[staticPiece.rLoc0 + (i > 0 ? staticPiece.rLocs[i] : 0)][staticPiece.cLoc0 + (i > 0 ? staticPiece.cLocs[i] : 0)].IsEmpty = false;
-                testField[staticPiece.rLoc0 + (i > 0 ? staticPiece.rLocs[i] : 0)][staticPiece.cLoc0 + (i > 0 ? staticPiece.cLocs[i] : 0)].Element = staticPiece.ElementEnums[i];
+                testField[testPiece.rLoc0 + (i > 0 ? testPiece.rLocs[i] : 0)][testPiece.cLoc0 + (i > 0 ? testPiece.cLocs[i] : 0)].IsEmpty = false;
+                testField[testPiece.rLoc0 + (i > 0 ? testPiece.rLocs[i] : 0)][testPiece.cLoc0 + (i > 0 ? testPiece.cLocs[i] : 0)].Element = testPiece.ElementEnums[i];
             }
-            List<Point> tempList = ClearGlowTest(testField, staticPiece);
+            List<Point> tempList = ClearGlowTest(testField, testPiece);
             if (tempList.Count > 0)
             { 
                 return tempList;
@@ -2584,7 +2576,7 @@ namespace DorteNia.GameObjects.States
                      && game.FeatCounts[player][7] == 0)
                      
                 {
-                    StartNewRisingText("New Feat", ((int)((float)(player - 0.5f) * 700)) - 30, 50, Color.Green, 700);
+                    StartNewRisingText("New Feat", ((int)((player - 0.5f) * 700)) - 30, 50, Color.Green, 700);
                     game.FeatCounts[player][7] = 1000;
                 }
             }
@@ -2594,7 +2586,7 @@ namespace DorteNia.GameObjects.States
                 game.FeatCounts[player][1] == 0)
             {
                 game.FeatCounts[player][1] = 1;
-                StartNewRisingText("New Feat", ((int)((float)(player - 0.5f) * 700)) - 30, 50, Color.Green, 700);
+                StartNewRisingText("New Feat", ((int)((player - 0.5f) * 700)) - 30, 50, Color.Green, 700);
             }
             if (game.singlePlayer)
             {
@@ -2627,8 +2619,7 @@ namespace DorteNia.GameObjects.States
             RisingText riseText = new RisingText();
             riseText.Initialize(this.game, this.game.ModeNineFont);
             int startingX, startingY, endingX;
-            Viewport globalvp = graphics.Viewport;
-            startingX = globalvp.TitleSafeArea.Center.X - 50;
+            startingX = graphics.Viewport.TitleSafeArea.Center.X - 50;
             startingY = graphics.Viewport.TitleSafeArea.Center.Y;
             // Greed texts drift a fixed 84 px; other texts drift 12 px per character, so longer
             // text moves further.
@@ -2651,7 +2642,7 @@ namespace DorteNia.GameObjects.States
             int areaSum = 0;            
             for (int i = 0; i < 4; i++ )
             {
-                if ((int)testPiece.ElementEnumNum(i) != 0)  // Does not include double gem part.
+                if (testPiece.ElementEnumNum(i) != Element.Elements.None)  // Does not include double gem part.
                 {
                     List<Point> tempToRemoveList = new List<Point>();
                     List<Point> tempBoundryList = new List<Point>();
@@ -2678,12 +2669,12 @@ namespace DorteNia.GameObjects.States
         private int CheckAndPerformAreaRemoval(int player)
         {
             
-            List<Point> tempElementSquareRemovalList = new List<Point>();
+            List<Point> allElementSquareRemovalList = new List<Point>();
             int sizeOfAreaClear = 0;
-            int sizeOfNearbyClear = 0;
+            int totalClearSize = 0;
             for (int i = 0; i < 4; i++)
             {
-                if ((int)this.p[player].ElementEnumNum(i) != 0)  // Does not include double gem part.
+                if (this.p[player].ElementEnumNum(i) != Element.Elements.None)  // Does not include double gem part.
                 {
                     List<Point> tempAreaRemovalList = new List<Point>();
                     List<Point> tempElementalSquareRemovalList = new List<Point>();
@@ -2696,7 +2687,7 @@ namespace DorteNia.GameObjects.States
                     {
                         // The value is reused for each orb and added here only for groups that
                         // clear.
-                        sizeOfNearbyClear += sizeOfAreaClear;
+                        totalClearSize += sizeOfAreaClear;
                         //first area clear needs ID
                         this.ElementsClearListGroup[player].Add(this.ElementsClearListGroup[player].Count, new List<Point>[2]);
                         this.ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][0] = new List<Point>();
@@ -2726,7 +2717,7 @@ namespace DorteNia.GameObjects.States
                         ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][1] = new List<Point>();
                         foreach (Point point in tempElementalSquareRemovalList)
                         {
-                            tempElementSquareRemovalList.Add(point);
+                            allElementSquareRemovalList.Add(point);
                             ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][1].Add(new Point(point.X, point.Y));
                         }
                         eAnimations.StartAnimating(player, eMatch, ElementsClearListGroup[player].Count - 1);
@@ -2740,11 +2731,11 @@ namespace DorteNia.GameObjects.States
 
                     game.FeatCounts[player][4] = 1;
                     
-                    StartNewRisingText("New Feat", ((int)((float)(player - 0.5f) * 700)) - 30, 50, Color.Green, 700);
+                    StartNewRisingText("New Feat", ((int)((player - 0.5f) * 700)) - 30, 50, Color.Green, 700);
                 }
             }
             //Remove intersects
-            foreach (Point point in AreaRemovalList[player].Intersect(tempElementSquareRemovalList))
+            foreach (Point point in AreaRemovalList[player].Intersect(allElementSquareRemovalList))
             {
                 for (int j = 0; j < ElementsClearListGroup[player].Count; j++)
                 {
@@ -2763,11 +2754,11 @@ namespace DorteNia.GameObjects.States
                     // Skips markers outside the field (Acid's row 19) and cells already empty.
                     if (p.X >= 0 && p.X < NUM_ROWS && !this.Fields[player][p.X][p.Y].IsEmpty)
                     {
-                        sizeOfNearbyClear++;
+                        totalClearSize++;
                     }
                 }
             }
-            return sizeOfNearbyClear;
+            return totalClearSize;
         }
 
         
@@ -2794,13 +2785,11 @@ namespace DorteNia.GameObjects.States
         /// </summary>
         private void AreaHandlerAcid(int player, ref List<Point> tempAreaList, ref List<Point> tempElementList)
         {
-            int targetRow;
             foreach (Point point in tempAreaList)
             {
                 if (!tempAreaList.Contains(new Point(point.X +1, point.Y)))
                 {
-                    targetRow = this.FindAcidTargetRow(player, point.X, point.Y);
-                    tempElementList.Add(new Point(targetRow, point.Y));
+                    tempElementList.Add(new Point(this.FindAcidTargetRow(player, point.X, point.Y), point.Y));
                 }
             }
         }
@@ -2901,7 +2890,7 @@ namespace DorteNia.GameObjects.States
             {// Empty square fails check by default
                 return 0;
             }
-            if ((int)eCheck == 0 && !oneAwayOK)
+            if (eCheck == Element.Elements.None && !oneAwayOK)
             {
                 return 0;
             }
@@ -2993,7 +2982,7 @@ namespace DorteNia.GameObjects.States
 
                         // Death shows red when the gold is below its doubled price, using the same
                         // doubling as the purchase.
-                        if (this.data.Gold[player] < this.ElementalPieceCost[player][6] * (int)Math.Pow(2.0f, numOfBoughtPiecesByOpponent))
+                        if (this.data.Gold[player] < this.ElementalPieceCost[player][(int)Element.Elements.Death] * (int)Math.Pow(2.0f, numOfBoughtPiecesByOpponent))
                         {
                             this.elementRedout[player * 6 + 5].Visible = true;
                         }
@@ -3002,7 +2991,7 @@ namespace DorteNia.GameObjects.States
                             this.elementRedout[player * 6 + 5].Visible = false;
                         }
                     }
-                    else if (this.data.Gold[player] < this.ElementalPieceCost[player][6] * (int)Math.Pow(2.0f, this.computerAI.NumBoughtLast7))
+                    else if (this.data.Gold[player] < this.ElementalPieceCost[player][(int)Element.Elements.Death] * (int)Math.Pow(2.0f, this.computerAI.NumBoughtLast7))
                     {
                         this.elementRedout[player * 6 + 5].Visible = true;
 
@@ -3069,11 +3058,11 @@ namespace DorteNia.GameObjects.States
             return 19;
         }
         
-        public void XBoxMotors(PlayerIndex? player, float m1, float m2)
+        public void XBoxMotors(PlayerIndex? player, float leftSpeed, float rightSpeed)
         {
             if (player != null)
             {
-                XBCInput.SetMotors(player, m1, m2);
+                XBCInput.SetMotors(player, leftSpeed, rightSpeed);
             }
         }
 
@@ -3085,11 +3074,11 @@ namespace DorteNia.GameObjects.States
         internal void InformAnimationDone(int player)
         {
 
-            List<int> tempIntList = this.RemoveSquares(player);
+            List<int> shiftedColumns = this.RemoveSquares(player);
             this.eAnimations.CollectResources(player);
             this.ElementsClearListGroup[player].Clear();
             this.AreaRemovalList[player].Clear();
-            int sizeOfClear = this.CheckForNewArea(player, tempIntList);
+            int sizeOfClear = this.CheckForNewArea(player, shiftedColumns);
             if (sizeOfClear > 0)
             {
                 // Do not want user to have control, so extend the fall starting time
@@ -3118,7 +3107,7 @@ namespace DorteNia.GameObjects.States
             List<Point> elementRemovalToRemoveList = new List<Point>();
             List<Point> tempElementList = new List<Point>();
             int sizeOfAreaRemoval = 0;
-            int sizeOfNearbyClear = 0;
+            int totalClearSize = 0;
             foreach (int columnToCheck in columnsRecentlyShifted)
             {
                 for (int rowToCheck = 0; rowToCheck < NUM_ROWS; rowToCheck++)
@@ -3151,9 +3140,9 @@ namespace DorteNia.GameObjects.States
                             if (chaining[player] == 2 && !game.singlePlayer)
                             {
                                 game.FeatCounts[player][3]++;
-                                StartNewRisingText("New Feat", ((int)((float)(player -0.5f) * 700)) - 30, 50, Color.Green, 700);
+                                StartNewRisingText("New Feat", ((int)((player - 0.5f) * 700)) - 30, 50, Color.Green, 700);
                             }
-                            sizeOfNearbyClear += sizeOfAreaRemoval;
+                            totalClearSize += sizeOfAreaRemoval;
                             // add to first empty space in elementclearlistgroup -> first is 0
                             ElementsClearListGroup[player].Add(ElementsClearListGroup[player].Count, new List<Point>[2]);
                             List<Element.Elements> inGroupElements = new List<Element.Elements>();
@@ -3221,7 +3210,7 @@ namespace DorteNia.GameObjects.States
             AreaRemovalList[player].Clear();
 
             // Chain bonus: for example, 10 cells on the second chain gives 10 + 10 = 20.
-            return (sizeOfNearbyClear > 0 ? sizeOfNearbyClear + 5 * chaining[player] : 0);
+            return (totalClearSize > 0 ? totalClearSize + 5 * chaining[player] : 0);
         }
 
         /// <summary>
@@ -3355,25 +3344,25 @@ namespace DorteNia.GameObjects.States
         /// </summary>
         private bool ShiftingSquaresDownNTimes(int player, int r, int c)
         {// This shifts squares down to the appropriate bottom gap
-            bool badColumn = false;
+            bool pastFirstCell = false;
             if (r+1 > NUM_ROWS) return true;
             for (int i = r; i > 0; i--)
             {
-                if (!badColumn && !this.Fields[player][i][c].IsEmpty)
+                if (!pastFirstCell && !this.Fields[player][i][c].IsEmpty)
                 {
                     // Don't overwrite this square, go to first empty space
-                    int zonefire = r + 1;
-                    while (zonefire < NUM_ROWS && !this.Fields[player][zonefire][c].IsEmpty)
+                    int emptyRow = r + 1;
+                    while (emptyRow < NUM_ROWS && !this.Fields[player][emptyRow][c].IsEmpty)
                     {//find the top empty slot below it
-                        zonefire += 1;
+                        emptyRow += 1;
                     }
-                    if (zonefire > NUM_ROWS - 1)
+                    if (emptyRow > NUM_ROWS - 1)
                     {
                         return true;
                     }
-                    i = zonefire;
+                    i = emptyRow;
                 }
-                badColumn = true;
+                pastFirstCell = true;
                 if (this.Fields[player][i][c].IsEmpty)
                 {// Overwrite and move local attributes
                     this.Fields[player][i][c].IsEmpty = this.Fields[player][i - 1][c].IsEmpty;
@@ -3466,7 +3455,7 @@ namespace DorteNia.GameObjects.States
                 {// Opponent gets one for death
                     game.FeatCounts[1 - player][0]++;
                     if (game.FeatCounts[1 - player][0] == 50)
-                        StartNewRisingText("New Feat", ((int)((float)((player + 1) % 2 - 0.5f) * 700)) - 30, 50, Color.Green, 700);
+                        StartNewRisingText("New Feat", ((int)(((player + 1) % 2 - 0.5f) * 700)) - 30, 50, Color.Green, 700);
                 }
                 Cue DeathCue = game.ESBank.GetCue("demented-sfxsource-7786");
                 EffectsCues.Add(DeathCue);
@@ -3578,13 +3567,13 @@ namespace DorteNia.GameObjects.States
         /// Updates the pause state for disconnection, manual pause and the start countdown.
         /// </summary>
         /// <param name="controllerNum">Controller that caused the pause</param>
-        /// <param name="dc">Pause = True,  Advance countdown/resume = False</param>
-        internal void PauseGame(int controllerNum, bool dc)
+        /// <param name="pause">Pause = True,  Advance countdown/resume = False</param>
+        internal void PauseGame(int controllerNum, bool pause)
         {
-            // dc true stores the controller that caused the pause (0-3, or 6 from the Ready call).
-            // dc false steps the state: 6 -> 4, 5 -> 6, anything else -> 5, which starts the
+            // pause true stores the controller that caused the pause (0-3, or 6 from the Ready call).
+            // pause false steps the state: 6 -> 4, 5 -> 6, anything else -> 5, which starts the
             // countdown.
-            this.gamePausedInfo = dc ? controllerNum : gamePausedInfo == 6 ? 4 : gamePausedInfo == 5 ? 6 : 5;
+            this.gamePausedInfo = pause ? controllerNum : gamePausedInfo == 6 ? 4 : gamePausedInfo == 5 ? 6 : 5;
             this.p[0].Paused =
                 this.gamePausedInfo < 6;
             if (this.p[1] != null)
