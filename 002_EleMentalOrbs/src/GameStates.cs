@@ -31,33 +31,33 @@ namespace EleMental_Orbs
             game = g;
 
             // Get the number of game states   
-            Array gameStates = GetEnumValues(typeof(GameState));
+            Array vals = GetEnumValues(typeof(GameState));
             // Allocate a pointer array large enough to hold all states
-            states = new IGameState[gameStates.Length];
+            states = new IGameState[vals.Length];
 
             // Declare and initialize each state
             // Declare
-            IGameState Splash = new Splash(game);
+            IGameState splash = new Splash(game);
             // The array slots must match the integer values of the GameState enum, because the
             // indexer casts the enum to int to look a state up.
-            states[0] = Splash;
+            states[(int)GameState.Splash] = splash;
 
             // Declare
-            IGameState Menu = new Menu(game);
-            states[1] = Menu;
+            IGameState menu = new Menu(game);
+            states[(int)GameState.Menu] = menu;
 
             // Declare
-            IGameState Shutdown = new Shutdown();
+            IGameState shutdown = new Shutdown();
             // Slot 3 holds Shutdown and slot 2 holds Gameplay; the order of assignment does not
             // matter, only the index does.
-            states[3] = Shutdown;
+            states[(int)GameState.Shutdown] = shutdown;
 
             // Declare
-            IGameState Game = new Gameplay(game);
-            states[2] = Game;
+            IGameState play = new Gameplay(game);
+            states[(int)GameState.Gameplay] = play;
 
             // Splash becomes the current state on the first Update.
-            nextGameState = Splash;
+            nextGameState = splash;
         }
 
         public void Initialize(GraphicsDevice gd)
@@ -145,8 +145,8 @@ namespace EleMental_Orbs
             public StateEnumerator(GameStates States)
             {
                 states = States;
-                Array gameStates = GetEnumValues(typeof(GameState));
-                iLength = gameStates.Length;
+                Array vals = GetEnumValues(typeof(GameState));
+                iLength = vals.Length;
             }
             public bool MoveNext()
             {

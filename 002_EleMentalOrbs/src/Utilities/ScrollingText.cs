@@ -61,8 +61,8 @@ namespace EleMental_Orbs.Utilities
 
             // Velocity is in pixels per millisecond. Moving from x 0 to 300 over 1500 ms gives
             // 0.2. A total of 0 divides by zero and yields infinity or NaN.
-            velx = (float)(fX - x) / totalMilleseconds;
-            vely = (float)(fY - y) / totalMilleseconds;
+            velx = (fX - x) / totalMilleseconds;
+            vely = (fY - y) / totalMilleseconds;
             totalMs = totalMilleseconds;
 
             color = C;

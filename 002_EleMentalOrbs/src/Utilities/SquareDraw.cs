@@ -24,9 +24,9 @@ namespace EleMental_Orbs.Utilities
             batch = new SpriteBatch(g.GraphicsDevice);
             game = g;
 
-            // A set of four pic-index lists is built for each element value from None up to 6.
+            // A set of four pic-index lists is built for each element value from None up to Death.
             // Queuing an element outside that range fails inside QueueSquare.
-            for(Element.Elements e = Element.Elements.None; e <= (Element.Elements)6; e++)
+            for(Element.Elements e = Element.Elements.None; e <= Element.Elements.Death; e++)
             {
                 DrawList[e] = new List<PosAndGlow>[4];
                 for (int i = 0; i < DrawList[e].Length; i++)
@@ -69,15 +69,14 @@ namespace EleMental_Orbs.Utilities
             // Draw glows first
             foreach (var kvp in DrawList)
             {
-                foreach (List<PosAndGlow> lisa in kvp.Value)
+                foreach (List<PosAndGlow> hpList in kvp.Value)
                 {
-                    foreach (PosAndGlow pos in lisa)
+                    foreach (PosAndGlow pos in hpList)
                     {
-                        PosAndGlow p = pos;
                         // The glow is drawn 2 pixels up and to the left so that a glow texture
                         // slightly larger than the orb stays centred on it.
-                        if(p.Glow)
-                        batch.Draw(glow, new Vector2(p.Pos.X - 2, p.Pos.Y - 2), default(Rectangle?), Color.White, 0f, new Vector2(0f, 0f), 1f, SpriteEffects.None, 1f);
+                        if(pos.Glow)
+                        batch.Draw(glow, new Vector2(pos.Pos.X - 2, pos.Pos.Y - 2), default(Rectangle?), Color.White, 0f, new Vector2(0f, 0f), 1f, SpriteEffects.None, 1f);
                     }
                 }
             }
@@ -86,12 +85,12 @@ namespace EleMental_Orbs.Utilities
             foreach (var kvp in DrawList)
             {
                 int i = 0;
-                foreach (List<PosAndGlow> lisa in kvp.Value)
+                foreach (List<PosAndGlow> hpList in kvp.Value)
                 {
                     // The source cell follows the same grid as Square.SetNewTexture: the list
                     // index picks the column, the element picks the row. Keep the two in step.
                     var s = new Rectangle(1 + i * 33, 1 + (int)kvp.Key * 33, 32, 32);
-                    foreach (PosAndGlow pos in lisa)
+                    foreach (PosAndGlow pos in hpList)
                     {
                         batch.Draw(game.textureManager.textureContent["orbs"], pos.Pos, s, Color.White);
                      
@@ -104,11 +103,10 @@ namespace EleMental_Orbs.Utilities
             // Then draw whites
             foreach (var kvp in DrawList)
             {
-                foreach (List<PosAndGlow> lisa in kvp.Value)
+                foreach (List<PosAndGlow> hpList in kvp.Value)
                 {
-                    foreach (PosAndGlow posd in lisa)
+                    foreach (PosAndGlow pos in hpList)
                     {
-                        PosAndGlow pos = posd;
                         // Draw white transparency-style
                         if (pos.WhiteSaturation > 0)
                         {
@@ -127,9 +125,9 @@ namespace EleMental_Orbs.Utilities
             // every Draw call.
             foreach (var kvp in DrawList)
             {
-                foreach (List<PosAndGlow> lisa in kvp.Value)
+                foreach (List<PosAndGlow> hpList in kvp.Value)
                 {
-                    lisa.Clear();
+                    hpList.Clear();
                 }
             }
 
