@@ -149,20 +149,20 @@ namespace DorteNia.GameObjects
 
             if (game.singlePlayerMode == 0)
             {
-                txt.DrawText("Buy Death", (int)(game.OffsetX_Player2 - 10), 
+                txt.DrawText("Buy Death", game.OffsetX_Player2 - 10, 
                     game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 90);
-                txt.DrawText("pieces to win:", (int)(game.OffsetX_Player2 - 10),
+                txt.DrawText("pieces to win:", game.OffsetX_Player2 - 10,
                     game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 110);
                 txt.DrawText(NumBought.ToString() + " / " + totalNeeded.ToString(),
-                    (int)(game.OffsetX_Player2 - 10),
+                    game.OffsetX_Player2 - 10,
                     game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 140);
             }
             else
             {                
-                txt.DrawText("Death pieces:", (int)(game.OffsetX_Player2),
+                txt.DrawText("Death pieces:", game.OffsetX_Player2,
                     game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 90);
                 txt.DrawText(NumBought.ToString(),
-                    (int)(game.OffsetX_Player2),
+                    game.OffsetX_Player2,
                     game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 120);
             }
         }

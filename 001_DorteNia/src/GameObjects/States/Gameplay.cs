@@ -461,25 +461,25 @@ namespace DorteNia.GameObjects.States
                 #region UpdateQueueElement and Shape
                 // UpdateQueue0 yields the element the player is buying this frame. Death goes to
                 // the opponent's queue; every other element goes to the player's own queue.
-                Element.Elements q = PieceQueue[n][0].UpdateQueue0();
+                Element.Elements nextElement = PieceQueue[n][0].UpdateQueue0();
                 #endregion
                 #region Handle Piece Addition
                 // Cost is checked before the queue is changed, so a failed AddElementToQueue
                 // leaves the gold untouched.
-                if (data.Gold[n] >= CostForElement(n, q) && q != Element.Elements.Death)
+                if (data.Gold[n] >= CostForElement(n, nextElement) && nextElement != Element.Elements.Death)
                 {
-                    if (AddElementToQueue(n, q))
+                    if (AddElementToQueue(n, nextElement))
                     {
-                        data.Gold[n] -= ElementalPieceCost[n][(int)q];
+                        data.Gold[n] -= ElementalPieceCost[n][(int)nextElement];
                         this.numPiecesBoughtSinceRegularDrop[n]++;
-                        game.FeatCounts[n][20 + (int)q]++;
+                        game.FeatCounts[n][20 + (int)nextElement]++;
                         // The player favoured by the handicap needs 7 bought pieces instead of 5
                         // to reach each Greed step.
-                        int notlegitimate = (game.Handicap < 0 && n == 0 || game.Handicap > 0 && n == 1) ? 2 : 0;
+                        int subHandicap = (game.Handicap < 0 && n == 0 || game.Handicap > 0 && n == 1) ? 2 : 0;
                         // Every 5th (or 7th) consecutive purchase without a normal drop triggers
                         // Greed, which doubles all costs. For example, the 5th buy gives x2 and
                         // the 10th gives x4.
-                        if (numPiecesBoughtSinceRegularDrop[n] % (5 + notlegitimate) == 0)
+                        if (numPiecesBoughtSinceRegularDrop[n] % (5 + subHandicap) == 0)
                         {
                             PerformGreedEffects(n);
                         }
@@ -490,7 +490,7 @@ namespace DorteNia.GameObjects.States
                             // multiplier, which is read back from slot 0 (current cost divided by
                             // 1000000). For example, 7 buys with step 5 gives 2^1, so Fire costs
                             // 10.
-                            int multiplier = (int)Math.Pow(2, (numPiecesBoughtSinceRegularDrop[n] / (5 + notlegitimate)));
+                            int multiplier = (int)Math.Pow(2, (numPiecesBoughtSinceRegularDrop[n] / (5 + subHandicap)));
                             if (multiplier != ElementalPieceCost[n][0] / InitialElementalPieceCost[0])
                             {
                                 int[] x = new int[7];
@@ -504,10 +504,10 @@ namespace DorteNia.GameObjects.States
                             }
                             PerformBuyEffects(n);
                         }
-                        if (q == Element.Elements.Acid && rand.Next(2) == 0) CueMusic(4, 3);
+                        if (nextElement == Element.Elements.Acid && rand.Next(2) == 0) CueMusic(4, 3);
                     }
                 }
-                else if (q == Element.Elements.Death)
+                else if (nextElement == Element.Elements.Death)
                 {
                     int deathBought;
                     if (!game.singlePlayer)
@@ -527,24 +527,24 @@ namespace DorteNia.GameObjects.States
                     }
                     // Gold is deducted only if the Death could actually be placed; AddDeathToQueue
                     // returns false when there is no room.
-                    if (data.Gold[n] >= CostForElement(n, q) * (int)Math.Pow(2, deathBought) && AddDeathToQueue(1 - n, q))
+                    if (data.Gold[n] >= CostForElement(n, nextElement) * (int)Math.Pow(2, deathBought) && AddDeathToQueue(1 - n, nextElement))
                     {
                         // Locking the opponent's element slot stops them from buying over this
                         // Death in slot 0 until a piece lands (see AddElementToQueue and
                         // StartNewPieceFalling).
                         elementLock[1 - n] = true;
-                        int mod = (int)Math.Pow(2, deathBought);
-                        data.Gold[n] -= ElementalPieceCost[n][(int)q] * mod;
+                        int deathMult = (int)Math.Pow(2, deathBought);
+                        data.Gold[n] -= ElementalPieceCost[n][(int)nextElement] * deathMult;
                         this.numPiecesBoughtSinceRegularDrop[n]++;
-                        game.FeatCounts[n][20 + (int)q]++;
-                        int notlegitimate = (game.Handicap < 0 && n == 0 || game.Handicap > 0 && n == 1) ? 2 : 0;
-                        if (numPiecesBoughtSinceRegularDrop[n] % (5 + notlegitimate) == 0)
+                        game.FeatCounts[n][20 + (int)nextElement]++;
+                        int subHandicap = (game.Handicap < 0 && n == 0 || game.Handicap > 0 && n == 1) ? 2 : 0;
+                        if (numPiecesBoughtSinceRegularDrop[n] % (5 + subHandicap) == 0)
                         {
                             PerformGreedEffects(n);
                         }
                         else
                         {
-                            int multiplier = (int)Math.Pow(2, (numPiecesBoughtSinceRegularDrop[n] / (5 + notlegitimate)));
+                            int multiplier = (int)Math.Pow(2, (numPiecesBoughtSinceRegularDrop[n] / (5 + subHandicap)));
                             if (multiplier != ElementalPieceCost[n][0] / InitialElementalPieceCost[0])
                             {
                                 int[] x = new int[7];
@@ -559,9 +559,9 @@ namespace DorteNia.GameObjects.States
                         }
                         // The "X2"/"X4" label is shown only when the Death cost more than its base
                         // price.
-                        if (mod > 1)
+                        if (deathMult > 1)
                         {
-                            PerformDeathGreedEffects(n, mod);
+                            PerformDeathGreedEffects(n, deathMult);
                         }
                         if (rand.Next(5) == 0) CueMusic(4, 2);
                     }
@@ -597,8 +597,7 @@ namespace DorteNia.GameObjects.States
             if (game.Options[3] != 0) return;
             if (game.PlayingMusic[slot] == null || !game.PlayingMusic[slot].IsPlaying)
             {
-                string cueString = game.MusicList[sound];
-                game.PlayingMusic[slot] = game.MSBank.GetCue(cueString);
+                game.PlayingMusic[slot] = game.MSBank.GetCue(game.MusicList[sound]);
                 game.PlayingMusic[slot].SetVariable("Volume", 50);
                 game.PlayingMusic[slot].Play();
             }
@@ -668,7 +667,7 @@ namespace DorteNia.GameObjects.States
         private void UpdateTextsLists(double ElapsedMilliseconds)
         {
             if (!initialized || RisingTexts == null) return;
-            int num = 0;
+            int nextCountdown = 0;
             RisingText tempRisingText = null;
             // PauseGame can clear RisingTexts while this loop is enumerating it, which throws
             // InvalidOperationException. The exception is swallowed so the frame carries on, and
@@ -689,8 +688,8 @@ namespace DorteNia.GameObjects.States
                             // The countdown is chained here: when "Starting in 3" ends, "Starting
                             // in 2" is queued below, and so on. When "Starting in 1" ends,
                             // PauseGame moves state 5 to 6 and play resumes.
-                            if (rt.Text == "Starting in 3") num = 2;
-                            if (rt.Text == "Starting in 2") num = 1;
+                            if (rt.Text == "Starting in 3") nextCountdown = 2;
+                            if (rt.Text == "Starting in 2") nextCountdown = 1;
                             if (rt.Text == "Starting in 1") PauseGame(4, false);
                             if (rt.Text.Contains("Greed") && game.tutorialMode && !tutorialEventOccured[5])
                             {
@@ -707,7 +706,7 @@ namespace DorteNia.GameObjects.States
             // At most one finished text is removed per frame; removing inside the foreach would
             // invalidate the enumerator.
             if (tempRisingText != null) RisingTexts.Remove(tempRisingText);
-            if (num > 0) StartNewRisingText("Starting in " + num.ToString(), -30, 0, Color.White, 1000);
+            if (nextCountdown > 0) StartNewRisingText("Starting in " + nextCountdown.ToString(), -30, 0, Color.White, 1000);
             #region Update Scrolling Text
             ScrollingText tempScrollingText = null;
             foreach (ScrollingText st in ScrollingTexts)
@@ -725,10 +724,10 @@ namespace DorteNia.GameObjects.States
         /// </summary>
         public void PerformBuyEffects(int player)
         {
-            Microsoft.Xna.Framework.Audio.Cue pA;
-            pA = game.ESBank.GetCue("sound70");
-            pA.Play();
-            this.EffectsCues.Add(pA);
+            Microsoft.Xna.Framework.Audio.Cue buyCue;
+            buyCue = game.ESBank.GetCue("sound70");
+            buyCue.Play();
+            this.EffectsCues.Add(buyCue);
         }
         /// <summary>
         /// Rebuilds every price as base times 2^(bought / step), with step 5, or 7 for the
@@ -737,13 +736,13 @@ namespace DorteNia.GameObjects.States
         private void PerformGreedEffects(int player)
         {
             //numpiecesboughtsinceregularadrop > modify based on price for an element
-            int notlegitimate = (game.Handicap < 0 && player == 0 || game.Handicap > 0 && player == 1) ? 2 : 0;
+            int subHandicap = (game.Handicap < 0 && player == 0 || game.Handicap > 0 && player == 1) ? 2 : 0;
             #region Handle Greed effects for Multiplayer
-            int i = (int)Math.Pow(2, (int)(numPiecesBoughtSinceRegularDrop[player] / (5 + notlegitimate)));
+            int greedMultiple = (int)Math.Pow(2, numPiecesBoughtSinceRegularDrop[player] / (5 + subHandicap));
             int[] x = new int[7];
             for (int o = 0; o < 7; o++)
             {
-                x[o] = InitialElementalPieceCost[o] * i;
+                x[o] = InitialElementalPieceCost[o] * greedMultiple;
             }
             if (Guide.IsTrialMode) x[4] = 9999999;
             ElementalPieceCost[player] = x;
@@ -753,15 +752,15 @@ namespace DorteNia.GameObjects.States
             {
                 // (n - 0.5) * 640 places the label left of centre for player 0 and right of centre
                 // for player 1.
-                StartNewRisingText("  Greed \nCost X" + i.ToString(), (int)((player - 0.5f) * 640) - 70, -50, Color.Red, 1000);
+                StartNewRisingText("  Greed \nCost X" + greedMultiple.ToString(), (int)((player - 0.5f) * 640) - 70, -50, Color.Red, 1000);
                 RisingText risingText = new RisingText();
                 risingText.Initialize(game, game.ModeNineFont);
-                Microsoft.Xna.Framework.Audio.Cue t = game.ESBank.GetCue("greed");
-                t.Play();
-                EffectsCues.Add(t);
+                Microsoft.Xna.Framework.Audio.Cue greedCue = game.ESBank.GetCue("greed");
+                greedCue.Play();
+                EffectsCues.Add(greedCue);
                 // Rumble strength grows by 0.1 per doubling, capped at 1.0. For example, x4 gives
                 // motors 0.6/0.4 for 600 ms.
-                XBCInput.StartMotorsQueue(XBCInput.PlayerIndexNum(player), Math.Min(1.0f, i / 10.0f) + 0.2f, Math.Min(1.0f, i / 10.0f), i * 100 + 200);
+                XBCInput.StartMotorsQueue(XBCInput.PlayerIndexNum(player), Math.Min(1.0f, greedMultiple / 10.0f) + 0.2f, Math.Min(1.0f, greedMultiple / 10.0f), greedMultiple * 100 + 200);
             }
             #endregion
         }
@@ -797,25 +796,25 @@ namespace DorteNia.GameObjects.States
         }
         /// <summary>
         /// Places a bought element piece in the player's own queue and returns true, or false for
-        /// None and Death. A queued Death blocks purchases behind it: emptyPiece is the lowest
+        /// None and Death. A queued Death blocks purchases behind it: firstDeathSlot is the lowest
         /// active slot holding a Death, and the new piece is inserted just in front of it, shifting
         /// the Death back. Without a Death, the piece replaces slot 0 unless elementLock is set,
         /// then fills the first inactive slot. If the queue is full, everything shifts back one
         /// slot.
         /// </summary>
-        private bool AddElementToQueue(int player, Element.Elements ee)//if a non-death piece is added to a queue it is considered normal so we call it to produce glow info
+        private bool AddElementToQueue(int player, Element.Elements element)//if a non-death piece is added to a queue it is considered normal so we call it to produce glow info
         {
-            if (ee == Element.Elements.None || ee == Element.Elements.Death) return false;
-            int pieceToSwapWith = 3, emptyPiece = 3;
+            if (element == Element.Elements.None || element == Element.Elements.Death) return false;
+            int pieceToSwapWith = 3, firstDeathSlot = 3;
             if (!elementLock[player]) pieceToSwapWith = 0;
             else if (!PieceQueue[player][1].IsInQueueAndActive) pieceToSwapWith = 1;
             else if (!PieceQueue[player][2].IsInQueueAndActive) pieceToSwapWith = 2;
-            // Scanning from 2 down to 0 leaves emptyPiece at the lowest matching slot.
+            // Scanning from 2 down to 0 leaves firstDeathSlot at the lowest matching slot.
             for (int i = 2; i >= 0; i--)
             {
-                if (PieceQueue[player][i].ElementEnums[0] == Element.Elements.Death && PieceQueue[player][i].IsInQueueAndActive) emptyPiece = i;
+                if (PieceQueue[player][i].ElementEnums[0] == Element.Elements.Death && PieceQueue[player][i].IsInQueueAndActive) firstDeathSlot = i;
             }
-            if (emptyPiece == 0)
+            if (firstDeathSlot == 0)
             {
 
                 if (PieceQueue[player][1].IsInQueueAndActive)
@@ -825,27 +824,25 @@ namespace DorteNia.GameObjects.States
                 }
                 PieceQueue[player][1].Reset(PieceQueue[player][0].Shape, PieceQueue[player][0].ElementEnums);
                 PieceQueue[player][1].IsInQueueAndActive = true;
-                Piece.Shapes createShape = (Piece.Shapes)rand.Next(7);
-                PieceQueue[player][0].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][0].Reset((Piece.Shapes)rand.Next(7), new Element.Elements[] { element, element, element, element });
 
             }
-            else if (emptyPiece == 1)
+            else if (firstDeathSlot == 1)
             {
                 PieceQueue[player][2].Reset(PieceQueue[player][1].Shape, PieceQueue[player][1].ElementEnums);
                 PieceQueue[player][2].IsInQueueAndActive = true;
-                Piece.Shapes createShape = (Piece.Shapes)rand.Next(7);
-                PieceQueue[player][1].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][1].Reset((Piece.Shapes)rand.Next(7), new Element.Elements[] { element, element, element, element });
 
             }
-            else if (emptyPiece == 2)
+            else if (firstDeathSlot == 2)
             {
                 // Slot 2 keeps its shape and only its elements change, so the Death there is
                 // overwritten.
-                PieceQueue[player][2].Reset(PieceQueue[player][2].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][2].Reset(PieceQueue[player][2].Shape, new Element.Elements[] { element, element, element, element });
             }
             else if (pieceToSwapWith == 0)
             {
-                PieceQueue[player][0].Reset(PieceQueue[player][0].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][0].Reset(PieceQueue[player][0].Shape, new Element.Elements[] { element, element, element, element });
             }
             else if (pieceToSwapWith == 1)
             {
@@ -853,7 +850,7 @@ namespace DorteNia.GameObjects.States
                 // overwritten; the order matters because slot 0 is read first.
                 PieceQueue[player][1].Reset((Piece.Shapes)rand.Next(7), PieceQueue[player][0].ElementEnums);
                 PieceQueue[player][1].IsInQueueAndActive = true;
-                PieceQueue[player][0].Reset(PieceQueue[player][0].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][0].Reset(PieceQueue[player][0].Shape, new Element.Elements[] { element, element, element, element });
             }
             else if (pieceToSwapWith == 2)
             {
@@ -861,7 +858,7 @@ namespace DorteNia.GameObjects.States
                 PieceQueue[player][2].IsInQueueAndActive = true;
                 PieceQueue[player][1].Reset(PieceQueue[player][1].Shape, PieceQueue[player][0].ElementEnums);
                 PieceQueue[player][1].IsInQueueAndActive = true;
-                PieceQueue[player][0].Reset(PieceQueue[player][0].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][0].Reset(PieceQueue[player][0].Shape, new Element.Elements[] { element, element, element, element });
             }
             else if (pieceToSwapWith == 3)
             {
@@ -871,8 +868,7 @@ namespace DorteNia.GameObjects.States
                 {
                     PieceQueue[player][j].Reset(PieceQueue[player][j - 1].Shape, PieceQueue[player][j - 1].ElementEnums);
                 }
-                Piece.Shapes createShape = (Piece.Shapes)rand.Next(7);
-                PieceQueue[player][0].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][0].Reset((Piece.Shapes)rand.Next(7), new Element.Elements[] { element, element, element, element });
                 // In the full-queue case this purchase does not count toward Greed; the caller's
                 // increment is cancelled.
                 numPiecesBoughtSinceRegularDrop[player]--;
@@ -883,9 +879,9 @@ namespace DorteNia.GameObjects.States
         /// Puts a Death into the player's queue and returns whether it was placed. Against the
         /// computer, the computer's side handles it through AttemptAddDeath.
         /// </summary>
-        public bool AddDeathToQueue(int player, Element.Elements ee)
+        public bool AddDeathToQueue(int player, Element.Elements element)
         {
-            if (ee != Element.Elements.Death) return false;
+            if (element != Element.Elements.Death) return false;
             if (game.singlePlayer)
             {
                 if (player == 1)
@@ -899,7 +895,7 @@ namespace DorteNia.GameObjects.States
                 }
             }
 
-            int pieceToSwapWith = 3, emptyPiece = 3;
+            int pieceToSwapWith = 3, firstDeathSlot = 3;
 
             // A Death replaces slot 0 only when that slot is unlocked and not already a Death;
             // otherwise it fills the first inactive slot.
@@ -908,57 +904,55 @@ namespace DorteNia.GameObjects.States
             else if (!PieceQueue[player][2].IsInQueueAndActive) pieceToSwapWith = 2;
             for (int i = 2; i >= 0; i--)
             {
-                if (PieceQueue[player][i].ElementEnums[0] == Element.Elements.Death && PieceQueue[player][i].IsInQueueAndActive) emptyPiece = i;
+                if (PieceQueue[player][i].ElementEnums[0] == Element.Elements.Death && PieceQueue[player][i].IsInQueueAndActive) firstDeathSlot = i;
             }
             if (pieceToSwapWith == 0)
             {
-                PieceQueue[player][0].Reset(PieceQueue[player][0].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][0].Reset(PieceQueue[player][0].Shape, new Element.Elements[] { element, element, element, element });
             }
             else if (pieceToSwapWith == 1)
             {
-                Piece.Shapes createShape = (Piece.Shapes)rand.Next(7);
-                PieceQueue[player][1].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][1].Reset((Piece.Shapes)rand.Next(7), new Element.Elements[] { element, element, element, element });
                 PieceQueue[player][1].IsInQueueAndActive = true;
             }
             else if (pieceToSwapWith == 2)
             {
-                Piece.Shapes createShape = (Piece.Shapes)rand.Next(7);
-                PieceQueue[player][2].Reset(createShape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][2].Reset((Piece.Shapes)rand.Next(7), new Element.Elements[] { element, element, element, element });
                 PieceQueue[player][2].IsInQueueAndActive = true;
             }
-            else if (emptyPiece == 3)
+            else if (firstDeathSlot == 3)
             {
-                PieceQueue[player][2].Reset(PieceQueue[player][2].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][2].Reset(PieceQueue[player][2].Shape, new Element.Elements[] { element, element, element, element });
             }
-            else if (emptyPiece == 2)
+            else if (firstDeathSlot == 2)
             {
-                PieceQueue[player][1].Reset(PieceQueue[player][1].Shape, new Element.Elements[] { ee, ee, ee, ee });
+                PieceQueue[player][1].Reset(PieceQueue[player][1].Shape, new Element.Elements[] { element, element, element, element });
             }
-            else if (emptyPiece == 1 && elementLock[player])
+            else if (firstDeathSlot == 1 && elementLock[player])
             {
                 return false;
             }
-            else if (emptyPiece == 0) return false;//wont be able to release until a piece hits the ground if elementLock is true
+            else if (firstDeathSlot == 0) return false;//wont be able to release until a piece hits the ground if elementLock is true
 
             return true;
         }
 
-        private void AddSavePieceMoveEBuy(int player, Element.Elements ee, Piece.Shapes shape, int job)
+        private void AddSavePieceMoveEBuy(int player, Element.Elements element, Piece.Shapes shape, int job)
         {
             SaveReplayPieceMoveData m = new SaveReplayPieceMoveData();
             // Move codes: element value plus 6 for a bought piece, 14 for a four-element piece.
             // The record is built but not stored anywhere here.
-            m.Move = (byte)((int)ee + 6);// 6 == e, 7 == ee, 8 == eee, 9=eeee, 10 = Death -- 11 == createP, 12 == dieP, 13 == hold
+            m.Move = (byte)((int)element + 6);// 6 == e, 7 == ee, 8 == eee, 9=eeee, 10 = Death -- 11 == createP, 12 == dieP, 13 == hold
             m.TimeStamp = (int)game.TotalGameTimeMs;
             m.Visible = true;
             // Packs job in bits 5 and up and shape in bits 2 to 4; the low two bits, presumably
             // orientation, stay 0.
             m.JobShapeOrientation = (byte)(job * 32 + (int)shape * 4);
             m.Elements = new byte[4];
-            m.Elements[0] = (byte)(int)ee;
-            m.Elements[1] = (byte)(int)ee;
-            m.Elements[2] = (byte)(int)ee;
-            m.Elements[3] = (byte)(int)ee;
+            m.Elements[0] = (byte)(int)element;
+            m.Elements[1] = (byte)(int)element;
+            m.Elements[2] = (byte)(int)element;
+            m.Elements[3] = (byte)(int)element;
         }
 
         private void AddSavePieceMoveEEEE(int player, Element.Elements[] elements, Piece.Shapes shape, int job)
@@ -1092,34 +1086,34 @@ namespace DorteNia.GameObjects.States
             ChangeNeonColor();
             vp.Height = 591;
             vp.Width = 340;
-            vp.X = game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
+            vp.X = game.OffsetX_TitleSafeAreaLeft - 10;
             vp.Y = game.OffsetY_TitleSafeAreaTop - 5;
             graphics.Viewport = vp;
             DrawNeonTexture(neonborderfield);
             vp.Height = 248;
             vp.Width = 148;
-            vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_QueueP - NUM_COLS;
+            vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - 10;
+            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_QueueP - 10;
             graphics.Viewport = vp;
             DrawNeonTexture(neonborderqueue3);
             vp.Height = 100;
             vp.Width = 150;
-            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 - NUM_COLS;
-            vp.X = game.OffsetX_QueueP - NUM_COLS + game.OffsetX_TitleSafeAreaLeft;
+            vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 - 10;
+            vp.X = game.OffsetX_QueueP - 10 + game.OffsetX_TitleSafeAreaLeft;
             graphics.Viewport = vp;
             DrawNeonTexture(neonborderelement6);
             if (game.singlePlayer)
             {
                 vp.Height = 84;
                 vp.Width = 148;
-                vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetY_TitleSafeAreaTop - NUM_COLS;
+                vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - 10;
+                vp.Y = game.OffsetY_TitleSafeAreaTop - 10;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderupperdata);
                 vp.Height = 148;
                 vp.Width = 392;
-                vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
+                vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - 10;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - 10;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderlowerdata);
             }
@@ -1127,32 +1121,32 @@ namespace DorteNia.GameObjects.States
             {
                 vp.Height = 591;
                 vp.Width = 340;
-                vp.X = game.OffsetX_Player2 + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
+                vp.X = game.OffsetX_Player2 + game.OffsetX_TitleSafeAreaLeft - 10;
                 vp.Y = game.OffsetY_TitleSafeAreaTop - 5;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderfield);
                 vp.Height = 248;
                 vp.Width = 148;
-                vp.X = game.OffsetX_Player2QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_QueueP - NUM_COLS;
+                vp.X = game.OffsetX_Player2QueueP + game.OffsetX_TitleSafeAreaLeft - 10;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_QueueP - 10;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderqueue3);
                 vp.Height = 100;
                 vp.Width = 150;
-                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 - NUM_COLS;
-                vp.X = game.OffsetX_Player2QueueP - NUM_COLS + game.OffsetX_TitleSafeAreaLeft;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 - 10;
+                vp.X = game.OffsetX_Player2QueueP - 10 + game.OffsetX_TitleSafeAreaLeft;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderelement6);
                 vp.Height = 84;
                 vp.Width = 322;
-                vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetY_TitleSafeAreaTop - NUM_COLS;
+                vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - 10;
+                vp.Y = game.OffsetY_TitleSafeAreaTop - 10;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderupperdata);
                 vp.Height = 148;
                 vp.Width = 322;
-                vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - NUM_COLS;
-                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - NUM_COLS;
+                vp.X = game.OffsetX_QueueP + game.OffsetX_TitleSafeAreaLeft - 10;
+                vp.Y = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow1 + game.OffsetX_BorderElement * 2 - 10;
                 graphics.Viewport = vp;
                 DrawNeonTexture(neonborderlowerdata);
             }
@@ -1179,7 +1173,7 @@ namespace DorteNia.GameObjects.States
         }
         private void DrawTutorialEvent(Viewport currentViewport)
         {
-            float tL = 1;
+            float posfactor = 1;
             switch (tutorialEvent)
             {
                 case 0: //intro
@@ -1188,10 +1182,10 @@ namespace DorteNia.GameObjects.States
                         gameFont.DrawText("Your first piece is beginning to fall." +
                             "\n\nUse     or    to move the piece left and\nright.  Use      and      to rotate the\npiece.  Holding Down will increase the\nspeed pieces drop.  The main goal is to\ncontinuously clear areas by grouping 9\nadjacent elemental orbs of the same kind.", 
                             game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 200);
-                        buttonFont.DrawText("!", game.OffsetX_Player2 + (int)(45 * tL), game.OffsetY_TitleSafeAreaTop + 224, 0.18f, 0.18f, false);
-                        buttonFont.DrawText(" ", game.OffsetX_Player2 + (int)(120 * tL), game.OffsetY_TitleSafeAreaTop + 224, 0.18f, 0.18f, false);
-                        buttonFont.DrawText("-", game.OffsetX_Player2 + (int)(225 * tL), game.OffsetY_TitleSafeAreaTop + 248, 0.18f, 0.18f, false);
-                        buttonFont.DrawText("*", game.OffsetX_Player2 + (int)(140 * tL), game.OffsetY_TitleSafeAreaTop + 248, 0.18f, 0.18f, false);
+                        buttonFont.DrawText("!", game.OffsetX_Player2 + (int)(45 * posfactor), game.OffsetY_TitleSafeAreaTop + 224, 0.18f, 0.18f, false);
+                        buttonFont.DrawText(" ", game.OffsetX_Player2 + (int)(120 * posfactor), game.OffsetY_TitleSafeAreaTop + 224, 0.18f, 0.18f, false);
+                        buttonFont.DrawText("-", game.OffsetX_Player2 + (int)(225 * posfactor), game.OffsetY_TitleSafeAreaTop + 248, 0.18f, 0.18f, false);
+                        buttonFont.DrawText("*", game.OffsetX_Player2 + (int)(140 * posfactor), game.OffsetY_TitleSafeAreaTop + 248, 0.18f, 0.18f, false);
                         gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 100);
                         buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetY_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
                         break;
@@ -1211,11 +1205,11 @@ namespace DorteNia.GameObjects.States
                         buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 315, 0.18f, 0.18f, false);
                         buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 355, 0.18f, 0.18f, false);
                         buttonFont.DrawText(",", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 395, 0.18f, 0.18f, false);
-                        buttonFont.DrawText("'", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetY_TitleSafeAreaTop + 292, 0.4f, 0.4f, false);
-                        buttonFont.DrawText(")", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetY_TitleSafeAreaTop + 372, 0.4f, 0.4f, false);
-                        buttonFont.DrawText("&", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetY_TitleSafeAreaTop + 252, 0.4f, 0.4f, false);
-                        buttonFont.DrawText("(", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetY_TitleSafeAreaTop + 212, 0.4f, 0.4f, false);
-                        buttonFont.DrawText("\"", game.OffsetX_Player2 + (int)(55 * tL), game.OffsetY_TitleSafeAreaTop + 352, 0.18f, 0.18f, false);
+                        buttonFont.DrawText("'", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetY_TitleSafeAreaTop + 292, 0.4f, 0.4f, false);
+                        buttonFont.DrawText(")", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetY_TitleSafeAreaTop + 372, 0.4f, 0.4f, false);
+                        buttonFont.DrawText("&", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetY_TitleSafeAreaTop + 252, 0.4f, 0.4f, false);
+                        buttonFont.DrawText("(", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetY_TitleSafeAreaTop + 212, 0.4f, 0.4f, false);
+                        buttonFont.DrawText("\"", game.OffsetX_Player2 + (int)(55 * posfactor), game.OffsetY_TitleSafeAreaTop + 352, 0.18f, 0.18f, false);
                         gameFont.DrawText("Press    to continue.", game.OffsetX_Player2, game.OffsetY_TitleSafeAreaTop + 100);
                         buttonFont.DrawText("'", game.OffsetX_Player2 + 66, game.OffsetY_TitleSafeAreaTop + 72, 0.4f, 0.4f, false);
                         break;
@@ -1280,29 +1274,29 @@ namespace DorteNia.GameObjects.States
                         newViewport.Y = game.OffsetY_TitleSafeAreaTop - game.OffsetX_BorderWidth + elementBuy[i * 6 + j].UpperLeft.X;
                         graphics.Viewport = newViewport;
                         elementBuy[i * 6 + j].Draw();
-                        int reddified = 0;
+                        int affordableCount = 0;
                         if (elementRedout[i * 6 + j].Visible)
                         {
                             elementRedout[i * 6 + j].Draw();
                         }
                         else
                         {
-                            // reddified is how many of this element the player can afford right
+                            // affordableCount is how many of this element the player can afford right
                             // now. The Death slot (j == 5) uses the doubled Death price.
-                            reddified = data.Gold[i * 6 + j < 6 ? 0 : 1] / ElementalPieceCost[i * 6 + j < 6 ? 0 : 1][(i * 6 + j) % 6 + 1];
+                            affordableCount = data.Gold[i * 6 + j < 6 ? 0 : 1] / ElementalPieceCost[i * 6 + j < 6 ? 0 : 1][(i * 6 + j) % 6 + 1];
                             if (!game.singlePlayer)
                             {
                                 if (j == 5)
                                 {
-                                    int x = (PieceQueue[i * 6 + j < 6 ? 1 : 0][0].ElementEnumNum(0) == Element.Elements.Death ? 1 : 0)
+                                    int numOfBoughtPiecesByOpponent = (PieceQueue[i * 6 + j < 6 ? 1 : 0][0].ElementEnumNum(0) == Element.Elements.Death ? 1 : 0)
                                   + ((PieceQueue[i * 6 + j < 6 ? 1 : 0][1].IsInQueueAndActive && PieceQueue[i * 6 + j < 6 ? 1 : 0][1].ElementEnumNum(0) == Element.Elements.Death) ? 1 : 0)
                                   + ((PieceQueue[i * 6 + j < 6 ? 1 : 0][2].IsInQueueAndActive && PieceQueue[i * 6 + j < 6 ? 1 : 0][2].ElementEnumNum(0) == Element.Elements.Death) ? 1 : 0);
-                                    reddified = data.Gold[i * 6 + j < 6 ? 0 : 1] / (ElementalPieceCost[i * 6 + j < 6 ? 0 : 1][(i * 6 + j) % 6 + 1] * (int)Math.Pow(2, x));
+                                    affordableCount = data.Gold[i * 6 + j < 6 ? 0 : 1] / (ElementalPieceCost[i * 6 + j < 6 ? 0 : 1][(i * 6 + j) % 6 + 1] * (int)Math.Pow(2, numOfBoughtPiecesByOpponent));
                                 }
                             }
                             else if (j == 5)
                             {
-                                reddified = data.Gold[i * 6 + j < 6 ? 0 : 1] / (ElementalPieceCost[i * 6 + j < 6 ? 0 : 1][(i * 6 + j) % 6 + 1] * (int)Math.Pow(2, (int)computerAI.NumBoughtLast7));
+                                affordableCount = data.Gold[i * 6 + j < 6 ? 0 : 1] / (ElementalPieceCost[i * 6 + j < 6 ? 0 : 1][(i * 6 + j) % 6 + 1] * (int)Math.Pow(2, computerAI.NumBoughtLast7));
                             }
                         }
                         newViewport.X -= game.OffsetX_BorderWidth;
@@ -1310,12 +1304,12 @@ namespace DorteNia.GameObjects.States
                         newViewport.Width = 43;
                         newViewport.Height = 43;
                         graphics.Viewport = newViewport;
-                        if (reddified > 0)
+                        if (affordableCount > 0)
                         {
                             if (XBCInput.IsActionPressed((int)(i * 6 + j < 6 ? XBCInput.Player1 : XBCInput.Player2), "Buy"))
                             {
-                                // Counts of 10 (NUM_COLS) or more are shown as "9+".
-                                gameFont.DrawText(reddified < NUM_COLS ? reddified.ToString() : "9+", 6, 1);
+                                // Counts of 10 or more are shown as "9+".
+                                gameFont.DrawText(affordableCount < 10 ? affordableCount.ToString() : "9+", 6, 1);
                             }
                         }
                     }
@@ -1351,8 +1345,8 @@ namespace DorteNia.GameObjects.States
             int startx = game.OffsetX_TitleSafeAreaLeft + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0) + game.OffsetX_QueueP + 8;
             int starty = game.OffsetY_TitleSafeAreaTop + game.OffsetY_ElementRow2 + 50;
             // The current cost multiplier is read back from slot 0 divided by its base of 1000000.
-            int mod = ElementalPieceCost[0][0] / InitialElementalPieceCost[0];
-            gameFont.DrawText("  " + numPiecesBoughtSinceRegularDrop[0].ToString() + " > X" + mod.ToString(), startx, game.OffsetY_TitleSafeAreaTop);
+            int greedMultiple = ElementalPieceCost[0][0] / InitialElementalPieceCost[0];
+            gameFont.DrawText("  " + numPiecesBoughtSinceRegularDrop[0].ToString() + " > X" + greedMultiple.ToString(), startx, game.OffsetY_TitleSafeAreaTop);
             gameFont.DrawText("  " + numConsecutiveDeathDrop[0].ToString(), startx, game.OffsetY_TitleSafeAreaTop + 40);
             goldBag[0].Draw();
             deathIcon[0].Draw();
@@ -1364,22 +1358,22 @@ namespace DorteNia.GameObjects.States
                 {
                     if (game.singlePlayerMode == 0)
                     {
-                        gameFont.DrawText("Versus Computer", game.OffsetX_Player2 - NUM_COLS, starty);
+                        gameFont.DrawText("Versus Computer", game.OffsetX_Player2 - 10, starty);
                     }
                     else if (game.singlePlayerMode == 1)
                     {
-                        gameFont.DrawText("Death Dealer", game.OffsetX_Player2 - NUM_COLS, starty);
+                        gameFont.DrawText("Death Dealer", game.OffsetX_Player2 - 10, starty);
                     }
                     else if (game.singlePlayerMode == 2)
                     {
-                        gameFont.DrawText("Gold Rush", game.OffsetX_Player2 - NUM_COLS, starty);
+                        gameFont.DrawText("Gold Rush", game.OffsetX_Player2 - 10, starty);
                     }
                 }
             }
             else
             {
-                mod = ElementalPieceCost[1][0] / InitialElementalPieceCost[0];
-                gameFont.DrawText("X" + mod.ToString() + " < " + numPiecesBoughtSinceRegularDrop[1].ToString(), startx + 175, game.OffsetY_TitleSafeAreaTop, 1.0f, 1.0f, true);
+                greedMultiple = ElementalPieceCost[1][0] / InitialElementalPieceCost[0];
+                gameFont.DrawText("X" + greedMultiple.ToString() + " < " + numPiecesBoughtSinceRegularDrop[1].ToString(), startx + 175, game.OffsetY_TitleSafeAreaTop, 1.0f, 1.0f, true);
                 gameFont.DrawText("  " + numConsecutiveDeathDrop[1].ToString(), startx + 175, game.OffsetY_TitleSafeAreaTop + 40, 1.0f, 1.0f, true);
                 goldBag[1].Draw();
                 deathIcon[1].Draw();
@@ -1478,7 +1472,7 @@ namespace DorteNia.GameObjects.States
         #region Methods - Initialization
         private void InitializePlayer1()
         {
-            #region Private Viarables
+            #region Private Variables
             // Builds all per-round objects for player 0 and the state shared by both players.
             // Player 1's half is added by InitializePlayer2 in two-player games, so arrays sized 2
             // keep a null second entry in single player.
@@ -1543,7 +1537,7 @@ namespace DorteNia.GameObjects.States
             borderfield1.Initialize();
             borderfield1.PosX = game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0;
             borderfield1.PosY = 0;
-            borderfield1.Size = new Vector2(32 * 10 + 12, 32 * 18 + 12);
+            borderfield1.Size = new Vector2(32 * NUM_COLS + 12, 32 * NUM_ROWS + 12);
             borderfield1.ColorToUse = Color.Cyan;
             #region QueueBorders, elementbuy
             //QueueBorders
@@ -1577,7 +1571,7 @@ namespace DorteNia.GameObjects.States
                 elementBuy[j].PicIndex = 0;
                 elementBuy[j].IsEmpty = false;
                 elementBuy[j].UpperLeft = new Microsoft.Xna.Framework.Point(game.OffsetX_BorderWidth + game.OffsetY_ElementRow1, game.OffsetX_BorderWidth + wx);
-                elementBuy[j].Size = new Vector2(32.0f, 32.0f); ;
+                elementBuy[j].Size = new Vector2(32.0f, 32.0f);
                 elementRedout[j] = new SimpleSprite(game);
                 elementRedout[j].TextureName = @"Textures\Misc\elementredout";
                 elementRedout[j].Initialize();
@@ -1646,22 +1640,22 @@ namespace DorteNia.GameObjects.States
                 ee[i] = Piece.RandElement(rand.Next(0, 50));
             }
             p[n] = new Piece(game, (Piece.Shapes)rand.Next(0, 7), ee, this, Piece.Jobs.Fall, squareDraw);
-            p[n].IsPlayer2 = n > 0 ? true : false;
+            p[n].IsPlayer2 = n > 0;
             for (int j = 0; j < 4; j++)
             {
                 ee[j] = Piece.RandElement(rand.Next(0, 50));
             }
             PieceQueue[n][0] = new Piece(game, (Piece.Shapes)rand.Next(0, 7), ee, this, Piece.Jobs.Q1, squareDraw);
-            PieceQueue[n][0].IsPlayer2 = n > 0 ? true : false;
+            PieceQueue[n][0].IsPlayer2 = n > 0;
             PieceQueue[n][0].IsInQueueAndActive = true;
             // Queue slots 1 and 2 start inactive, with a placeholder shape and empty elements.
-            PieceQueue[n][1] = new Piece(game, (Piece.Shapes)3, new Element.Elements[4], this, Piece.Jobs.Q2, squareDraw);
-            PieceQueue[n][1].IsPlayer2 = n > 0 ? true : false;
-            PieceQueue[n][2] = new Piece(game, (Piece.Shapes)3, new Element.Elements[4], this, Piece.Jobs.Q3, squareDraw);
-            PieceQueue[n][2].IsPlayer2 = n > 0 ? true : false;
+            PieceQueue[n][1] = new Piece(game, Piece.Shapes.I, new Element.Elements[4], this, Piece.Jobs.Q2, squareDraw);
+            PieceQueue[n][1].IsPlayer2 = n > 0;
+            PieceQueue[n][2] = new Piece(game, Piece.Shapes.I, new Element.Elements[4], this, Piece.Jobs.Q3, squareDraw);
+            PieceQueue[n][2].IsPlayer2 = n > 0;
             for (int j = 0; j < 4; j++) ee[j] = Piece.RandElement(rand.Next(0, 50));
             holdp[n] = new Piece(game, (Piece.Shapes)rand.Next(0, 7), ee, this, Piece.Jobs.Hold, squareDraw);
-            holdp[n].IsPlayer2 = n > 0 ? true : false;
+            holdp[n].IsPlayer2 = n > 0;
             holdingPiece[n] = false;
             p[n].Initialize();
             for (int i = 0; i < 3; i++) PieceQueue[n][i].Initialize();
@@ -1701,7 +1695,7 @@ namespace DorteNia.GameObjects.States
                 borderfield2.Initialize();
                 borderfield2.PosX = game.OffsetX_Player2;
                 borderfield2.PosY = 0;
-                borderfield2.Size = new Vector2(32 * 10 + 12, 32 * 18 + 12);
+                borderfield2.Size = new Vector2(32 * NUM_COLS + 12, 32 * NUM_ROWS + 12);
                 borderfield2.Visible = true;
                 borderfield2.ColorToUse = Color.Yellow;
                 for (int j = 0; j < 4; j++)//this is queue border 2
@@ -1763,9 +1757,9 @@ namespace DorteNia.GameObjects.States
                 PieceQueue[1][0] = new Piece(game, (Piece.Shapes)rand.Next(0, 7), ee, this, Piece.Jobs.Q1, squareDraw);
                 PieceQueue[1][0].IsPlayer2 = true;
                 PieceQueue[1][0].IsInQueueAndActive = true;
-                PieceQueue[1][1] = new Piece(game, (Piece.Shapes)3, new Element.Elements[4], this, Piece.Jobs.Q2, squareDraw);
+                PieceQueue[1][1] = new Piece(game, Piece.Shapes.I, new Element.Elements[4], this, Piece.Jobs.Q2, squareDraw);
                 PieceQueue[1][1].IsPlayer2 = true;
-                PieceQueue[1][2] = new Piece(game, (Piece.Shapes)3, new Element.Elements[4], this, Piece.Jobs.Q3, squareDraw);
+                PieceQueue[1][2] = new Piece(game, Piece.Shapes.I, new Element.Elements[4], this, Piece.Jobs.Q3, squareDraw);
                 PieceQueue[1][2].IsPlayer2 = true;
                 for (int j = 0; j < 4; j++) ee[j] = Piece.RandElement(rand.Next(0, 50));
                 holdp[1] = new Piece(game, (Piece.Shapes)rand.Next(0, 7), ee, this, Piece.Jobs.Hold, squareDraw);
@@ -1852,7 +1846,7 @@ namespace DorteNia.GameObjects.States
                     #endregion
                 }
             }
-            #region Setip nextFallPiece for clearing a path
+            #region Setup nextFallPiece for clearing a path
             Piece temp = new Piece(game, p[player].Shape, p[player].ElementEnums, this, Piece.Jobs.Fall, null);
             for (int i = 0; i < 4; i++)
             {
@@ -1968,21 +1962,21 @@ namespace DorteNia.GameObjects.States
                 score += (int)Math.Pow(sizeOfClear - (7 - handicapCompensation), 2) - (int)Math.Pow(sizeOfClear > NUM_ROWS ? sizeOfClear - NUM_ROWS : 0, 2) + game.Options[0] * 5;
                 // Level = clears / 8 + 1, for example 17 clears gives level 3.
                 data.Level = (int)Math.Floor(data.Clears / 8f) + 1;
-                float m1;
+                float levelFactor;
                 if (oldLevel != data.Level)
                 {
-                    m1 = 1.18f;
-                    if (game.Options[1] == 0) m1 = 1.18f;
-                    else if (game.Options[1] == 1) m1 = 1.08f;
-                    else if (game.Options[1] == 2) m1 = 1.25f;
-                    // Fall speed is 2 * m1^(level - hc). For example, level 3 with m1 1.18 gives
+                    levelFactor = 1.18f;
+                    if (game.Options[1] == 0) levelFactor = 1.18f;
+                    else if (game.Options[1] == 1) levelFactor = 1.08f;
+                    else if (game.Options[1] == 2) levelFactor = 1.25f;
+                    // Fall speed is 2 * levelFactor^(level - hc). For example, level 3 with levelFactor 1.18 gives
                     // about 2.78. The opponent uses +hc, or the same speed when there is no
                     // handicap.
-                    p[player].Velocity = (float)(2 * Math.Pow(m1, data.Level - handicapCompensation));
+                    p[player].Velocity = (float)(2 * Math.Pow(levelFactor, data.Level - handicapCompensation));
                     if (!game.singlePlayer)
                     {
                         if (game.Handicap == 0) p[1 - player].Velocity = p[player].Velocity;
-                        else p[1 - player].Velocity = (float)(2 * Math.Pow(m1, data.Level + handicapCompensation));
+                        else p[1 - player].Velocity = (float)(2 * Math.Pow(levelFactor, data.Level + handicapCompensation));
                     }
                     StartNewRisingText("Level: " + data.Level.ToString(), 0, 0, Color.White, 500);
                     if (data.Level == 2 && game.tutorialMode && !tutorialEventOccured[4])
@@ -2026,9 +2020,7 @@ namespace DorteNia.GameObjects.States
             RisingText risingText = new RisingText();
             risingText.Initialize(game, game.ModeNineFont);
             int x, y;
-            Viewport oldViewport = graphics.Viewport;
-            Microsoft.Xna.Framework.Rectangle titleSafeArea = oldViewport.TitleSafeArea;
-            x = titleSafeArea.Center.X - 50;
+            x = graphics.Viewport.TitleSafeArea.Center.X - 50;
             y = graphics.Viewport.TitleSafeArea.Center.Y;
             risingText.StartRisingText(text, x + xOff, y + yOff, x - 200 + xOff, y - 100 + yOff, 2.0f, 4.0f, color, time);
             RisingTexts.Add(risingText);
@@ -2051,7 +2043,7 @@ namespace DorteNia.GameObjects.States
                 // removals.
                 ct = AreaCheck(testField, -1, testPiece.rLocs[0] + (i > 0 ? testPiece.rLocs[i] : 0), testPiece.cLocs[0] + (i > 0 ? testPiece.cLocs[i] : 0),
                                                     eCheck, false, ref tempAreaList, ref tempElementList);
-                if (ct >= 9)
+                if (ct >= NUM_SQUARES_NEEDED_FOR_CLEAR)
                 {
                     foreach (Microsoft.Xna.Framework.Point p in tempAreaList) list.Add(p);
                 }
@@ -2077,7 +2069,7 @@ namespace DorteNia.GameObjects.States
                     Element.Elements eCheck = p[player].ElementEnumNum(i);
                     ct = AreaCheck(Fields[player], player, p[player].rLocs[0] + (i > 0 ? p[player].rLocs[i] : 0), p[player].cLocs[0] + (i > 0 ? p[player].cLocs[i] : 0),
                                                         eCheck, false, ref tempAreaList, ref tempElementList);
-                    if (ct >= 9)
+                    if (ct >= NUM_SQUARES_NEEDED_FOR_CLEAR)
                     {
                         totalCt += ct;
                         // Entries are keyed by their insertion index, so Count - 1 is always the
@@ -2191,8 +2183,7 @@ namespace DorteNia.GameObjects.States
             {
                 if (!tempAreaList.Contains(new Microsoft.Xna.Framework.Point(p.X + 1, p.Y)))
                 {
-                    int n = FindAcidTargetRow(player, p.X, p.Y);
-                    tempElementList.Add(new Microsoft.Xna.Framework.Point(n, p.Y));
+                    tempElementList.Add(new Microsoft.Xna.Framework.Point(FindAcidTargetRow(player, p.X, p.Y), p.Y));
                 }
             }
             tempElementList.Except(AreaRemovalList[player]);
@@ -2290,7 +2281,7 @@ namespace DorteNia.GameObjects.States
             }
             if (tempElementalSquareRemovalList.Contains(thisPoint)) return 0;
             int count = 1;
-            bool bmb = false;
+            bool newOneAwayOK = false;
             if (!oneAwayOK)
             {
                 tempAreaRemovalList.Add(thisPoint);
@@ -2305,16 +2296,16 @@ namespace DorteNia.GameObjects.States
                 tempElementalSquareRemovalList.Add(thisPoint);
                 // Only a bomb keeps bomb mode on for its neighbours; any other cell reached
                 // switches to a normal check, which then stops at eCheck None.
-                bmb = field[r][c].Element == Element.Elements.Bomb;
-                count += AreaCheck(field, player, r - 1, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-                count += AreaCheck(field, player, r - 1, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-                count += AreaCheck(field, player, r + 1, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-                count += AreaCheck(field, player, r + 1, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                newOneAwayOK = field[r][c].Element == Element.Elements.Bomb;
+                count += AreaCheck(field, player, r - 1, c - 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                count += AreaCheck(field, player, r - 1, c + 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                count += AreaCheck(field, player, r + 1, c - 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+                count += AreaCheck(field, player, r + 1, c + 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
             }
-            count += AreaCheck(field, player, r - 1, c, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-            count += AreaCheck(field, player, r + 1, c, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-            count += AreaCheck(field, player, r, c - 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
-            count += AreaCheck(field, player, r, c + 1, eCheck, bmb, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            count += AreaCheck(field, player, r - 1, c, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            count += AreaCheck(field, player, r + 1, c, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            count += AreaCheck(field, player, r, c - 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
+            count += AreaCheck(field, player, r, c + 1, eCheck, newOneAwayOK, ref tempAreaRemovalList, ref tempElementalSquareRemovalList);
             return count;
         }
         internal void UpdateRedout()
@@ -2350,10 +2341,10 @@ namespace DorteNia.GameObjects.States
 
                     if (!game.singlePlayer)
                     {
-                        int x = (PieceQueue[1 - n][0].ElementEnumNum(0) == Element.Elements.Death ? 1 : 0)
+                        int numOfBoughtPiecesByOpponent = (PieceQueue[1 - n][0].ElementEnumNum(0) == Element.Elements.Death ? 1 : 0)
                             + ((PieceQueue[1 - n][1].IsInQueueAndActive && PieceQueue[1 - n][1].ElementEnumNum(0) == Element.Elements.Death) ? 1 : 0)
                             + ((PieceQueue[1 - n][2].IsInQueueAndActive && PieceQueue[1 - n][2].ElementEnumNum(0) == Element.Elements.Death) ? 1 : 0);
-                        if (data.Gold[n] < ElementalPieceCost[n][6] * (int)Math.Pow(2, x))
+                        if (data.Gold[n] < ElementalPieceCost[n][(int)Element.Elements.Death] * (int)Math.Pow(2, numOfBoughtPiecesByOpponent))
                         {
                             elementRedout[n * 6 + 5].Visible = true;
                         }
@@ -2362,7 +2353,7 @@ namespace DorteNia.GameObjects.States
                             elementRedout[n * 6 + 5].Visible = false;
                         }
                     }
-                    else if (data.Gold[n] < ElementalPieceCost[n][6] * (int)Math.Pow(2, computerAI.NumBoughtLast7))
+                    else if (data.Gold[n] < ElementalPieceCost[n][(int)Element.Elements.Death] * (int)Math.Pow(2, computerAI.NumBoughtLast7))
                     {
                         elementRedout[n * 6 + 5].Visible = true;
                     }
@@ -2423,11 +2414,11 @@ namespace DorteNia.GameObjects.States
             }
             return 19;
         }
-        public void XBoxMotors(PlayerIndex? player, float m1, float m2)
+        public void XBoxMotors(PlayerIndex? player, float leftSpeed, float rightSpeed)
         {
             if (player != null)
             {
-                XBCInput.SetMotors((PlayerIndex)player, m1, m2);
+                XBCInput.SetMotors((PlayerIndex)player, leftSpeed, rightSpeed);
             }
         }
         /// <summary>
@@ -2492,7 +2483,7 @@ namespace DorteNia.GameObjects.States
                                 examinedListPoints.Add(p);
                             }
                         }
-                        if (ct >= 9)
+                        if (ct >= NUM_SQUARES_NEEDED_FOR_CLEAR)
                         {
                             chaining[player]++;
                             if (chaining[player] == 2 && !game.singlePlayer)
@@ -2503,15 +2494,15 @@ namespace DorteNia.GameObjects.States
                             totalCt += ct;
                             this.ElementsClearListGroup[player].Add(this.ElementsClearListGroup[player].Count, new List<Microsoft.Xna.Framework.Point>[2]);
                             #region handle additional effects in chain reaction triggered by a 9+ group
-                            List<Element.Elements> chainElementss = new List<Element.Elements>();
+                            List<Element.Elements> inGroupElements = new List<Element.Elements>();
                             this.ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][0] = new List<Microsoft.Xna.Framework.Point>();
                             foreach (Microsoft.Xna.Framework.Point p in tempAreaList)
                             {
                                 AreaRemovalList[player].Add(p);
                                 this.ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][0].Add(new Microsoft.Xna.Framework.Point(p.X, p.Y));
-                                if (!chainElementss.Contains(this.Fields[player][p.X][p.Y].Element)) chainElementss.Add(this.Fields[player][p.X][p.Y].Element);
+                                if (!inGroupElements.Contains(this.Fields[player][p.X][p.Y].Element)) inGroupElements.Add(this.Fields[player][p.X][p.Y].Element);
                             }
-                            foreach (Element.Elements ee in chainElementss)
+                            foreach (Element.Elements ee in inGroupElements)
                             {
                                 switch (ee)
                                 {
@@ -2550,7 +2541,7 @@ namespace DorteNia.GameObjects.States
                                 prevLevelAreaSquareRemovalList.Add(p);
                                 this.ElementsClearListGroup[player][this.ElementsClearListGroup[player].Count - 1][1].Add(new Microsoft.Xna.Framework.Point(p.X, p.Y));
                             }
-                            foreach (Element.Elements ee in chainElementss)
+                            foreach (Element.Elements ee in inGroupElements)
                             {
                                 eAnimations.StartAnimating(player, ee, this.ElementsClearListGroup[player].Count - 1);
                             }
@@ -2588,8 +2579,8 @@ namespace DorteNia.GameObjects.States
                 clearedLocs.AddRange(this.ElementsClearListGroup[player][kvp.Key][0]);
                 clearedLocs.AddRange(this.ElementsClearListGroup[player][kvp.Key][1]);
             }
-            List<int> columnsRAffected = new List<int>();
-            if (clearedLocs.Count == 0) return columnsRAffected;
+            List<int> columnsCheck = new List<int>();
+            if (clearedLocs.Count == 0) return columnsCheck;
             List<Microsoft.Xna.Framework.Point> clearedLocs1 = clearedLocs.Distinct().ToList();
             clearedLocs1.Sort(PointSort);
 
@@ -2598,12 +2589,12 @@ namespace DorteNia.GameObjects.States
             {
                 // Each time a new column appears, the cells gathered so far are collapsed as one
                 // batch before the new cell is added.
-                if (!columnsRAffected.Contains(p.Y)) { columnsRAffected.Add(p.Y); RemovePointsFromColumn(player, pointsRemovedByColumn); }
+                if (!columnsCheck.Contains(p.Y)) { columnsCheck.Add(p.Y); RemovePointsFromColumn(player, pointsRemovedByColumn); }
                 pointsRemovedByColumn.Add(p);
             }
             RemovePointsFromColumn(player, pointsRemovedByColumn);
 
-            return columnsRAffected;
+            return columnsCheck;
         }
         /// <summary>
         /// Empty gaps above the first cell are closed first, then each removed cell is filled from
@@ -2696,35 +2687,35 @@ namespace DorteNia.GameObjects.States
             {
                 if (!Continuous && !this.Fields[player][j][c].IsEmpty)
                 {
-                    int n = r + 1;
-                    for (; n < NumRows && !this.Fields[player][n][c].IsEmpty; n++) ;
+                    int emptyRow = r + 1;
+                    for (; emptyRow < NumRows && !this.Fields[player][emptyRow][c].IsEmpty; emptyRow++) ;
                     // A run of filled cells reaching the last row (17) means there is nothing
                     // below to drop into.
-                    if (n > 17)
+                    if (emptyRow > NUM_ROWS - 1)
                     {
                         return true;
                     }
-                    j = n;
+                    j = emptyRow;
                 }
                 Continuous = true;
                 if (this.Fields[player][j][c].IsEmpty)
                 {
                     this.Fields[player][j][c].IsEmpty = this.Fields[player][j - 1][c].IsEmpty;
                     Microsoft.Xna.Framework.Point temp = new Microsoft.Xna.Framework.Point(j - 1, c);
-                    List<Microsoft.Xna.Framework.Point> tempDict = null;
+                    List<Microsoft.Xna.Framework.Point> containingList = null;
                     foreach (var kvp in ElementsClearListGroup[player])
                     {
                         foreach (List<Microsoft.Xna.Framework.Point> lp in kvp.Value)
                         {
                             // A point moved down is also moved within any clear list that holds
                             // it, so the animation follows the moved cell.
-                            if (lp.Contains(temp)) tempDict = lp;
+                            if (lp.Contains(temp)) containingList = lp;
                         }
                     }
-                    if (tempDict != null)
+                    if (containingList != null)
                     {
-                        tempDict.Remove(temp);
-                        tempDict.Add(new Microsoft.Xna.Framework.Point(j, c));
+                        containingList.Remove(temp);
+                        containingList.Add(new Microsoft.Xna.Framework.Point(j, c));
 
                     }
                     if (!this.Fields[player][j][c].IsEmpty)
@@ -2775,12 +2766,12 @@ namespace DorteNia.GameObjects.States
             // Every finished cue is released per new piece.
             if (EffectsCues.Count > 0)
             {
-                foreach (Microsoft.Xna.Framework.Audio.Cue pA in EffectsCues.ToArray())
+                foreach (Microsoft.Xna.Framework.Audio.Cue cue in EffectsCues.ToArray())
                 {
-                    if (!pA.IsPlaying)
+                    if (!cue.IsPlaying)
                     {
-                        EffectsCues.Remove(pA);
-                        pA.Dispose();
+                        EffectsCues.Remove(cue);
+                        cue.Dispose();
                     }
                 }
             }
@@ -2796,9 +2787,9 @@ namespace DorteNia.GameObjects.States
                         StartNewRisingText("New Feat", (int)((1 - player - 0.5f) * 640) - 90, 50, Color.Green, 700);
                     }
                 }
-                Microsoft.Xna.Framework.Audio.Cue pA = game.ESBank.GetCue("demented-Wiretrip-7786");
-                EffectsCues.Add(pA);
-                pA.Play();
+                Microsoft.Xna.Framework.Audio.Cue deathCue = game.ESBank.GetCue("demented-Wiretrip-7786");
+                EffectsCues.Add(deathCue);
+                deathCue.Play();
                 numConsecutiveDeathDrop[player]++;
             }
             // If a hold happened this turn and the hold is now empty, the swapped piece goes back
@@ -2894,8 +2885,7 @@ namespace DorteNia.GameObjects.States
             {
                 foreach (int i in XBCInput.PlayersList())
                 {
-                    PlayerIndex playerindex = (PlayerIndex)i;
-                    XBoxMotors(playerindex, 0, 0);
+                    XBoxMotors((PlayerIndex)i, 0, 0);
                 }
                 this.RisingTexts.Clear();
                 RisingText r = new RisingText();
