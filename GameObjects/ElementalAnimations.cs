@@ -170,8 +170,7 @@ namespace DorteNia.GameObjects
 
                 foreach (KeyValuePair<int, Element.Elements> kvp in dCurrentAnimations[player])
                 {
-                    Element.Elements e = kvp.Value;
-                    switch (e)
+                    switch (kvp.Value)
                     {
                         case Element.Elements.Fire:
                             foreach (Point p in GameController.AreaLocs(player, kvp.Key))
@@ -185,8 +184,8 @@ namespace DorteNia.GameObjects
                                     // key.
                                     if (dAniSprites[player].ContainsKey("fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + i.ToString()))
                                     {
-                                        int biggestRow = GameController.FindFireTargetRow(player, p.X, p.Y);
-                                        if (GameController.NearbyLocs(player, kvp.Key).Contains(new Point(biggestRow, p.Y)))
+                                        int targetRow = GameController.FindFireTargetRow(player, p.X, p.Y);
+                                        if (GameController.NearbyLocs(player, kvp.Key).Contains(new Point(targetRow, p.Y)))
                                         {
                                             dAniSprites[player]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + i.ToString()].PosX = rand.Next(-119, -10);
                                             dAniSprites[player]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + i.ToString()].Scale = 1;
@@ -322,11 +321,11 @@ namespace DorteNia.GameObjects
                             {
                                 xMovement[player] = -1*xMovement[player];
                                 yMovement[player] = -1*yMovement[player];
-                                foreach (Square[] bigSurprise in GameController.Fields[player])
+                                foreach (Square[] fieldRow in GameController.Fields[player])
                                 {
-                                    foreach (Square row in bigSurprise)
+                                    foreach (Square square in fieldRow)
                                     {
-                                        row.UpperLeft = new Point(row.UpperLeft.X + xMovement[player], row.UpperLeft.Y + yMovement[player]);
+                                        square.UpperLeft = new Point(square.UpperLeft.X + xMovement[player], square.UpperLeft.Y + yMovement[player]);
                                         
                                     }
                                 }
@@ -417,8 +416,7 @@ namespace DorteNia.GameObjects
                 int i = XBCInput.PlayerNumber(playerNum);
                 foreach (KeyValuePair<int, Element.Elements> kvp in dCurrentAnimations[i])
                 {
-                    Element.Elements e = kvp.Value;
-                    switch (e)
+                    switch (kvp.Value)
                     {
                         case Element.Elements.Fire:
                             Viewport v = new Viewport();
@@ -430,8 +428,8 @@ namespace DorteNia.GameObjects
                                 {
                                     if (dAniSprites[i].ContainsKey("fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + j.ToString()))
                                     {
-                                        int xxxx = game.OffsetX_TitleSafeAreaLeft + GameController.Fields[i][p.X][p.Y].UpperLeft.Y;
-                                        if (game.singlePlayerLayout) { v.X = xxxx + game.OffsetX_SinglePlayer; } else { v.X = xxxx + (i > 0 ? game.OffsetX_Player2 : 0); }
+                                        int cellX = game.OffsetX_TitleSafeAreaLeft + GameController.Fields[i][p.X][p.Y].UpperLeft.Y;
+                                        if (game.singlePlayerLayout) { v.X = cellX + game.OffsetX_SinglePlayer; } else { v.X = cellX + (i > 0 ? game.OffsetX_Player2 : 0); }
                                         v.Y = game.OffsetY_TitleSafeAreaTop + GameController.Fields[i][p.X][p.Y].UpperLeft.X - 32;
                                         game.GraphicsDevice.Viewport = v;
                                         dAniSprites[i]["fireburn" + ((p.X * GameController.NumCols) + p.Y).ToString() + j.ToString()].Draw();
@@ -451,8 +449,8 @@ namespace DorteNia.GameObjects
                                     // board bottom, so the column is clipped to the area under the
                                     // water cell.
                                     v2.Height = (GameController.NumRows * 32) - (p.X * 32) - 24;
-                                    int xxx = game.OffsetX_TitleSafeAreaLeft + GameController.Fields[i][p.X][p.Y].UpperLeft.Y;
-                                    if (game.singlePlayerLayout) { v2.X = xxx + game.OffsetX_SinglePlayer; } else { v2.X = xxx + (i > 0 ? game.OffsetX_Player2 : 0); }
+                                    int cellX = game.OffsetX_TitleSafeAreaLeft + GameController.Fields[i][p.X][p.Y].UpperLeft.Y;
+                                    if (game.singlePlayerLayout) { v2.X = cellX + game.OffsetX_SinglePlayer; } else { v2.X = cellX + (i > 0 ? game.OffsetX_Player2 : 0); }
 
                                     v2.Y = game.OffsetY_TitleSafeAreaTop + GameController.Fields[i][p.X][p.Y].UpperLeft.X + 24;
                                     Trace.WriteLine(p.X.ToString() + p.Y.ToString() + "water viewport Y:" + v2.Y.ToString());
@@ -469,7 +467,7 @@ namespace DorteNia.GameObjects
                                             spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
                                             spriteBatch.Draw(
                                             splashTexture,
-                                            SplashParticalLocation(aniElapsedTime[i], 20, p.X, p.Y, i),
+                                            SplashParticleLocation(aniElapsedTime[i], 20, p.X, p.Y, i),
                                             new Color(255, 255, 255, 150)
                                             );
                                             spriteBatch.End();
@@ -575,8 +573,7 @@ namespace DorteNia.GameObjects
                             break;
                         case Element.Elements.Quake:
                             Viewport quakeV = new Viewport();
-                            int xxxxx = game.OffsetX_TitleSafeAreaLeft + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0) + (i > 0 ? game.OffsetX_Player2 : 0);
-                            quakeV.X =  xxxxx- 40;
+                            quakeV.X = game.OffsetX_TitleSafeAreaLeft + (game.singlePlayerLayout ? game.OffsetX_SinglePlayer : 0) + (i > 0 ? game.OffsetX_Player2 : 0) - 40;
                             quakeV.Y = game.OffsetY_TitleSafeAreaTop + 548;
                             quakeV.Width = 400;
                             quakeV.Height = 64;
@@ -861,9 +858,8 @@ namespace DorteNia.GameObjects
             catch { }
         }
 
-        private Vector2 SplashParticalLocation(double gameTime, float speed, int row, int col, int player)
+        private Vector2 SplashParticleLocation(double gameTime, float speed, int row, int col, int player)
         {
-            Viewport vp = game.GraphicsDevice.Viewport;
             // Time since the splash began, scaled by speed/100. With speed 20, 500 ms after the
             // hit gives 100.
             double time = ((gameTime - dWaterHit[player][(row * GameController.NumCols) + col]) / 100) * speed;
@@ -876,7 +872,7 @@ namespace DorteNia.GameObjects
             // 240 ms at speed 20, the splash is moved off screen to -50.
             if (Y < 600)
             {
-                Y = 0 - 50;
+                Y = -50;
             }
             return new Vector2(X, Y);
         }

@@ -247,16 +247,16 @@ namespace DorteNia.GameObjects
 
         private void UpdatePiece(double msElapsed)
         {
-            int playern;
+            int playerNum;
             if (isPlayer2)
             {
-                playern = (int) XBCInput.Player2;
+                playerNum = (int) XBCInput.Player2;
             }
             else
             {
-                playern = (int) XBCInput.Player1;
+                playerNum = (int) XBCInput.Player1;
             }
-            int number = XBCInput.PlayerNumber(playern);
+            int player = XBCInput.PlayerNumber(playerNum);
 
             // After a move or spin, gravity waits (300 / fallVelocity) + 100 ms. At velocity 3
             // that is 200 ms, which gives the player time to slide or spin before the piece drops.
@@ -279,7 +279,7 @@ namespace DorteNia.GameObjects
                 // falls.
                 if (msElapsedLastFallUpdate + msElapsed > (1000 / fallVelocity))
                 {
-                    if (IsMoveSpaceAvailable(number, true, false))
+                    if (IsMoveSpaceAvailable(player, true, false))
                     {
                         // Each gravity step also starts the grace window, which stops the next
                         // automatic drop.
@@ -288,7 +288,7 @@ namespace DorteNia.GameObjects
                     }
                     else
                     {
-                        GameController.PieceHitBottom(number);
+                        GameController.PieceHitBottom(player);
                     }
                     msElapsedLastFallUpdate = 0;
                 }
@@ -300,27 +300,27 @@ namespace DorteNia.GameObjects
             // The key has to be released first.
             if (stillPressingDown)
             {
-                if (XBCInput.IsDownPressed(playern, false) == false)
+                if (XBCInput.IsDownPressed(playerNum, false) == false)
                 {
                     stillPressingDown = false;
                 }
             }
 
-            bool lL = XBCInput.IsLeftPressed(playern, false);
-            bool rL = XBCInput.IsRightPressed(playern, false);
-            if ((XBCInput.IsDownPressed(playern, false)) && (!stillPressingDown) && (!lL) && (!rL))
+            bool leftHeld = XBCInput.IsLeftPressed(playerNum, false);
+            bool rightHeld = XBCInput.IsRightPressed(playerNum, false);
+            if ((XBCInput.IsDownPressed(playerNum, false)) && (!stillPressingDown) && (!leftHeld) && (!rightHeld))
             {
                 // Soft drop runs five times faster than gravity and shares the same timer.
                 if (msElapsedLastFallUpdate + msElapsed > (200 / fallVelocity))
                 {
-                    if (IsMoveSpaceAvailable(number, true, false))
+                    if (IsMoveSpaceAvailable(player, true, false))
                     {
                         MovePiece(true, false);
                         msElapsedLastFallUpdate = 0;
                     }
                     else
                     {
-                        GameController.PieceHitBottom(number);
+                        GameController.PieceHitBottom(player);
                         stillPressingDown = true;
                         
                     }
@@ -329,14 +329,14 @@ namespace DorteNia.GameObjects
                     msElapsedLastFallUpdate += msElapsed;
             }
 
-            bool rightSpin = XBCInput.IsActionTriggered(playern, "SpinRight");
+            bool rightSpin = XBCInput.IsActionTriggered(playerNum, "SpinRight");
             if ((rightSpin) ||
-                (XBCInput.IsActionTriggered(playern, "SpinLeft")))
+                (XBCInput.IsActionTriggered(playerNum, "SpinLeft")))
             {
                 easySpin = true;
                 if (shape != Shapes.O)
                 {
-                    if (IsNormalRotateSpaceAvailable(number, rightSpin))
+                    if (IsNormalRotateSpaceAvailable(player, rightSpin))
                     {
                         RotatePiece(rightSpin);
                         msElapsedLastEasySpinUpdate = 0;
@@ -346,18 +346,16 @@ namespace DorteNia.GameObjects
                     }
                     else
                     {
-                        // The row correction is actually a column shift that pushes the piece back
-                        // inside the side walls. The column correction shifts rows.
-                        int rotSpaceCorrR = ExtendedRowRotateSpaceCorrection(number, rightSpin);
-                        int rotSpaceCorrC = ExtendedColRotateSpaceCorrection(number, rightSpin);
+                        int colShift = ExtendedRowRotateSpaceCorrection(player, rightSpin);
+                        int rowShift = ExtendedColRotateSpaceCorrection(player, rightSpin);
 
-                        if (rotSpaceCorrR != 0)
+                        if (colShift != 0)
                         {
                             // A wall kick moves the piece at most two cells.
-                            MovePiece(false, rotSpaceCorrR > 0 ? true : false);
-                            if (Math.Abs(rotSpaceCorrR) > 1)
+                            MovePiece(false, colShift > 0);
+                            if (Math.Abs(colShift) > 1)
                             {
-                                MovePiece(false, rotSpaceCorrR > 0 ? true : false);
+                                MovePiece(false, colShift > 0);
                             }
                             RotatePiece(rightSpin);
                             msElapsedLastEasySpinUpdate = 0;
@@ -365,12 +363,12 @@ namespace DorteNia.GameObjects
                             orientation += rightSpin ? 1 : -1;
                             orientation = (orientation + 4) % 4;
                         }
-                        else if (rotSpaceCorrC > 0)
+                        else if (rowShift > 0)
                         {
                             // Move down by the shift needed to bring squares that rotated above
                             // row 0 back onto the board.
                             MovePiece(true, false);
-                            if (rotSpaceCorrC > 1)
+                            if (rowShift > 1)
                             {
                                 MovePiece(true, false);
                             }
@@ -399,15 +397,15 @@ namespace DorteNia.GameObjects
 
             // The true argument is taken as a fresh press: it moves at once. A held key repeats
             // every 1000 / moveVelocity ms, which is 100 ms at the default of 10.
-            bool llL = XBCInput.IsLeftPressed(playern, true);
-            bool rrL = XBCInput.IsRightPressed(playern, true);
-            if ((llL) || (lL))
+            bool leftTriggered = XBCInput.IsLeftPressed(playerNum, true);
+            bool rightTriggered = XBCInput.IsRightPressed(playerNum, true);
+            if ((leftTriggered) || (leftHeld))
             {
                 easySpin = true;
-                if ((llL) ||
+                if ((leftTriggered) ||
                     (msElapsedLastEasySpinUpdate + msElapsed > (1000 / moveVelocity)))
                 {
-                    if (IsMoveSpaceAvailable(number, false, false))
+                    if (IsMoveSpaceAvailable(player, false, false))
                     {
                         MovePiece(false, false);
                         msElapsedLastEasySpinUpdate = 0;
@@ -418,13 +416,13 @@ namespace DorteNia.GameObjects
                     msElapsedLastEasySpinUpdate += msElapsed;
             }
 
-            if ((rrL) || (rL))
+            if ((rightTriggered) || (rightHeld))
             {
                 easySpin = true;
-                if ((rrL) ||
+                if ((rightTriggered) ||
                     (msElapsedLastEasySpinUpdate + msElapsed > (1000 / moveVelocity)))
                 {
-                    if (IsMoveSpaceAvailable(number, false, true))
+                    if (IsMoveSpaceAvailable(player, false, true))
                     {
                         MovePiece(false, true);
                         msElapsedLastEasySpinUpdate = 0;
@@ -444,27 +442,27 @@ namespace DorteNia.GameObjects
         {
             if (!right)
             {
-                int topc = rLocations[1];
-                int topr = cLocations[1];
+                int oldR1 = rLocations[1];
+                int oldC1 = cLocations[1];
                 rLocations[0] += rLocations[1];
                 cLocations[0] += cLocations[1];
                 rLocations[1] = rLocations[2];
                 cLocations[1] = cLocations[2];
-                rLocations[2] = -1 * topc;
-                cLocations[2] = -1 * topr;
+                rLocations[2] = -1 * oldR1;
+                cLocations[2] = -1 * oldC1;
                 rLocations[3] = rLocations[1] + rLocations[2];
                 cLocations[3] = cLocations[1] + cLocations[2];
             }
             else
             {
-                int lefc = rLocations[2];
-                int lefr = cLocations[2];
+                int oldR2 = rLocations[2];
+                int oldC2 = cLocations[2];
                 rLocations[0] += rLocations[2];
                 cLocations[0] += cLocations[2];
                 rLocations[2] = rLocations[1];
                 cLocations[2] = cLocations[1];
-                rLocations[1] = -1 * lefc;
-                cLocations[1] = -1 * lefr;
+                rLocations[1] = -1 * oldR2;
+                cLocations[1] = -1 * oldC2;
                 rLocations[3] = rLocations[1] + rLocations[2];
                 cLocations[3] = cLocations[1] + cLocations[2];
             }
@@ -472,64 +470,64 @@ namespace DorteNia.GameObjects
         }
 
         /// <summary>
-        /// Private and has no callers shown. UpdateQueue0 is the version that also handles Death
+        /// Private and never called. UpdateQueue0 is the version that also handles Death
         /// and the element lock.
         /// </summary>
         private void UpdateNextPiece()
         {
-            int playern;
+            int playerNum;
             if (isPlayer2)
             {
-                playern = (int) XBCInput.Player2;
+                playerNum = (int) XBCInput.Player2;
             }
             else
             {
-                playern = (int) XBCInput.Player1;
+                playerNum = (int) XBCInput.Player1;
             }
-            int number = XBCInput.PlayerNumber(playern);
+            int player = XBCInput.PlayerNumber(playerNum);
 
             Element.Elements elementToBuy = Element.Elements.None;
-            if (XBCInput.IsActionTriggered(playern, "BuyFire"))
+            if (XBCInput.IsActionTriggered(playerNum, "BuyFire"))
             {
                 elementToBuy = Element.Elements.Fire;
             }
-            if (XBCInput.IsActionTriggered(playern, "BuyAcid"))
+            if (XBCInput.IsActionTriggered(playerNum, "BuyAcid"))
             {
                 elementToBuy = Element.Elements.Acid;
             }
-            if (XBCInput.IsActionTriggered(playern, "BuyWater"))
+            if (XBCInput.IsActionTriggered(playerNum, "BuyWater"))
             {
                 elementToBuy = Element.Elements.Water;
             }
-            if (XBCInput.IsActionTriggered(playern, "BuyBomb"))
+            if (XBCInput.IsActionTriggered(playerNum, "BuyBomb"))
             {
                 elementToBuy = Element.Elements.Bomb;
             }
-            if (XBCInput.IsActionTriggered(playern, "BuyQuake"))
+            if (XBCInput.IsActionTriggered(playerNum, "BuyQuake"))
             {
                 elementToBuy = Element.Elements.Quake;
             }
 
-            // The player's side has to match the controller number, so the right gold pool pays.
-            if ((!isPlayer2) && (number == 0) && (elementToBuy != Element.Elements.None) &&
-                (GameController.CurrentGold1 >= GameController.CostForElement(number, elementToBuy)))
+            // The player's side has to match the player number, so the right gold pool pays.
+            if ((!isPlayer2) && (player == 0) && (elementToBuy != Element.Elements.None) &&
+                (GameController.CurrentGold1 >= GameController.CostForElement(player, elementToBuy)))
             {
 
-                Element.Elements[] elemenettsz = new Element.Elements[] {elementToBuy, elementToBuy,
+                Element.Elements[] boughtElements = new Element.Elements[] {elementToBuy, elementToBuy,
         elementToBuy, elementToBuy};
-                Reset(shape, elemenettsz);
+                Reset(shape, boughtElements);
 
-                GameController.CurrentGold1 -= GameController.CostForElement(number, elementToBuy);
+                GameController.CurrentGold1 -= GameController.CostForElement(player, elementToBuy);
                 GameController.UpdateRedout();
             }
-            if ((isPlayer2) && (number == 1) && (elementToBuy != Element.Elements.None) &&
-                (GameController.CurrentGold2 >= GameController.CostForElement(number, elementToBuy)))
+            if ((isPlayer2) && (player == 1) && (elementToBuy != Element.Elements.None) &&
+                (GameController.CurrentGold2 >= GameController.CostForElement(player, elementToBuy)))
             {
-                Element.Elements[] elemenettsz = new Element.Elements[] {elementToBuy, elementToBuy,
+                Element.Elements[] boughtElements = new Element.Elements[] {elementToBuy, elementToBuy,
         elementToBuy, elementToBuy};
-                Reset(shape, elemenettsz);
+                Reset(shape, boughtElements);
 
-                GameController.CurrentGold2 -= GameController.CostForElement(number, elementToBuy);
+                GameController.CurrentGold2 -= GameController.CostForElement(player, elementToBuy);
                 GameController.UpdateRedout();
             }
         }
@@ -786,7 +784,7 @@ namespace DorteNia.GameObjects
             int rowTemp;
             int screenr = 0;
             int screenc = 0;
-            int desiredColShift = 0;
+            int desiredRowShift = 0;
             for (int x = 1; x < 4; x++)
             {
                 rowTemp = rLocs[x];
@@ -794,7 +792,7 @@ namespace DorteNia.GameObjects
                 screenc = cLocs[0] + (right ? -rowTemp : rowTemp);
                 if (screenr < 0)
                 {
-                    desiredColShift = Math.Max(-1 * (screenr), desiredColShift);
+                    desiredRowShift = Math.Max(-1 * (screenr), desiredRowShift);
                 }
             }
 
@@ -805,53 +803,53 @@ namespace DorteNia.GameObjects
                 screenc = cLocs[0] + (right ? -rowTemp : rowTemp);
                 //                               rows cols
                 if (!GameController.IsSquareEmpty(player,
-                    screenr + desiredColShift, screenc))
+                    screenr + desiredRowShift, screenc))
                 {
                     return 0;
                 }
             }
-            if (!GameController.IsSquareEmpty(player, rLocs[0] + desiredColShift, cLocs[0]))
+            if (!GameController.IsSquareEmpty(player, rLocs[0] + desiredRowShift, cLocs[0]))
             {
                 return 0;
             }
-            return desiredColShift;
+            return desiredRowShift;
         }
 
         internal Element.Elements UpdateQueue0()
         {
-            int playern;
+            int playerNum;
             if (isPlayer2)
             {
-                playern = (int) XBCInput.Player2;
+                playerNum = (int) XBCInput.Player2;
             }
             else
             {
-                playern = (int) XBCInput.Player1;
+                playerNum = (int) XBCInput.Player1;
             }
-            int number = XBCInput.PlayerNumber(playern);
+            int player = XBCInput.PlayerNumber(playerNum);
 
             Element.Elements elementToBuy = Element.Elements.None;
-            if (XBCInput.IsActionTriggered(playern, "BuyFire"))
+            if (XBCInput.IsActionTriggered(playerNum, "BuyFire"))
             {
                 elementToBuy = Element.Elements.Fire;
             }
-            if (XBCInput.IsActionTriggered(playern, "BuyAcid"))
+            if (XBCInput.IsActionTriggered(playerNum, "BuyAcid"))
             {
                 elementToBuy = Element.Elements.Acid;
             }
-            if (XBCInput.IsActionTriggered(playern, "BuyWater"))
+            if (XBCInput.IsActionTriggered(playerNum, "BuyWater"))
             {
                 elementToBuy = Element.Elements.Water;
             }
-            if (XBCInput.IsActionTriggered(playern, "BuyBomb"))
+            if (XBCInput.IsActionTriggered(playerNum, "BuyBomb"))
             {
                 elementToBuy = Element.Elements.Bomb;
             }
-            if (XBCInput.IsActionTriggered(playern, "BuyQuake"))
+            if (XBCInput.IsActionTriggered(playerNum, "BuyQuake"))
             {
                 elementToBuy = Element.Elements.Quake;
             }
-            if (XBCInput.IsActionTriggered(playern, "BuyDeath"))
+            if (XBCInput.IsActionTriggered(playerNum, "BuyDeath"))
             {
                 elementToBuy = Element.Elements.Death;
             }
@@ -859,86 +857,86 @@ namespace DorteNia.GameObjects
             // Death is not paid for here; it is passed back to the caller. A locked element store
             // also returns without buying anything.
             if ((elementToBuy == Element.Elements.Death) || 
-                (GameController.ElementLock(number, 2)))
+                (GameController.ElementLock(player, 2)))
             {
                 return elementToBuy;
             }
             else if ((!isPlayer2) &&
                 (elementToBuy != Element.Elements.None) &&
-                (GameController.CurrentGold1 >= GameController.CostForElement(number, elementToBuy)))
+                (GameController.CurrentGold1 >= GameController.CostForElement(player, elementToBuy)))
             {
-                Element.Elements[] elemenettsz = new Element.Elements[] {elementToBuy, elementToBuy,
+                Element.Elements[] boughtElements = new Element.Elements[] {elementToBuy, elementToBuy,
         elementToBuy, elementToBuy};
-                Reset(shape, elemenettsz);
+                Reset(shape, boughtElements);
 
-                GameController.CurrentGold1 -= GameController.CostForElement(number, elementToBuy);
-                GameController.ElementLock(number, 1);
-                GameController.numPiecesBoughtSinceRegularDrop[number]++;
+                GameController.CurrentGold1 -= GameController.CostForElement(player, elementToBuy);
+                GameController.ElementLock(player, 1);
+                GameController.numPiecesBoughtSinceRegularDrop[player]++;
                 // Feat slots from 20 upward count purchases by element value, so a Fire purchase
                 // counts in slot 21.
-                game.FeatCounts[number][20 + (int)elementToBuy]++;
+                game.FeatCounts[player][20 + (int)elementToBuy]++;
             }
             else if ((isPlayer2) &&
                 (elementToBuy != Element.Elements.None) &&
-                (GameController.CurrentGold2 >= GameController.CostForElement(number, elementToBuy)))
+                (GameController.CurrentGold2 >= GameController.CostForElement(player, elementToBuy)))
             {
-                Element.Elements[] elemenettsz = new Element.Elements[] {elementToBuy, elementToBuy,
+                Element.Elements[] boughtElements = new Element.Elements[] {elementToBuy, elementToBuy,
         elementToBuy, elementToBuy};
-                Reset(shape, elemenettsz);
+                Reset(shape, boughtElements);
 
-                GameController.CurrentGold2 -= GameController.CostForElement(number, elementToBuy);
-                GameController.ElementLock(number, 1);
-                GameController.numPiecesBoughtSinceRegularDrop[number]++;
-                game.FeatCounts[number][20 + (int)elementToBuy]++;
+                GameController.CurrentGold2 -= GameController.CostForElement(player, elementToBuy);
+                GameController.ElementLock(player, 1);
+                GameController.numPiecesBoughtSinceRegularDrop[player]++;
+                game.FeatCounts[player][20 + (int)elementToBuy]++;
             }
 
             // This feat is awarded once, when Fire costs 80 or more in a two-player game.
             if ((!game.singlePlayer) && 
-                (GameController.CostForElement(number, Element.Elements.Fire) / 5 >= 16) &&
-                game.FeatCounts[number][5] == 0)
+                (GameController.CostForElement(player, Element.Elements.Fire) / 5 >= 16) &&
+                game.FeatCounts[player][5] == 0)
             {
-                game.FeatCounts[number][5] = 1;
+                game.FeatCounts[player][5] = 1;
                 GameController.StartNewRisingText("New Feat",
-                    (int)((number - 0.5f) * 640) - 90, 50, Color.Green, 700);
+                    (int)((player - 0.5f) * 640) - 90, 50, Color.Green, 700);
             }
 
             return Element.Elements.None;
         }
 
         /// <summary>
-        /// Takes a roll, probably 0 to 49. Groups of five map to elements, giving Fire 30%, Acid
+        /// Takes a roll from 0 to 49. Groups of five map to elements, giving Fire 30%, Acid
         /// 20%, Water 30%, Bomb 10% and Quake 10%. Values outside that range become Fire.
         /// </summary>
-        public static Element.Elements RandElement(int a)
+        public static Element.Elements RandElement(int roll)
         {
-            Element.Elements elementToBuy;
-            switch ((int)Math.Floor(a / 5d))
+            Element.Elements element;
+            switch ((int)Math.Floor(roll / 5d))
             {
                 case 0:
                 case 1:
                 case 2:
-                    elementToBuy = Element.Elements.Fire;
+                    element = Element.Elements.Fire;
                     break;
                 case 3:
                 case 4:
-                    elementToBuy = Element.Elements.Acid;
+                    element = Element.Elements.Acid;
                     break;
                 case 5:
                 case 6:
                 case 7:
-                    elementToBuy = Element.Elements.Water;
+                    element = Element.Elements.Water;
                     break;
                 case 8:
-                    elementToBuy = Element.Elements.Bomb;
+                    element = Element.Elements.Bomb;
                     break;
                 case 9:
-                    elementToBuy = Element.Elements.Quake;
+                    element = Element.Elements.Quake;
                     break;
                 default:
-                    elementToBuy = Element.Elements.Fire;
+                    element = Element.Elements.Fire;
                     break;
             }
-            return elementToBuy;
+            return element;
         }
 
         private void AddSavePieceMove(int move, int player)
