@@ -330,18 +330,17 @@ namespace DorteNia.GameObjects.States
         }
 
         /// <summary>
-        /// Note the argument order: the caller passes B as BackTriggered and A as StartTriggered. A
-        /// therefore returns to the title, and B shuts the game down.
+        /// A returns to the title, and B shuts the game down.
         /// </summary>
-        private IGameState DoExitConfirmation(int BackTriggered, int StartTriggered)
+        private IGameState DoExitConfirmation(int BTriggered, int ATriggered)
         {
-            if (StartTriggered >= 0)
+            if (ATriggered >= 0)
             {
                 screen = Screens.Title;
                 game.MenuVisible = false;
                 return this;
             }
-            else if(BackTriggered >= 0)
+            else if(BTriggered >= 0)
                 return states[GameState.Shutdown];
 
             return this;
@@ -425,7 +424,7 @@ namespace DorteNia.GameObjects.States
 
                 // In trial mode, Purchase is an extra fifth entry. Going up from Continue wraps to
                 // Exit when the game is bought, and to Purchase in trial mode.
-                if ((int)menuCurrentOption < 0)
+                if (menuCurrentOption < MenuOptions.Continue)
                 {
                     if (!Guide.IsTrialMode)
                         menuCurrentOption = MenuOptions.Exit;
@@ -440,12 +439,12 @@ namespace DorteNia.GameObjects.States
                 menuCurrentOption++;
                 if (!Guide.IsTrialMode)
                 {
-                    if ((int)menuCurrentOption > 3)
+                    if (menuCurrentOption > MenuOptions.Exit)
                         menuCurrentOption = MenuOptions.Continue;
                 }
                 else
                 {
-                    if ((int)menuCurrentOption > 4)
+                    if (menuCurrentOption > MenuOptions.Purchase)
                         menuCurrentOption = MenuOptions.Continue;
                 }
             }
@@ -680,7 +679,7 @@ namespace DorteNia.GameObjects.States
                     ResetProfiles();
                     CollectGameplayInitializeMenu();
                     ((Gameplay)previousState).stage = Stage.Initialize;
-                    return (Menu)states[GameState.Menu];
+                    return states[GameState.Menu];
                 }
             }
 
@@ -739,7 +738,7 @@ namespace DorteNia.GameObjects.States
                     ResetProfiles();
                     CollectGameplayInitializeMenu();
                     ((Gameplay)previousState).stage = Stage.Initialize;
-                    return (Menu)states[GameState.Menu];
+                    return states[GameState.Menu];
                 }
             }
 
@@ -889,7 +888,7 @@ namespace DorteNia.GameObjects.States
                         ResetProfiles();
                         CollectGameplayInitializeMenu();
                         ((Gameplay)previousState).stage = Stage.Initialize;
-                        return (Menu)states[GameState.Menu];
+                        return states[GameState.Menu];
                     }
                 }
             }
@@ -933,12 +932,12 @@ namespace DorteNia.GameObjects.States
                 optionsGamecurrentOption++;
                 if (!Guide.IsTrialMode)
                 {
-                    if ((int)optionsGamecurrentOption > 7)
+                    if (optionsGamecurrentOption > TitleOptions.Exit)
                         optionsGamecurrentOption = TitleOptions.Single;
                 }
                 else
                 {
-                    if ((int)optionsGamecurrentOption > 7)
+                    if (optionsGamecurrentOption > TitleOptions.Exit)
                         optionsGamecurrentOption = TitleOptions.Purchase;
                 }
 
@@ -958,12 +957,12 @@ namespace DorteNia.GameObjects.States
                 optionsGamecurrentOption--;
                 if (!Guide.IsTrialMode)
                 {
-                    if ((int)optionsGamecurrentOption < 1)
+                    if (optionsGamecurrentOption < TitleOptions.Single)
                         optionsGamecurrentOption = TitleOptions.Exit;
                 }
                 else
                 {
-                    if ((int)optionsGamecurrentOption < 0)
+                    if (optionsGamecurrentOption < TitleOptions.Purchase)
                         optionsGamecurrentOption = TitleOptions.Exit;
                 }
 
@@ -1279,23 +1278,23 @@ namespace DorteNia.GameObjects.States
 
             firstTry = false;
 
-            #region //RB AND //LB CONTROLLER CHECKS
-            int TemporaryRB = XBCInput.IsAnyoneTriggering("RB");
+            #region RB and LB controller checks
+            int RBTriggered = XBCInput.IsAnyoneTriggering("RB");
             int rb = featPlayerIndex;
 
             // RB steps forward through controllers 0–3 to the next one that has a signed-in gamer
             // with a storage device. Returning to the starting index also ends the search, so the
             // loop ends after at most four steps; with nobody signed in there is no search.
-            if (TemporaryRB >= 0)
+            if (RBTriggered >= 0)
             {
                 bool found = false;
 
                 while (!found && SignedInGamer.SignedInGamers.Count > 0)
                 {
                     rb = (rb + 1) % 4;
-                    foreach (SignedInGamer storagedevicechange in SignedInGamer.SignedInGamers)
+                    foreach (SignedInGamer signedInGamer in SignedInGamer.SignedInGamers)
                     {
-                        if (rb == featPlayerIndex || ((int)storagedevicechange.PlayerIndex == rb && game.Storage.DoesPlayerDeviceExist(storagedevicechange.Gamertag)))
+                        if (rb == featPlayerIndex || ((int)signedInGamer.PlayerIndex == rb && game.Storage.DoesPlayerDeviceExist(signedInGamer.Gamertag)))
                         {
                             featsRequested = true;
                             found = true;
@@ -1307,9 +1306,9 @@ namespace DorteNia.GameObjects.States
                 featPlayerIndex = rb;
             }
 
-            int TemporaryLB = XBCInput.IsAnyoneTriggering("LB");
+            int LBTriggered = XBCInput.IsAnyoneTriggering("LB");
             int lb = featPlayerIndex;
-            if (TemporaryLB >= 0)
+            if (LBTriggered >= 0)
             {
                 bool found = false;
 
@@ -1318,9 +1317,9 @@ namespace DorteNia.GameObjects.States
                     // Adding 3 mod 4 steps back by one without going negative. For example, from
                     // controller 0, (0 + 3) % 4 = 3.
                     lb = (lb + 3) % 4;
-                    foreach (SignedInGamer storagedevicechange in SignedInGamer.SignedInGamers)
+                    foreach (SignedInGamer signedInGamer in SignedInGamer.SignedInGamers)
                     {
-                        if (lb == featPlayerIndex || ((int)storagedevicechange.PlayerIndex == lb && game.Storage.DoesPlayerDeviceExist(storagedevicechange.Gamertag)))
+                        if (lb == featPlayerIndex || ((int)signedInGamer.PlayerIndex == lb && game.Storage.DoesPlayerDeviceExist(signedInGamer.Gamertag)))
                         {
                             featsRequested = true;
                             found = true;
@@ -2680,7 +2679,7 @@ namespace DorteNia.GameObjects.States
                 {
                     case 1:
 
-                        boldFont.DrawText("" + "Versus Computer", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 40);
+                        boldFont.DrawText("Versus Computer", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 40);
                         boldFont.TextColor = Color.White;
                         boldFont.DrawText("<                 >  Score", game.OffsetX_TitleSafeAreaLeft + 775, game.OffsetY_TitleSafeAreaTop + 40);
 
@@ -2688,7 +2687,7 @@ namespace DorteNia.GameObjects.States
 
                     case 2:
 
-                        boldFont.DrawText("" + "Death Dealer", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 40);
+                        boldFont.DrawText("Death Dealer", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 40);
                         boldFont.TextColor = Color.White;
                         boldFont.DrawText("<              >  Pieces", game.OffsetX_TitleSafeAreaLeft + 775, game.OffsetY_TitleSafeAreaTop + 40);
 
@@ -2696,7 +2695,7 @@ namespace DorteNia.GameObjects.States
 
                     case 3:
 
-                        boldFont.DrawText("" + "Gold Rush", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 40);
+                        boldFont.DrawText("Gold Rush", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 40);
                         boldFont.TextColor = Color.White;
                         boldFont.DrawText("<           >  Gold", game.OffsetX_TitleSafeAreaLeft + 775, game.OffsetY_TitleSafeAreaTop + 40);
 
@@ -2704,7 +2703,7 @@ namespace DorteNia.GameObjects.States
 
                     default:
 
-                        boldFont.DrawText("" + "Versus", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 40);
+                        boldFont.DrawText("Versus", game.OffsetX_TitleSafeAreaLeft + 800, game.OffsetY_TitleSafeAreaTop + 40);
                         boldFont.TextColor = Color.White;
                         boldFont.DrawText("<        >  Score", game.OffsetX_TitleSafeAreaLeft + 775, game.OffsetY_TitleSafeAreaTop + 40);
 
@@ -2906,27 +2905,27 @@ namespace DorteNia.GameObjects.States
                     X.Draw();
                 }
 
-                string mode1name = "Versus Computer";
-                string mode1desc = "Defeat the menacing Computer AI.";
+                string modeName = "Versus Computer";
+                string modeDescription = "Defeat the menacing Computer AI.";
 
                 if (game.singlePlayerMode == 1)
                 {
-                    mode1name = "Death Dealer";
-                    mode1desc = "Buy as many death pieces as possible.";
+                    modeName = "Death Dealer";
+                    modeDescription = "Buy as many death pieces as possible.";
                 }
                 else if (game.singlePlayerMode == 2)
                 {
-                    mode1name = "Gold Rush";
-                    mode1desc = "Gather as much gold as possible.";
+                    modeName = "Gold Rush";
+                    modeDescription = "Gather as much gold as possible.";
                 }
 
-                gameFont.DrawText(mode1name, curView.TitleSafeArea.Center.X - (int)(game.ModeNineFont.MeasureString(mode1name).X / 2), 
+                gameFont.DrawText(modeName, curView.TitleSafeArea.Center.X - (int)(game.ModeNineFont.MeasureString(modeName).X / 2), 
                     game.OffsetY_TitleSafeAreaTop + 200 + 100);
                 gameFont.DrawText("     Change", curView.TitleSafeArea.Center.X - 60, 
                     game.OffsetY_TitleSafeAreaTop + 200 + 127);
                 buttonFont.DrawText("(", curView.TitleSafeArea.Center.X - 60, 
                     game.OffsetY_TitleSafeAreaTop + 200 + 102, 0.4f, 0.4f, false);
-                gameFont.DrawText(mode1desc, curView.TitleSafeArea.Center.X - (int)(game.ModeNineFont.MeasureString(mode1desc).X / 2),
+                gameFont.DrawText(modeDescription, curView.TitleSafeArea.Center.X - (int)(game.ModeNineFont.MeasureString(modeDescription).X / 2),
                     game.OffsetY_TitleSafeAreaTop + 200 + 180);
             }
 
@@ -3004,7 +3003,7 @@ namespace DorteNia.GameObjects.States
             else
             {
                 tempView = currentViewport.Value;
-                darkTexture.Size = new Vector2((int)tempView.Width, (int)tempView.Height);
+                darkTexture.Size = new Vector2(tempView.Width, tempView.Height);
             }
             graphics.Viewport = tempView;
 
@@ -3226,7 +3225,7 @@ namespace DorteNia.GameObjects.States
             TextHelper playerFont = new TextHelper();
             playerFont.Initialize(game, game.GothicFont);
 
-            Gameplay theGameToo = (Gameplay)states[GameState.Gameplay];
+            Gameplay gameplay = (Gameplay)states[GameState.Gameplay];
             if (profileSprites[0].Size.X != 1)
             {
                 profileSprites[0].PosX = 30;
@@ -3252,22 +3251,22 @@ namespace DorteNia.GameObjects.States
             gameFont.TextColor = Color.White;
             gameFont.DrawText("Game Over", 250, 20);
             // Gametime is in seconds and is shown as m:ss. For example, 125 gives 2:05.
-            gameFont.DrawText("Time - " + ((int)(theGameToo.data.Gametime / 60)).ToString() + ":" + ((int)(theGameToo.data.Gametime % 60)).ToString("D2"), 240, 60);
-            gameFont.DrawText("Level - " + theGameToo.data.Level.ToString(), 250, 90);
+            gameFont.DrawText("Time - " + ((int)(gameplay.data.Gametime / 60)).ToString() + ":" + ((int)(gameplay.data.Gametime % 60)).ToString("D2"), 240, 60);
+            gameFont.DrawText("Level - " + gameplay.data.Level.ToString(), 250, 90);
 
             playerFont.TextColor = Color.Turquoise;
             playerFont.DrawText(XBCInput.Player1Name, 20, 130);
             playerFont.TextColor = Color.Silver;
-            playerFont.DrawText("Score - " + theGameToo.data.Score[0].ToString(), 20, 160);
-            playerFont.DrawText("Gold - " + theGameToo.data.Gold[0].ToString(), 20, 190);
+            playerFont.DrawText("Score - " + gameplay.data.Score[0].ToString(), 20, 160);
+            playerFont.DrawText("Gold - " + gameplay.data.Gold[0].ToString(), 20, 190);
 
             if (XBCInput.Player2Name != "")
             {
                 playerFont.TextColor = Color.Yellow;
                 playerFont.DrawText(XBCInput.Player2Name, 480, 130, 1, 1, true);
                 playerFont.TextColor = Color.Silver;
-                playerFont.DrawText("Score - " + theGameToo.data.Score[1].ToString(), 480, 160, 1, 1, true);
-                playerFont.DrawText("Gold - " + theGameToo.data.Gold[1].ToString(), 480, 190, 1, 1, true);
+                playerFont.DrawText("Score - " + gameplay.data.Score[1].ToString(), 480, 160, 1, 1, true);
+                playerFont.DrawText("Gold - " + gameplay.data.Gold[1].ToString(), 480, 190, 1, 1, true);
             }
             else
             {
@@ -3282,7 +3281,7 @@ namespace DorteNia.GameObjects.States
                 if (game.singlePlayerMode == 2)
                 {
                     playerFont.DrawText("Gold Rush", 480, 160, 1, 1, true);
-                    playerFont.DrawText(theGameToo.data.Gold[0].ToString(), 480, 190, 1, 1, true);
+                    playerFont.DrawText(gameplay.data.Gold[0].ToString(), 480, 190, 1, 1, true);
                 }
             }
 
