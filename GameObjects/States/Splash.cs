@@ -16,10 +16,10 @@ namespace DorteNia.GameObjects.States
         private GraphicsDevice graphics;
 
         private Texture2D splash, splashshine, wav,
-            speaker_1, speaker_2, speaker_3, onePixelTex;
+            speaker_1, speaker_2, noiseBurst, onePixelTex;
 
         private Effect shine;
-        private Viewport waveform;
+        private Viewport speakerViewport;
 
         private Game1 game;
         private bool red;
@@ -48,13 +48,13 @@ namespace DorteNia.GameObjects.States
             wav = game.Content.Load<Texture2D>(game.Content.RootDirectory + "\\Textures\\Misc\\evvidex_wav3");
             speaker_1 = game.Content.Load<Texture2D>(game.Content.RootDirectory + "\\Textures\\Misc\\speakerboxes_1");
             speaker_2 = game.Content.Load<Texture2D>(game.Content.RootDirectory + "\\Textures\\Misc\\speakerboxes_2");
-            speaker_3 = game.Content.Load<Texture2D>(game.Content.RootDirectory + "\\Textures\\effects\\noiseburst1");
+            noiseBurst = game.Content.Load<Texture2D>(game.Content.RootDirectory + "\\Textures\\effects\\noiseburst1");
 
             // Copies the current viewport, then narrows it to x 400 and width 480; Draw swaps it
             // in only for the speaker image.
-            this.waveform = this.graphics.Viewport; 
-            this.waveform.X = 400;        
-            this.waveform.Width = 480;
+            this.speakerViewport = this.graphics.Viewport; 
+            this.speakerViewport.X = 400;        
+            this.speakerViewport.Width = 480;
             this.rand = new Random();
 
             // Row 1 holds the fixed burst directions, row 0 the current scaled offsets that
@@ -85,11 +85,9 @@ namespace DorteNia.GameObjects.States
 
         public IGameState Update(GameTime gametime, IGameState LastActiveState)
         {
-            TimeSpan timeSpan = gametime.TotalGameTime;
-
             // Timing is measured from one second of total game time, so the schedule below starts
             // one second after the game starts, not when this state becomes active.
-            double delay = timeSpan.TotalSeconds - 1.0;
+            double delay = gametime.TotalGameTime.TotalSeconds - 1.0;
             // At 8 seconds past that offset the splash ends and the menu state is returned.
             if (delay >= 8.0)
                 return states[GameState.Menu];
@@ -105,88 +103,88 @@ namespace DorteNia.GameObjects.States
 
             // The flash intervals are fixed windows in seconds; an update outside every window
             // leaves red false, and between 7 and 8 seconds nothing flashes.
-            if (delay < 3.3299999237060547)
+            if (delay < 3.33f)
             {
                 // number 1
-                if (delay >= 0.20000000298023224 && delay <= 0.3400000035762787)
+                if (delay >= 0.2f && delay <= 0.34f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 0.4000000059604645 && delay <= 0.5400000214576721)
+                else if (delay >= 0.4f && delay <= 0.54f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 0.5899999737739563 && delay <= 0.6200000047683716)
+                else if (delay >= 0.59f && delay <= 0.62f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 0.7799999713897705 && delay <= 0.8199999928474426)
+                else if (delay >= 0.78f && delay <= 0.82f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 0.8799999952316284 && delay <= 1.0199999809265137)
+                else if (delay >= 0.88f && delay <= 1.02f)
                 {
                     this.red = true;
                 }
                 // number 2
-                else if (delay >= 1.1699999570846558 && delay <= 1.2100000381469727)
+                else if (delay >= 1.17f && delay <= 1.21f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 1.2599999904632568 && delay <= 1.399999976158142)
+                else if (delay >= 1.26f && delay <= 1.4f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 1.4500000476837158 && delay <= 1.4900000095367432)
+                else if (delay >= 1.45f && delay <= 1.49f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 1.6399999856948853 && delay <= 1.7799999713897705)
+                else if (delay >= 1.64f && delay <= 1.78f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 1.8300000429153442 && delay <= 1.8799999952316284)
+                else if (delay >= 1.83f && delay <= 1.88f)
                 {
                     this.red = true;
                 }
                 // number 3 
-                else if (delay >= 1.940000057220459 && delay <= 1.9800000190734863)
+                else if (delay >= 1.94f && delay <= 1.98f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 2.0299999713897705 && delay <= 2.069999933242798)
+                else if (delay >= 2.03f && delay <= 2.07f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 2.2200000286102295 && delay <= 2.259999990463257)
+                else if (delay >= 2.22f && delay <= 2.26f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 2.319999933242798 && delay <= 2.4600000381469727)
+                else if (delay >= 2.32f && delay <= 2.46f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 2.509999990463257 && delay <= 2.549999952316284)
+                else if (delay >= 2.51f && delay <= 2.55f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 2.5999999046325684 && delay <= 2.640000104904175)
+                else if (delay >= 2.6f && delay <= 2.64f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 2.7899999618530273 && delay <= 2.8399999141693115)
+                else if (delay >= 2.79f && delay <= 2.84f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 2.990000009536743 && delay <= 3.130000114440918)
+                else if (delay >= 2.99f && delay <= 3.13f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 3.180000066757202 && delay <= 3.2200000286102295)
+                else if (delay >= 3.18f && delay <= 3.22f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 3.2799999713897705 && delay <= 3.319999933242798)
+                else if (delay >= 3.28f && delay <= 3.32f)
                 {
                     this.red = true;
                 }
@@ -194,84 +192,84 @@ namespace DorteNia.GameObjects.States
             else if (delay < 7.0)
             {
                 // number 1
-                if (delay >= 3.799999952316284 && delay <= 3.8399999141693115)
+                if (delay >= 3.8f && delay <= 3.84f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 3.9000000953674316 && delay <= 4.039999961853027)
+                else if (delay >= 3.9f && delay <= 4.04f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 4.190000057220459 && delay <= 4.230000019073486)
+                else if (delay >= 4.19f && delay <= 4.23f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 4.28000020980835 && delay <= 4.329999923706055)
+                else if (delay >= 4.28f && delay <= 4.33f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 4.480000019073486 && delay <= 4.519999980926514)
+                else if (delay >= 4.48f && delay <= 4.52f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 4.570000171661377 && delay <= 4.710000038146973)
+                else if (delay >= 4.57f && delay <= 4.71f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 4.760000228881836 && delay <= 4.809999942779541)
+                else if (delay >= 4.76f && delay <= 4.81f)
                 {
                     this.red = true;
                 }
                 // number 2
-                else if (delay >= 4.949999809265137 && delay <= 5.0)
+                else if (delay >= 4.95f && delay <= 5.0)
                 {
                     this.red = true;
                 }
-                else if (delay >= 5.050000190734863 && delay <= 5.190000057220459)
+                else if (delay >= 5.05f && delay <= 5.19f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 5.25 && delay <= 5.380000114440918)
+                else if (delay >= 5.25 && delay <= 5.38f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 5.53000020980835 && delay <= 5.570000171661377)
+                else if (delay >= 5.53f && delay <= 5.57f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 5.630000114440918 && delay <= 5.769999980926514)
+                else if (delay >= 5.63f && delay <= 5.77f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 5.920000076293945 && delay <= 5.960000038146973)
+                else if (delay >= 5.92f && delay <= 5.96f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 6.010000228881836 && delay <= 6.059999942779541)
+                else if (delay >= 6.01f && delay <= 6.06f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 6.110000133514404 && delay <= 6.150000095367432)
+                else if (delay >= 6.11f && delay <= 6.15f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 6.199999809265137 && delay <= 6.340000152587891)
+                else if (delay >= 6.2f && delay <= 6.34f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 6.489999771118164 && delay <= 6.53000020980835)
+                else if (delay >= 6.49f && delay <= 6.53f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 6.679999828338623 && delay <= 6.730000019073486)
+                else if (delay >= 6.68f && delay <= 6.73f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 6.78000020980835 && delay <= 6.820000171661377)
+                else if (delay >= 6.78f && delay <= 6.82f)
                 {
                     this.red = true;
                 }
-                else if (delay >= 6.869999885559082 && delay <= 6.920000076293945)
+                else if (delay >= 6.87f && delay <= 6.92f)
                 {
                     this.red = true;
                 }
@@ -287,13 +285,13 @@ namespace DorteNia.GameObjects.States
 
             // Shine parameter cycles from 0 to 1 every 1400 ms of total game time; e.g. 2100 ms
             // gives 1.5, which wraps to 0.5.
-            float num = (float)gametime.TotalGameTime.TotalMilliseconds / 1400f;
-            if (num > 1f)
-                num %= 1f;
+            float shineValue = (float)gametime.TotalGameTime.TotalMilliseconds / 1400f;
+            if (shineValue > 1f)
+                shineValue %= 1f;
 
-            shine.Parameters["shinevar"].SetValue(num);
+            shine.Parameters["shinevar"].SetValue(shineValue);
 
-            System.Diagnostics.Trace.WriteLine(num);
+            System.Diagnostics.Trace.WriteLine(shineValue);
 
             return this;
         }
@@ -385,7 +383,7 @@ namespace DorteNia.GameObjects.States
             // The full viewport is saved and restored so only the speaker image is clipped to the
             // narrowed area.
             Viewport viewport = this.graphics.Viewport;
-            this.graphics.Viewport = this.waveform;
+            this.graphics.Viewport = this.speakerViewport;
 
             if (this.red)
             {
@@ -419,7 +417,7 @@ namespace DorteNia.GameObjects.States
                 wav.Dispose();
                 speaker_1.Dispose();
                 speaker_2.Dispose();
-                speaker_3.Dispose();
+                noiseBurst.Dispose();
                 onePixelTex.Dispose();
                 shine.Dispose();
             }
