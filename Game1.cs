@@ -311,15 +311,15 @@ namespace DorteNia
                                         // Slots 0 and 2 pick BaseLine1 to BaseLine5, so the bound
                                         // is 5. The other slots index all seven MusicList entries,
                                         // so the bound is 7.
-                                        int legalRand = myRand.Next((i == 0 || i == 2) ? 5 : 7);
+                                        int cueIndex = myRand.Next((i == 0 || i == 2) ? 5 : 7);
                                         String cueName = "BaseLine1";
                                         switch (i)
                                         {
-                                            case 0: cueName = "BaseLine" + (1 + legalRand); break;
-                                            case 1: cueName = MusicList[legalRand]; break;
-                                            case 2: cueName = "BaseLine" + (1 + legalRand); break;
-                                            case 3: cueName = MusicList[legalRand]; break;
-                                            case 4: cueName = MusicList[legalRand]; break;
+                                            case 0: cueName = "BaseLine" + (1 + cueIndex); break;
+                                            case 1: cueName = MusicList[cueIndex]; break;
+                                            case 2: cueName = "BaseLine" + (1 + cueIndex); break;
+                                            case 3: cueName = MusicList[cueIndex]; break;
+                                            case 4: cueName = MusicList[cueIndex]; break;
                                         }
                                         PlayingMusic[i] = MSBank.GetCue(cueName);
                                         PlayingMusic[i].SetVariable("Volume", 50f);

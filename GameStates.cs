@@ -56,12 +56,12 @@ namespace DorteNia
         public void Initialize(GraphicsDevice gd)
         {
             // Walks every enum slot, so slots with no state object come back null and are skipped.
-            IEnumerator states = this.GetEnumerator();
-            while(states.MoveNext())
+            IEnumerator enumerator = this.GetEnumerator();
+            while(enumerator.MoveNext())
             {
-                if (states.Current != null)
+                if (enumerator.Current != null)
                 {
-                    ((IGameState)states.Current).Initialize(this, gd);
+                    ((IGameState)enumerator.Current).Initialize(this, gd);
                 }
 
             }

@@ -46,8 +46,8 @@ namespace DorteNia.GameObjects
         private Color EColor;
         public Color Color { get { return this.EColor; } set { this.EColor = value; } }
 
-        private Elements EE;
-        public Elements ElementEnum { get { return this.EE; } set { this.EE = value; } }
+        private Elements elementEnum;
+        public Elements ElementEnum { get { return this.elementEnum; } set { this.elementEnum = value; } }
 
         /// <summary>
         /// Only None through Death are mapped; any other value leaves both fields at their
@@ -57,13 +57,13 @@ namespace DorteNia.GameObjects
         {
             switch (e)
             {
-                case Elements.None: EColor = Color.White; EE = Elements.None; break;
-                case Elements.Fire: EColor = Color.Orange; EE = Elements.Fire; break;
-                case Elements.Acid: EColor = Color.GreenYellow; EE = Elements.Acid; break;
-                case Elements.Bomb: EColor = Color.Red; EE = Elements.Bomb; break;
-                case Elements.Quake: EColor = Color.BurlyWood; EE = Elements.Quake; break;
-                case Elements.Water: EColor = Color.Aquamarine; EE = Elements.Water; break;
-                case Elements.Death: EColor = Color.Black; EE = Elements.Death; break;
+                case Elements.None: EColor = Color.White; elementEnum = Elements.None; break;
+                case Elements.Fire: EColor = Color.Orange; elementEnum = Elements.Fire; break;
+                case Elements.Acid: EColor = Color.GreenYellow; elementEnum = Elements.Acid; break;
+                case Elements.Bomb: EColor = Color.Red; elementEnum = Elements.Bomb; break;
+                case Elements.Quake: EColor = Color.BurlyWood; elementEnum = Elements.Quake; break;
+                case Elements.Water: EColor = Color.Aquamarine; elementEnum = Elements.Water; break;
+                case Elements.Death: EColor = Color.Black; elementEnum = Elements.Death; break;
             }
         }
         #region GameObject

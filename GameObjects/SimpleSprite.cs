@@ -33,9 +33,7 @@ namespace DorteNia.GameObjects
                 // of collisionRect.Left, not one less.
                 int x = (int) pos.X + collisionRect.Left;
                 int y = (int) pos.Y + collisionRect.Top;
-                Microsoft.Xna.Framework.Rectangle ret = new
-          Microsoft.Xna.Framework.Rectangle(x, y, collisionRect.Width, collisionRect.Height);
-                return ret; }
+                return new Microsoft.Xna.Framework.Rectangle(x, y, collisionRect.Width, collisionRect.Height); }
                 // The value set here is an offset box relative to pos; the getter adds pos, so
                 // reading back does not return what was set once pos is nonzero.
                 set { collisionRect = value; }
@@ -201,11 +199,11 @@ namespace DorteNia.GameObjects
             // division by zero (infinity or NaN as floats).
             float lenX = 1.0f;
             if (size.X != sourceRect.Width)
-                lenX = (float) size.X / sourceRect.Width;
+                lenX = size.X / sourceRect.Width;
               // sets the default
             float lenY = 1.0f;
             if (size.Y != sourceRect.Height)
-                lenY = (float) size.Y / sourceRect.Height;
+                lenY = size.Y / sourceRect.Height;
                   // sets the default
 
             // overwrites the defaults if scaling needed
@@ -232,7 +230,7 @@ namespace DorteNia.GameObjects
         /// <summary>
         /// Sprite for batch rendering
         /// </summary>
-        private Microsoft.Xna.Framework.Graphics.SpriteBatch sprite = null;
+        private Microsoft.Xna.Framework.Graphics.SpriteBatch spriteBatch = null;
         /// <summary>
         /// Determines if the sprite is disposing.
         /// </summary>
@@ -293,7 +291,7 @@ namespace DorteNia.GameObjects
         public void Initialize()
         {
             // With a texture already assigned, the name is not needed; without both there is
-            // nothing to load, and sprite stays null, so every Draw method either returns early
+            // nothing to load, and spriteBatch stays null, so every Draw method either returns early
             // or, for DrawFlip and DrawRotate, fails on the null batch.
             if (tex == null) // no need to check for texture name
             {
@@ -301,7 +299,7 @@ namespace DorteNia.GameObjects
                     return;
             }
 
-            sprite = new SpriteBatch(this.game.GraphicsDevice);
+            spriteBatch = new SpriteBatch(this.game.GraphicsDevice);
 
             // size in pixels of the graphic displayed as a sprite
             pos = new Vector2(0.0f, 0.0f);
@@ -359,7 +357,7 @@ namespace DorteNia.GameObjects
 
             // Dispose only raises the flag; drawing stops but the batch and texture are not
             // released here.
-            if (null == sprite || disposing)
+            if (null == spriteBatch || disposing)
             {
                 return;
             }
@@ -371,7 +369,7 @@ namespace DorteNia.GameObjects
                 {
                 // The game's globalTransformation applies to every draw, so pos is in game
                 // coordinates, not screen pixels.
-                sprite.Begin(
+                spriteBatch.Begin(
                     SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, game.globalTransformation);
 
                     // A zero factor on either axis would draw nothing, so both axes fall back to
@@ -385,19 +383,19 @@ namespace DorteNia.GameObjects
 
                     // Rotation and origin are fixed at zero here, so RotationAroundZ and Center
                     // only affect DrawRotate.
-                    sprite.Draw(this.tex, pos, sourceRect, clColor, // color unmodified
+                    spriteBatch.Draw(this.tex, pos, sourceRect, clColor, // color unmodified
                         0.0f, new Vector2(0.0f, 0.0f), scaleV,
                         SpriteEffects.None, 1.0f);
                         
 
-                    sprite.End();
+                    spriteBatch.End();
 
                 }
                 catch (Microsoft.Xna.Framework.Graphics.DriverInternalErrorException)
                 {
                     try
                     {
-                        sprite.End();
+                        spriteBatch.End();
                     }
                     catch // silently fail if we cannot close
                     {
@@ -407,9 +405,9 @@ namespace DorteNia.GameObjects
                 {
                     try
                     {
-                        if (null != sprite && !disposing)
+                        if (null != spriteBatch && !disposing)
                         {
-                            sprite.End();
+                            spriteBatch.End();
                         }
                     }
                     catch
@@ -440,7 +438,7 @@ namespace DorteNia.GameObjects
                 return;
             }
 
-            if (null == sprite || disposing)
+            if (null == spriteBatch || disposing)
             {
                 return;
             }
@@ -452,7 +450,7 @@ namespace DorteNia.GameObjects
                 {
                     // Additive blend adds the sprite's colour to what is already drawn, so dark
                     // pixels change little and overlaps brighten.
-                    sprite.Begin(
+                    spriteBatch.Begin(
                         SpriteBlendMode.Additive, SpriteSortMode.Deferred, SaveStateMode.None, game.globalTransformation);
 
                     if (scaleV.X == 0.0f || scaleV.Y == 0.0f)
@@ -462,19 +460,19 @@ namespace DorteNia.GameObjects
                     }
 
 
-                    sprite.Draw(this.tex, pos, sourceRect, clColor, // color unmodified
+                    spriteBatch.Draw(this.tex, pos, sourceRect, clColor, // color unmodified
                         0.0f, new Vector2(0.0f, 0.0f), scaleV,
                         SpriteEffects.None, 1.0f);
 
 
-                    sprite.End();
+                    spriteBatch.End();
 
                 }
                 catch (Microsoft.Xna.Framework.Graphics.DriverInternalErrorException)
                 {
                     try
                     {
-                        sprite.End();
+                        spriteBatch.End();
                     }
                     catch // silently fail if we cannot close
                     {
@@ -484,9 +482,9 @@ namespace DorteNia.GameObjects
                 {
                     try
                     {
-                        if (null != sprite && !disposing)
+                        if (null != spriteBatch && !disposing)
                         {
-                            sprite.End();
+                            spriteBatch.End();
                         }
                     }
                     catch
@@ -500,7 +498,7 @@ namespace DorteNia.GameObjects
         public void Dispose()
         {
             disposing = true;
-            if (sprite != null) sprite.Dispose();
+            if (spriteBatch != null) spriteBatch.Dispose();
         }
 
         /// <summary>
@@ -517,7 +515,7 @@ namespace DorteNia.GameObjects
             // loaded?
             if (tex != null)
             {
-                sprite.Begin(
+                spriteBatch.Begin(
                     SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, game.globalTransformation);
 
                 if (scaleV.X == 0.0f || scaleV.Y == 0.0f)
@@ -526,12 +524,12 @@ namespace DorteNia.GameObjects
                     scaleV.Y = 1.0f;
                 }
 
-                    sprite.Draw(this.tex, pos, sourceRect, clColor, // color unmodified
+                    spriteBatch.Draw(this.tex, pos, sourceRect, clColor, // color unmodified
                      0.0f, new Vector2(0.0f, 0.0f), scaleV,
                     SpriteEffects.FlipHorizontally, 1.0f);
                 
 
-                sprite.End();
+                spriteBatch.End();
             }
         }
 
@@ -545,13 +543,13 @@ namespace DorteNia.GameObjects
             // loaded?
             if (tex != null)
             {
-                sprite.Begin(
+                spriteBatch.Begin(
                     SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, game.globalTransformation);
 
                 // Passing null draws the whole texture regardless of SourceRectangle, and the
                 // uniform scale is used instead of scaleV, so Size, Width and Height have no
                 // effect here.
-                sprite.Draw(tex, // draws the texture
+                spriteBatch.Draw(tex, // draws the texture
                     pos, // center coordinates
                     null, // rectangle containing the source texture
                     clColor, // color unmodified
@@ -565,7 +563,7 @@ namespace DorteNia.GameObjects
                 
                
 
-                sprite.End();
+                spriteBatch.End();
             }
         }
 

@@ -50,7 +50,7 @@ namespace DorteNia.Utilities
             Feats[6] = new Feat("Overtime", "Win a game longer than 10 minutes.", 1);
             Feats[7] = new Feat("Kilo", "Clear 1000 areas.", 1000);
             // Slots 8..19 are blank placeholders past NUM_FEATS, so they are never listed.
-            for (int i = 8; i < 20; i++)
+            for (int i = NUM_FEATS; i < 20; i++)
             {
                 Feats[i] = new Feat("", "",1);
             }

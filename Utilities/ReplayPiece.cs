@@ -43,9 +43,9 @@ namespace DorteNia.Utilities
         public DorteNia.GameObjects.Element.Elements[] ElementEnums
         {
             // Returns a fresh array each call, so changing it does not change the blocks.
-            get { DorteNia.GameObjects.Element.Elements[] temp = 
+            get { return
                 new DorteNia.GameObjects.Element.Elements[4] {this.ra4Squares[0].Element, 
-                    this.ra4Squares[1].Element, this.ra4Squares[2].Element, this.ra4Squares[3].Element}; return temp; }
+                    this.ra4Squares[1].Element, this.ra4Squares[2].Element, this.ra4Squares[3].Element}; }
         }
         public DorteNia.GameObjects.Element.Elements ElementEnumNum(int i)
         {
@@ -167,8 +167,8 @@ namespace DorteNia.Utilities
             for (int i = 0; i < 4; i++)
             {
                 this.ra4Squares[i].Element = e[i];
-                this.ra4Squares[i].SetNewTexture(((DorteNia.GameObjects.Element.Elements)e[i]).ToString(),
-                    random.Next(game.textureManager.elementTextureContent[((DorteNia.GameObjects.Element.Elements)e[i]).ToString()].Length));
+                this.ra4Squares[i].SetNewTexture(e[i].ToString(),
+                    random.Next(game.textureManager.elementTextureContent[e[i].ToString()].Length));
             }
             this.shape = s;
             SetPieceStartPositions(s);

@@ -57,7 +57,7 @@ namespace DorteNia.Utilities
         private BasicPrimitives progressBar = null;
         private BasicPrimitives rect = null;
 
-        private bool curSinglePlayer = false;
+        private bool savedSinglePlayer = false;
 
         private int numPlayers = 1;
 
@@ -74,7 +74,7 @@ namespace DorteNia.Utilities
 
             // Saves the game's single-player flag and forces it off while the replay is showing,
             // because both boards are always drawn; Dispose puts the saved value back.
-            curSinglePlayer = game.singlePlayer;
+            savedSinglePlayer = game.singlePlayer;
             game.singlePlayer = false;
 
             ReplayField = new SaveReplayFieldData[2][];
@@ -139,7 +139,7 @@ namespace DorteNia.Utilities
                 {
                     // The Jobs value for queue slot i is 2 + i, so the three queue pieces use jobs
                     // 2, 3 and 4, and Update later maps a job back to its slot with job - 2.
-                    PieceQueue[k][i] = new ReplayPiece(game, Piece.Shapes.I, temp, (Piece.Jobs)(2 + i), this.squareDraw);
+                    PieceQueue[k][i] = new ReplayPiece(game, Piece.Shapes.I, temp, Piece.Jobs.Q1 + i, this.squareDraw);
                     PieceQueue[k][i].Initialize();
                     PieceQueue[k][i].IsPlayer2 = k > 0;
                 }
@@ -209,9 +209,7 @@ namespace DorteNia.Utilities
 
             TotalMs = 0;
 
-            bool throwAway = game.Storage.GetReplayData(name, slot, ref ReplayField, ref ReplayPieces);
-
-            return throwAway;
+            return game.Storage.GetReplayData(name, slot, ref ReplayField, ref ReplayPieces);
         }
 
         public void Update(double ElapsedMilliseconds)
@@ -274,7 +272,7 @@ namespace DorteNia.Utilities
                     Piece.Shapes curShape = (Piece.Shapes)((ReplayPieces[pl][PieceLast[pl]].JobShapeOrientation / 4) % 8);
 
                     move = ReplayPieces[pl][PieceLast[pl]].Move;
-                    if (curJob != 0)
+                    if (curJob != Piece.Jobs.Fall)
                     {
                         // For records that are not falling-piece moves, 6 is subtracted from the
                         // stored move before the branches below test it, so a stored 10 reaches
@@ -372,7 +370,7 @@ namespace DorteNia.Utilities
         private void UpdateQueuePiece(int player, Piece.Jobs job, Element.Elements[] raEle, Piece.Shapes shape)
         {
             // the other queues
-            if ((int)raEle[0] > 0)
+            if (raEle[0] > Element.Elements.None)
             {
                 if (shape != PieceQueue[player][(int)job - 2].Shape || (raEle[0] != PieceQueue[player][(int)job - 2].ElementEnumNum(0)
                     || raEle[1] != PieceQueue[player][(int)job - 2].ElementEnumNum(1) || raEle[2] != PieceQueue[player][(int)job - 2].ElementEnumNum(2)
@@ -433,13 +431,13 @@ namespace DorteNia.Utilities
                 {
                     // A queue or hold piece is drawn only when it is marked active and its first
                     // element is not 0.
-                    if (PieceQueue[pl][i].IsInQueueAndActive && (int)PieceQueue[pl][i].ElementEnumNum(0) != 0)
+                    if (PieceQueue[pl][i].IsInQueueAndActive && PieceQueue[pl][i].ElementEnumNum(0) != Element.Elements.None)
                     {
                         PieceQueue[pl][i].Draw();
                     }
                 }
                 // draw hold queue element
-                if (holdp[pl].IsInQueueAndActive && (int)holdp[pl].ElementEnumNum(0) != 0)
+                if (holdp[pl].IsInQueueAndActive && holdp[pl].ElementEnumNum(0) != Element.Elements.None)
                 {
                     holdp[pl].Draw();
                 }
@@ -472,7 +470,7 @@ namespace DorteNia.Utilities
                             rv.Y = view.TitleSafeArea.Top + Fields[pl][i][j].UpperLeft.X;
 
                             graphics.Viewport = rv;
-                            if ((int)Fields[pl][i][j].Element != 0)
+                            if (Fields[pl][i][j].Element != Element.Elements.None)
                             {
                                 squareDraw.QueueSquare(Fields[pl][i][j].Element, Fields[pl][i][j].PicIndex, new Vector2(rv.X, rv.Y), false, 0f);
                             }
@@ -611,7 +609,7 @@ namespace DorteNia.Utilities
         /// </summary>
         internal void Dispose()
         {
-            game.singlePlayer = curSinglePlayer;
+            game.singlePlayer = savedSinglePlayer;
             disposing = true;
         }
     }

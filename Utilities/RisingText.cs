@@ -31,7 +31,7 @@ namespace DorteNia.Utilities
 		private double elapsedMS; //elapsed milleseconds since text creation
 		private bool moveEnded; //has the text movement ended?
 
-		private SpriteBatch batch;//pointer to the spcritebatch being drawn
+		private SpriteBatch batch;//pointer to the spritebatch being drawn
 
 		internal bool MoveEnded	//property to return whether the moding string has ended
 		{

@@ -50,7 +50,7 @@ namespace DorteNia.Utilities
             game = g;
 
             // Load a list of draw commands for each batch
-            for (Element.Elements element = Element.Elements.None; (int)element <= 6; ++element)
+            for (Element.Elements element = Element.Elements.None; element <= Element.Elements.Death; ++element)
             {
                 DrawList[element] = new List<PosAndGlow>[4];
                 for (int hp = 0; hp < DrawList[element].Length; hp++)
@@ -105,18 +105,16 @@ namespace DorteNia.Utilities
             foreach (KeyValuePair<Element.Elements, List<PosAndGlow>[]> set in DrawList)
             {
                 int health = 0;
-                string element = set.Key.ToString();
 
                 foreach (List<PosAndGlow> hpList in set.Value)
                 {
                     foreach (PosAndGlow pos in hpList)
                     {
-                        PosAndGlow p = pos;
-                        if (p.Glow)
+                        if (pos.Glow)
                         {
                             // Offset by 2 px up and left so the halo is centered around the 32 px
                             // square.
-                            batch.Draw(glow, new Vector2(p.Pos.X - 2, p.Pos.Y - 2), Color.White);
+                            batch.Draw(glow, new Vector2(pos.Pos.X - 2, pos.Pos.Y - 2), Color.White);
                         }
                     }
                     health++;
@@ -127,7 +125,6 @@ namespace DorteNia.Utilities
             foreach (KeyValuePair<Element.Elements, List<PosAndGlow>[]> set in DrawList)
             {
                 int health = 0;
-                string element = set.Key.ToString();
 
                 foreach (List<PosAndGlow> hpList in set.Value)
                 {
@@ -147,7 +144,6 @@ namespace DorteNia.Utilities
             foreach (KeyValuePair<Element.Elements, List<PosAndGlow>[]> set in DrawList)
             {
                 int health = 0;
-                string element = set.Key.ToString();
 
                 foreach (List<PosAndGlow> hpList in set.Value)
                 {

@@ -33,9 +33,9 @@ namespace DorteNia.Utilities
         {
             // Sets the first 40 feat counters of the given player to 990; the player index is not
             // range checked, so it must be a valid index into FeatCounts.
-            for (int ff = 0; ff < 40; ff++)
+            for (int feat = 0; feat < 40; feat++)
             {
-                game.FeatCounts[player][ff] = 990;
+                game.FeatCounts[player][feat] = 990;
             }
             
             // Always reports success; nothing in the loop can fail short of an index exception.
@@ -53,8 +53,8 @@ namespace DorteNia.Utilities
             int x, y;
             
             // set same state for each run
-            for (x = 0; x < 18; x++)
-                for (y = 0; y < 10; y++)
+            for (x = 0; x < GameController.NumRows; x++)
+                for (y = 0; y < GameController.NumCols; y++)
                 {
                     // Clears the whole 18 by 10 field first so each run starts from the same board
                     // regardless of earlier play.
@@ -191,9 +191,9 @@ namespace DorteNia.Utilities
 
             // Copies t one by one so the clear list does not share the list instance filled by
             // AreaHandlerWater.
-            foreach (Point tmpp in t)
+            foreach (Point point in t)
             {
-                GameController.ElementsClearListGroup[0][0][1].Add(tmpp);
+                GameController.ElementsClearListGroup[0][0][1].Add(point);
             }
 
             // Runs the real removal on player 0 using the group built above; the second trace

@@ -34,12 +34,12 @@ namespace DorteNia.Utilities
         /// Load the txtField
         /// </summary>
         /// <param name="g">Game Object</param>
-        /// <param name="fontName">Name of a spriteFont</param>
-        public void Initialize(Game1 g, SpriteFont fontName)
+        /// <param name="SourceFont">Any spriteFont</param>
+        public void Initialize(Game1 g, SpriteFont SourceFont)
         {
             game = g;
             batch = new SpriteBatch(game.GraphicsDevice);
-            font = fontName;
+            font = SourceFont;
             TextColor = Color.White;
         }
         public void DrawText(string Text, int X, int Y)

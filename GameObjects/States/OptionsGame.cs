@@ -33,8 +33,7 @@ namespace DorteNia.GameObjects.States
         public void Initialize()
         {
             graphics = null;
-            GameComponentCollection gComp = game.Components;
-            IGameComponent comp = gComp[0];
+            IGameComponent comp = game.Components[0];
             currentOption = Menu.TitleOptions.Single;
             prevOption = Menu.TitleOptions.Single;
             clearTime = 3000;
